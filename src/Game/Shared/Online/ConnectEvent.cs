@@ -1,0 +1,10 @@
+namespace Game.Shared.Online
+{
+    /// <summary>
+    /// Online event carrying whether a connection attempt succeeded.
+    /// </summary>
+    public class ConnectEvent : IOnlineEvent
+    {
+        public bool Success;
+    }
+}

@@ -1,0 +1,9 @@
+namespace Game.Shared.Online
+{
+    /// <summary>
+    /// Online event with no data, marking entry to the lobby.
+    /// </summary>
+    public class EnterLobby : IOnlineEvent
+    {
+    }
+}

@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+
+namespace Game.Util
+{
+    /// <summary>
+    /// Copy-on-write list: Clone is cheap and shares storage until either side writes.
+    /// </summary>
+    public class CowList<T> where T : class
+    {
+        /// <summary>
+        /// True while the list is still shared with the instance it was cloned from; the first
+        /// mutation takes a private copy.
+        /// </summary>
+        private bool isCopy;
+        private List<T> list = new List<T>();
+
+        public CowList()
+        {
+            isCopy = false;
+            list = new List<T>();
+        }
+
+        /// <summary>
+        /// Only the clone is flagged; the source keeps writing into the shared list directly, so
+        /// source mutations after Clone show up in the clone.
+        /// </summary>
+        private CowList(CowList<T> other)
+        {
+            isCopy = true;
+            list = other.list;
+        }
+
+        public void Add(T item)
+        {
+            if(isCopy)
+            {
+                list = new List<T>(list);
+                isCopy = false;
+            }
+            list.Add(item);
+        }
+
+        public void Remove(T item)
+        {
+            if(isCopy)
+            {
+                list = new List<T>(list);
+                isCopy = false;
+            }
+            list.Remove(item);
+        }
+
+        public bool Contains(T item)
+        {
+            return list.Contains(item);
+        }
+
+        public T this[int key]
+        {
+            // Reads never copy, so indexers and enumeration see the shared storage.
+            get => list[key];
+        }
+
+        public T Get(int index)
+        {
+            return list[index];
+        }
+
+        public CowList<T> Clone()
+        {
+            return new CowList<T>(this);
+        }
+
+        public int Count { get => list.Count; }
+
+        /// <summary>
+        /// Exposed so foreach works; iterating a clone while the source adds or removes fails the
+        /// inner list's version check.
+        /// </summary>
+        public IEnumerator<T> GetEnumerator()=> list.GetEnumerator(); 
+    }
+}

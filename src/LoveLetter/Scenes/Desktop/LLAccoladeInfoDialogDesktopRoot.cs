@@ -1,0 +1,10 @@
+namespace LoveLetter.Scenes.Desktop
+{
+    /// <summary>
+    /// Desktop layout variant selected through the scene provider overrides.
+    /// </summary>
+    public class LLAccoladeInfoDialogDesktopRoot : LLAccoladeInfoDialogRoot
+    {
+
+    }
+}

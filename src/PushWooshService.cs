@@ -1,0 +1,11 @@
+using Zenject;
+
+/// <summary>
+/// Left empty; it sets nothing up.
+/// </summary>
+public class PushWooshService : IInitializable
+{
+    public void Initialize()
+    {
+    }
+}

@@ -1,0 +1,37 @@
+using UnityEngine;
+
+public class RendererFixup : MonoBehaviour
+{
+	public CanvasRenderer canvas;
+
+	public Material material;
+
+	public Texture2D tex;
+
+	public void Fixup()
+	{
+		SetTexture(tex);
+	}
+
+	public void SetTexture(Texture2D animAtlas)
+	{
+		tex = animAtlas;
+		// Copy keeps the shared material unchanged.
+		Material material = new Material(this.material);
+		material.mainTexture =tex;
+		canvas.materialCount = 1;
+		canvas.SetMaterial(material, 0);
+		canvas.SetTexture(tex);
+	}
+
+	private void Start()
+	{
+		Fixup();
+	}
+
+	public void Disable()
+	{
+		// Zero materials stops rendering; SetTexture restores it.
+		canvas.materialCount = 0;
+	}
+}

@@ -1,0 +1,63 @@
+using RentaBex.CrossPromo.Plugin.Utils;
+using RentaBex.CrossPromo.Plugin.Manager;
+using AwesomeAssets.Utils;
+using RentaBex.Common.Plugin.UI;
+using AwesomeAssets.UI.Attributes;
+using AwesomeAssets.UI.Attributes.Enums;
+using BestHTTP.Extensions;
+using DG.Tweening;
+using Sirenix.OdinInspector;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.UI.Extensions;
+using RentaBex.CrossPromo.Plugin.View;
+
+using RentaBex.CrossPromo.Plugin.Dto;
+using GameCenter.CrossPromoNS.async;
+using Zenject;
+using GameCenter.CrossPromoNS.Utils.Domain;
+using GameCenter.CrossPromoNS.Utils;
+
+namespace RentaBex.CrossPromo.Plugin.UI
+{
+    public class CrossPromoPopup : Popup
+    {
+        [Inject]
+        protected AnalyticsManager _analytics;
+
+        [Header("Analytics")]
+        public string PopupName;
+
+        protected CrossPromoView _crossPromoView;
+
+        /// <summary>
+        /// A CrossPromoView must exist on a parent, because Show and Close use it.
+        /// </summary>
+        private void Awake()
+        {
+            _crossPromoView = GetComponentInParent<CrossPromoView>();
+        }
+
+        #region Visibility
+
+        public override void Show()
+        {
+			base.Show();
+			_crossPromoView.ShowBackground();
+        }
+
+        /// <summary>
+        /// Resets the analytics screen to the title screen with the given action name. It then
+        /// clears the previous popup, hides the background, and hides this popup last.
+        /// </summary>
+        public virtual void Close(string navigationActionName)
+        {
+            _analytics.SetCurrentScreen(CalmeFenGlobalSettings.AnalyticsTitleScreenName, navigationActionName, null);
+            _crossPromoView.EmptyPreviousPopup();
+            _crossPromoView.HideBackground();
+
+            base.Hide();
+        }
+        #endregion
+    }
+}

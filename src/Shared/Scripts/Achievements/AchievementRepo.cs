@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Shared.Scripts.Achievements
+{
+	public class AchievementRepo : MonoBehaviour
+	{
+		public Achievement[] achievements;
+	}
+}
