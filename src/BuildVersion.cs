@@ -28,7 +28,12 @@ public class BuildVersion : MonoBehaviour
     {
         Dev,
         Staging,
-        Production
+        Production,
+        /// <summary>
+        /// A build made on a developer's machine (the default manifest's branch is "local").
+        /// GetEnvironmentFromBranch does not return it; see its summary.
+        /// </summary>
+        Local
     }
 
     public const int Major = 0;

@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using Game.Localisation;
+using Shared.Scripts;
 using Shared.Scripts.Services;
 using DG.Tweening;
 

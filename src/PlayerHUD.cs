@@ -4,6 +4,7 @@ using Shared.Scripts.UI;
 using Game.CoreLogic;
 using Game.Localisation;
 using Game.UI;
+using Game.UI.Gameplay;
 using Facepunch.Steamworks;
 using Shared.Scripts;
 using Sirenix.OdinInspector;
@@ -143,7 +144,7 @@ public class PlayerHUD : MonoBehaviour, ILanguageChangedListener
         _avatar.rectTransform.DOScale(1.4f, 0.6f);
         yield return _avatar.rectTransform.DOTweenShake(5f, 15f, 90f, true, 3).EnableFastMode().WaitForCompletion();
         _sfx.PlayEffect(LLSFXRepo.EventSoundEffect.PlayerKnockedOut);
-        var particle = UIUtils.PlayParticle(_sealSmashParticle, _avatar.transform.parent, _avatar.transform.position);
+        var particle = UIUtils.PlayParticle(_sealSmashParticle, _avatar.transform.parent, _avatar.transform.position, true);
         var mainParticle = particle.main;
         mainParticle.startColor = new ParticleSystem.MinMaxGradient(_avatarSprites.GetPlayerColourFromIndex(PlayerIdx));
         _avatar.sprite = _avatarSprites.GetOutOfRoundSpriteFromIndex(_gameState.Config.Players[PlayerIdx].playerIconIndex);
@@ -199,7 +200,7 @@ public class PlayerHUD : MonoBehaviour, ILanguageChangedListener
     public virtual void StartHoverOver(Card card)
     {
         // The panel lights up only when the hovered card can target this player.
-        CanUsePlayer result = card.Data.Behaviour.CanUse(_localisation, _gameState.Round.CurrentPlayer, Array.IndexOf(_gameState.Players, Player), _gameState);
+        Game.CoreLogic.Cards.CanUseResult result = card.Data.Behaviour.CanUse(_localisation, _gameState.Round.CurrentPlayer, Array.IndexOf(_gameState.Players, Player), _gameState);
         if (result.canUse)
         {
             _panelBackHighlight.DOKill();

@@ -21,7 +21,7 @@ namespace Game
             DefaultProvider.AddAspectOverride<Scenes.LLGameRoot, LoveLetter.Scenes.Desktop.LLGameDesktopRoot>(ScreenInfo.LayoutOrientation.Horizontal);            
             DefaultProvider.AddAspectOverride<LLGameModeSelectDialogRoot, LoveLetter.Scenes.Desktop.LLGameModeSelectDialogDesktopRoot>(ScreenInfo.LayoutOrientation.Horizontal);
             DefaultProvider.AddAspectOverride<Scenes.LLGameConfigRoot, LoveLetter.Scenes.Desktop.LLGameConfigDesktopRoot>(ScreenInfo.LayoutOrientation.Horizontal);
-            DefaultProvider.AddAspectOverride<Shared.DordaTec.Scenes.NMGameConnectRoot, Shared.DordaTec.Scenes.Desktop.NMGameConnectDesktopRoot>(ScreenInfo.LayoutOrientation.Horizontal);
+            DefaultProvider.AddAspectOverride<global::Shared.DordaTec.Scenes.NMGameConnectRoot, global::Shared.DordaTec.Scenes.Desktop.NMGameConnectDesktopRoot>(ScreenInfo.LayoutOrientation.Horizontal);
             DefaultProvider.AddAspectOverride<LoveLetter.Scenes.LLResultsSceneRoot, LoveLetter.Scenes.Desktop.LLResultsSceneDesktopRoot>(ScreenInfo.LayoutOrientation.Horizontal);
             DefaultProvider.AddAspectOverride<Scenes.LLTitleRoot, LoveLetter.Scenes.Desktop.LLTitleDesktopRoot>(ScreenInfo.LayoutOrientation.Horizontal);
             DefaultProvider.AddAspectOverride<LoveLetter.Scenes.LLAccoladeInfoDialogRoot, LoveLetter.Scenes.Desktop.LLAccoladeInfoDialogDesktopRoot>(ScreenInfo.LayoutOrientation.Horizontal);
@@ -37,7 +37,7 @@ namespace Game
             DesktopProvider.AddOverride<Scenes.LLSettingsRoot, LoveLetter.Scenes.Desktop.LLDesktopSettingsRoot>();
             DesktopProvider.AddOverride<Scenes.LLGameRoot, LoveLetter.Scenes.Desktop.LLGameDesktopRoot>();
             DesktopProvider.AddOverride<Scenes.LLTitleRoot, LoveLetter.Scenes.Desktop.LLTitleDesktopRoot>();
-            DesktopProvider.AddOverride<Shared.DordaTec.Scenes.NMGameConnectRoot, Shared.DordaTec.Scenes.Desktop.NMGameConnectDesktopRoot>();
+            DesktopProvider.AddOverride<global::Shared.DordaTec.Scenes.NMGameConnectRoot, global::Shared.DordaTec.Scenes.Desktop.NMGameConnectDesktopRoot>();
             DesktopProvider.AddOverride<LoveLetter.Scenes.LLResultsSceneRoot, LoveLetter.Scenes.Desktop.LLResultsSceneDesktopRoot>();
             DesktopProvider.AddOverride<LoveLetter.Scenes.LLAccoladeInfoDialogRoot, LoveLetter.Scenes.Desktop.LLAccoladeInfoDialogDesktopRoot>();
             DesktopProvider.AddOverride<LoveLetter.Scenes.LLGuardSelectDialogRoot, LoveLetter.Scenes.LLGuardSelectDialogDesktopRoot>();

@@ -62,10 +62,81 @@ namespace UnityEngine.SceneManagement
             return new Scene(d);
         }
 
+        /// <summary>Loads the scene: at the end of the current frame when called during one (as Unity loads it for
+        /// the next frame), at once when called between frames (the player's first scene).</summary>
+        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
+        public static void LoadScene(string sceneName, LoadSceneMode mode)
+        {
+            if (EngineLoop.InFrame) EngineLoop.AtEndOfFrame(() => LoadNow(sceneName, mode));
+            else LoadNow(sceneName, mode);
+        }
+        public static Scene LoadScene(string sceneName, LoadSceneParameters parameters)
+        {
+            LoadScene(sceneName, parameters.loadSceneMode);
+            return GetSceneByName(sceneName);
+        }
+
+        /// <summary>Loads the scene at the end of the frame; the operation is then done.</summary>
+        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+        {
+            var op = new AsyncOperation();
+            EngineLoop.AtEndOfFrame(() => { LoadNow(sceneName, mode); op.Complete(); });
+            return op;
+        }
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneParameters parameters) => LoadSceneAsync(sceneName, parameters.loadSceneMode);
+
+        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
+        public static AsyncOperation UnloadSceneAsync(Scene scene)
+        {
+            if (scene.Data == null || !_scenes.Contains(scene.Data)) return null;
+            var op = new AsyncOperation();
+            EngineLoop.AtEndOfFrame(() => { Unload(scene.Data); op.Complete(); });
+            return op;
+        }
+
+        static void Unload(SceneData d)
+        {
+            foreach (var r in d.roots.ToList()) r.DestroyNow();
+            d.isLoaded = false;
+            _scenes.Remove(d);
+            if (_active == d) _active = _scenes.FirstOrDefault();
+        }
+
+        /// <summary>Builds the scene's objects from its data file (or its root class), replaces the other
+        /// scenes for a Single load (DontDestroyOnLoad objects stay), then brings the objects to life.</summary>
+        internal static void LoadNow(string sceneName, LoadSceneMode mode)
+        {
+            var roots = AssetLoader.BuildScene(sceneName);
+            if (roots == null)
+            {
+                Debug.LogError($"Scene '{sceneName}' couldn't be loaded: no data file Scenes/{sceneName}.json and no class {sceneName}.");
+                return;
+            }
+            if (mode == LoadSceneMode.Single)
+                foreach (var old in _scenes.ToList()) Unload(old);
+            var d = new SceneData { name = sceneName, buildIndex = _scenes.Count };
+            _scenes.Add(d);
+            if (mode == LoadSceneMode.Single || _active == null) _active = d;
+            foreach (var r in roots)
+            {
+                r.template = false;
+                r.sceneRef = new Scene(d);
+                d.roots.Add(r);
+            }
+            foreach (var r in roots) if (!r.destroyed) EngineLoop.RegisterHierarchy(r);
+        }
+
         internal static void ResetAll()
         {
             _scenes.Clear(); _active = null;
             _dontDestroy.roots.Clear();
         }
+    }
+
+    public struct LoadSceneParameters
+    {
+        public LoadSceneMode loadSceneMode;
+        public LoadSceneParameters(LoadSceneMode mode) { loadSceneMode = mode; }
     }
 }

@@ -32,11 +32,25 @@ namespace UnityEngine
         public static event Action Quitting;
 
         public static bool IsQuitting { get; private set; }
+        /// <summary>True while Step runs (scene loads asked for then wait for the frame's end).</summary>
+        public static bool InFrame { get; private set; }
+        static readonly List<Action> _endOfFrame = new List<Action>();
+
+        /// <summary>Runs the action after this frame's destroy queue (or the next frame's, outside a frame).</summary>
+        internal static void AtEndOfFrame(Action action) => _endOfFrame.Add(action);
 
         /// <summary>Runs one frame.</summary>
         public static void Step()
         {
+            InFrame = true;
+            try { StepFrame(); }
+            finally { InFrame = false; }
+        }
+
+        static void StepFrame()
+        {
             Time.Advance();
+            Input.NextFrame();
             EarlyTick?.Invoke();
             RunStarts();
             foreach (var b in LiveBehaviours()) if (b.isActiveAndEnabled) Invoke(b, "FixedUpdate");
@@ -46,6 +60,16 @@ namespace UnityEngine
             foreach (var b in LiveBehaviours()) if (b.isActiveAndEnabled) Invoke(b, "LateUpdate");
             RunCoroutines(endOfFrame: true);
             ProcessDestroyQueue();
+            while (_endOfFrame.Count > 0)
+            {
+                var actions = _endOfFrame.ToList();
+                _endOfFrame.Clear();
+                foreach (var a in actions)
+                {
+                    try { a(); }
+                    catch (Exception ex) { Debug.LogException(ex); }
+                }
+            }
         }
 
         /// <summary>Runs frames until the given simulated unscaled seconds have passed.</summary>
@@ -73,12 +97,14 @@ namespace UnityEngine
             if (IsQuitting) return;
             IsQuitting = true;
             foreach (var b in LiveBehaviours()) Invoke(b, "OnApplicationQuit");
+            PlayerPrefs.SaveIfLoaded();
             Quitting?.Invoke();
         }
 
         /// <summary>Sends OnApplicationFocus(focus) to every active behaviour.</summary>
         public static void SetFocus(bool focus)
         {
+            Application.isFocused = focus;
             foreach (var b in LiveBehaviours()) if (b.isActiveAndEnabled) Invoke(b, "OnApplicationFocus", focus);
         }
 
@@ -86,11 +112,13 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (var go in GameObject.AllRoots().ToList()) go.DestroyNow();
-            _states.Clear(); _behaviours.Clear(); _coroutines.Clear(); _destroyQueue.Clear();
+            _states.Clear(); _behaviours.Clear(); _coroutines.Clear(); _destroyQueue.Clear(); _endOfFrame.Clear();
             LateTick = null; EarlyTick = null; Quitting = null;
             IsQuitting = false;
             Time.Reset();
             SceneManagement.SceneManager.ResetAll();
+            Input.ResetState(); Screen.ResetState(); Application.ResetState();
+            PlayerPrefs.Unload(); AssetLoader.ResetCaches();
             ResetHooks?.Invoke();
         }
         /// <summary>Other stand-ins clear their static state here on Reset.</summary>
@@ -105,23 +133,33 @@ namespace UnityEngine
             if (type == typeof(Transform) || type == typeof(RectTransform)) return go.transform;
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var t in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (t != null && go.GetComponent(t) == null) AddComponent(go, t, null);
+                    if (t != null && !t.IsAbstract && !t.IsInterface && go.GetComponent(t) == null) AddComponent(go, t, null);
             if (type.IsAbstract) throw new ArgumentException($"Cannot add abstract component {type}");
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObjectRef = go;
             go.components.Add(c);
-            if (prepare != null) prepare(c); else Serialization.Prepare(c, null);
-            if (c is MonoBehaviour mb) Register(mb);
+            c.OnAttached();
+            if (prepare != null) prepare(c); else SerializedFields.Prepare(c, null);
+            if (c is MonoBehaviour mb && !go.inTemplate) Register(mb);
             return c;
         }
 
-        /// <summary>Adds a behaviour to the loop and sends Awake/OnEnable as Unity does.</summary>
-        internal static void Register(MonoBehaviour mb)
+        /// <summary>Adds a behaviour to the loop and sends Awake/OnEnable as Unity does (unless activate is false).</summary>
+        internal static void Register(MonoBehaviour mb, bool activate = true)
         {
             if (_states.ContainsKey(mb)) return;
             _states[mb] = new State();
             _behaviours.Add(mb);
-            if (mb.gameObject.activeInHierarchy) Activate(mb);
+            if (activate && mb.gameObject.activeInHierarchy) Activate(mb);
+        }
+
+        /// <summary>Brings a built hierarchy to life: registers its behaviours, then sends Awake/OnEnable to the active ones.</summary>
+        internal static void RegisterHierarchy(GameObject root)
+        {
+            foreach (var t in root.transform.SelfAndDescendants())
+                foreach (var c in t.gameObject.components.ToList())
+                    if (c is MonoBehaviour mb && !mb.destroyed) Register(mb, false);
+            if (root.activeInHierarchy) HierarchyActiveChanged(root, true);
         }
 
         static void Activate(MonoBehaviour mb)

@@ -11,7 +11,7 @@ namespace UnityEngine
     public class Object
     {
         static int _nextId = 1;
-        readonly int _id = _nextId++;
+        int _id = _nextId++;
         string _name = "";
         internal bool destroyed;
 
@@ -45,11 +45,13 @@ namespace UnityEngine
             obj.DestroyNow();
         }
         internal virtual void DestroyNow() { destroyed = true; }
+        /// <summary>Gives a memberwise copy its own identity.</summary>
+        internal void NewIdentity() { _id = _nextId++; destroyed = false; }
 
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go == null) return;
+            if (go == null || go.transform.root.gameObject.template) return;
             go.transform.root.gameObject.MoveToScene(SceneManager.DontDestroyOnLoadScene);
         }
 
@@ -63,10 +65,22 @@ namespace UnityEngine
             if (tr != null) { tr.position = position; tr.rotation = rotation; }
             return o;
         }
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
+        {
+            var o = (T)Cloner.Clone(original, parent);
+            var tr = (o as GameObject)?.transform ?? (o as Component)?.transform;
+            if (tr != null) { tr.position = position; tr.rotation = rotation; }
+            return o;
+        }
         public static Object Instantiate(Object original) => Cloner.Clone(original, null);
         public static Object Instantiate(Object original, Transform parent) => Cloner.Clone(original, parent);
+        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Cloner.Clone(original, parent);
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Instantiate<Object>(original, position, rotation);
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Instantiate<Object>(original, position, rotation, parent);
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
+        public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
+        public static Object[] FindObjectsOfType(Type type) => FindObjectsOfType<Object>().Where(type.IsInstanceOfType).ToArray();
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             var result = new List<T>();
@@ -84,6 +98,9 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         bool _activeSelf = true;
         internal Scene sceneRef;
+        /// <summary>A prefab or asset object: in no scene, never active, its behaviours not run.</summary>
+        internal bool template;
+        internal bool activeSelfRaw { set => _activeSelf = value; }
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, true) { }
@@ -100,6 +117,19 @@ namespace UnityEngine
             components.Add(tr);
             if (register) sceneRef.Data?.roots.Add(this);
         }
+        /// <summary>A new root object outside every scene (a prefab template).</summary>
+        internal static GameObject CreateTemplate(string name) => new GameObject(name, false) { template = true, sceneRef = default };
+        /// <summary>A new object placed under parent (not a root, no messages).</summary>
+        internal static GameObject CreateChild(string name, Transform parent)
+        {
+            if (parent == null) return CreateTemplate(name);
+            var go = new GameObject(name, false);
+            go.transform.parentRef = parent;
+            parent.children.Add(go.transform);
+            go.sceneRef = parent.root.gameObject.sceneRef;
+            return go;
+        }
+        internal bool inTemplate => transform.root.gameObject.template;
 
         public Transform transform => (Transform)components[0];
         public GameObject gameObject => this;
@@ -107,7 +137,7 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
         public bool activeSelf => _activeSelf;
-        public bool activeInHierarchy => !destroyed && _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+        public bool activeInHierarchy => !destroyed && _activeSelf && (transform.parent == null ? !template : transform.parent.gameObject.activeInHierarchy);
         internal bool isRoot => transform.parent == null;
 
         internal void MoveToScene(Scene s)
@@ -141,10 +171,34 @@ namespace UnityEngine
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-        public T GetComponentInChildren<T>(bool includeInactive) => transform.GetComponentInChildren<T>(includeInactive);
+        public T GetComponentInChildren<T>(bool includeInactive) => ComponentsBelow<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
-        public T[] GetComponentsInChildren<T>(bool includeInactive) => transform.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => transform.GetComponentInParent<T>();
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => ComponentsBelow<T>(includeInactive).ToArray();
+        public T GetComponentInParent<T>()
+        {
+            for (var t = transform; t != null; t = t.parentRef)
+                foreach (var c in t.gameObject.components) if (!c.destroyed && c is T found) return found;
+            return default;
+        }
+        public T[] GetComponentsInParent<T>(bool includeInactive = false)
+        {
+            var l = new List<T>();
+            for (var t = transform; t != null; t = t.parentRef)
+                if (includeInactive || t.gameObject.activeInTree) l.AddRange(t.gameObject.components.Where(c => !c.destroyed).OfType<T>());
+            return l.ToArray();
+        }
+
+        /// <summary>Active by its own and its parents' flags (a prefab template's objects count as active here).</summary>
+        internal bool activeInTree => !destroyed && _activeSelf && (transform.parentRef == null || transform.parentRef.gameObject.activeInTree);
+
+        IEnumerable<T> ComponentsBelow<T>(bool includeInactive)
+        {
+            foreach (var t in transform.SelfAndDescendants())
+            {
+                if (t.destroyed || !includeInactive && !t.gameObject.activeInTree) continue;
+                foreach (var c in t.gameObject.components.ToList()) if (!c.destroyed && c is T found) yield return found;
+            }
+        }
 
         public void SendMessage(string method) => EngineLoop.SendMessage(this, method, null);
         public void SendMessage(string method, object value) => EngineLoop.SendMessage(this, method, value);
@@ -186,8 +240,12 @@ namespace UnityEngine
             result.AddRange(gameObjectRef.GetComponentsInChildren<T>(includeInactive));
         }
         public T GetComponentInParent<T>() => gameObjectRef.GetComponentInParent<T>();
+        public T[] GetComponentsInParent<T>(bool includeInactive = false) => gameObjectRef.GetComponentsInParent<T>(includeInactive);
         public void SendMessage(string method) => gameObjectRef.SendMessage(method);
         public void SendMessage(string method, object value) => gameObjectRef.SendMessage(method, value);
+
+        /// <summary>Called when the component has been added to its GameObject (before its fields are filled).</summary>
+        internal virtual void OnAttached() { }
 
         internal override void DestroyNow()
         {
@@ -258,7 +316,7 @@ namespace UnityEngine
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
             so.name = type.Name;
-            Serialization.Prepare(so, null);
+            SerializedFields.Prepare(so, null);
             EngineLoop.InvokeMessage(so, "Awake");
             EngineLoop.InvokeMessage(so, "OnEnable");
             return so;

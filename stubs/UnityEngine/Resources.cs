@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's Resources.Load: reads the game's data file for the name
-// (see stubs/UnityEngine/Assets.cs); a missing text or ScriptableObject asset loads as null.
+// (see Assets.cs); a missing text or ScriptableObject asset loads as null.
 namespace UnityEngine
 {
     public static partial class Resources
@@ -7,11 +7,5 @@ namespace UnityEngine
         public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
         public static Object Load(string path, System.Type type) => AssetLoader.Load(path, type);
-    }
-
-    internal static partial class AssetLoader
-    {
-        // Placeholder until the data-file loader lands.
-        internal static Object Load(string path, System.Type type) => null;
     }
 }

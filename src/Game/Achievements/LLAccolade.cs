@@ -4,7 +4,7 @@ using Game.UI.Events;
 using JetBrains.Annotations;
 using Shared.Scripts.Achievements;
 using UnityEngine;
-using GameState = Game.Assets.Game.CoreLogic.GameState;
+using GameState = Assets.Game.CoreLogic.GameState;
 
 namespace Game.Achievements
 {

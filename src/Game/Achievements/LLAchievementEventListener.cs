@@ -2,7 +2,7 @@ using System.Collections;
 using Game.CoreLogic;
 using Game.UI.Events;
 using Shared.Scripts.Achievements;
-using GameState = Game.Assets.Game.CoreLogic.GameState;
+using GameState = Assets.Game.CoreLogic.GameState;
 
 namespace Game.Achievements
 {

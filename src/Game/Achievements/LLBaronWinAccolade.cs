@@ -1,7 +1,7 @@
 using Game.CoreLogic;
 using Game.Localisation;
 using Game.UI.Events;
-using GameState = Game.Assets.Game.CoreLogic.GameState;
+using GameState = Assets.Game.CoreLogic.GameState;
 
 namespace Game.Achievements
 {

@@ -634,7 +634,7 @@ namespace Game.CoreLogic
             public int player_rank;
         }
 
-        public void SendGameEndMessage(string end_reason, int? lastRoundStarter, int? winningPlayerIdx)
+        public void SendGameEndMessage(string end_reason, int? lastRoundStarter = null, int? winningPlayerIdx = null)
         {
             // The summary is published at most once per controller. Later calls do nothing.
             if (bGameEnded)

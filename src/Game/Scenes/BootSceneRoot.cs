@@ -401,7 +401,7 @@ Try restarting the game.
             if (_gameInvite.InviteAvailable)
             {
                 var ginfo = _gameInvite.ClaimInvite();
-                _curtains.ChangeSceneT<Shared.DordaTec.Scenes.NMGameConnectRoot, Shared.DordaTec.Scenes.NMGameConnectRoot.Params>(new Shared.DordaTec.Scenes.NMGameConnectRoot.Params(ginfo));
+                _curtains.ChangeSceneT<global::Shared.DordaTec.Scenes.NMGameConnectRoot, global::Shared.DordaTec.Scenes.NMGameConnectRoot.Params>(new global::Shared.DordaTec.Scenes.NMGameConnectRoot.Params(ginfo));
             }
             else if (LoveLetterGlobalSettings.Soak) // soak testing!
             {

@@ -14,6 +14,7 @@ using Game.Localisation;
 using Game.Tutorial;
 using Game.UI;
 using Game.UI.Events;
+using Game.UI.Gameplay;
 using JetBrains.Annotations;
 using LoveLetter;
 using LoveLetter.Scenes;
@@ -346,10 +347,10 @@ namespace Game.Scenes
                 {
                     switch (_network.Room.Data.RoomType)
                     {
-                        case NetRoutines.GetRoomState.Dao.eType.private_room when _network.Room.IsLocalLeader:
+                        case global::Shared.DordaTec.NetRoutines.GetRoomState.Dao.eType.private_room when _network.Room.IsLocalLeader:
                             gameStartMessage.launch_method = "inviteSent";
                             break;
-                        case NetRoutines.GetRoomState.Dao.eType.private_room:
+                        case global::Shared.DordaTec.NetRoutines.GetRoomState.Dao.eType.private_room:
                             gameStartMessage.launch_method = "inviteReceived";
                             break;
                         default:

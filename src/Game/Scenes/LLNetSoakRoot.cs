@@ -28,7 +28,7 @@ namespace Game.Scenes {
         [Inject]
         private BackButtonManager _backBtnMgr;
 
-        private Room _room;
+        private global::Shared.DordaTec.Room _room;
         private bool _createAttempted;
         private bool _started;
         private bool _gameStarted;
@@ -111,7 +111,7 @@ namespace Game.Scenes {
             _online.Connect(GamePlayerConfig.GetRandomAINameUnlocalised() + Random.Range(1, 10000), BuildVersion.OnlineVersion);
         }
 
-        public void RoomJoined(Room room) {
+        public void RoomJoined(global::Shared.DordaTec.Room room) {
             _room = room;
             _room.AddDelegate(this);
         }

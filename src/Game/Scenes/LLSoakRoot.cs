@@ -30,7 +30,7 @@ namespace Game.Scenes
             // The binary form of the time is truncated to int, giving a new seed on each run.
             int seed = (int)DateTime.UtcNow.ToBinary();
             
-            GameConfig gameConfig = new GameConfig(players, GameConfig.eGameType.Local, seed, isSoak: true);
+            GameConfig gameConfig = new GameConfig(players, GameConfig.eGameType.Local, seed, soak: true);
             LLGameRoot.GameParams gameParams = new LLGameRoot.GameParams(gameConfig);
             _curtains.ChangeSceneT<LLGameRoot, LLGameRoot.GameParams>(gameParams);
         }

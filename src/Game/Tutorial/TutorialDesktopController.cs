@@ -6,10 +6,9 @@ namespace Game.Tutorial
 	using CoreLogic;
 	using Data;
 	using DG.Tweening;
-	using Shared.Scripts;
-	using Shared.Scripts.Services;
+	using global::Shared.Scripts;
+	using global::Shared.Scripts.Services;
 	using UnityEngine;
-	using Action = CoreLogic.Action;
 
 	/// <summary>
 	/// Desktop variant of the scripted tutorial: one coroutine that alternates between pausing play

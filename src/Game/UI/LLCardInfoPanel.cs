@@ -102,7 +102,7 @@ namespace Game.UI
                 var tween = entryObj.transform.DOScale(Vector3.one, 0.3f).SetEase(Ease.OutBack).OnStart(() => entryObj.gameObject.SetActive(true));
                 // Each entry plays the sound following MoveInfo by its index, so the enum values
                 // must stay consecutive.
-                _sfx.PlayEffect((LLSFXRepo.EventSoundEffect)((int)LLSFXRepo.EventSoundEffect.MoveInfo + i));
+                _sfx.PlayEffect((LLSFXRepo.EventSoundEffect)((int)LLSFXRepo.EventSoundEffect.MoveInfoEntryShown1 + i));
 
                 // With skipAnims, all entries start at once without waiting; result animations
                 // still play but the final pause is skipped.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Game.CoreLogic;
 using Game.CoreLogic.Cards;
-using Game.CoreLogic.GameConfig;
+using static Game.CoreLogic.GameConfig;
 using Sirenix.OdinInspector;
 using UnityEngine;
 

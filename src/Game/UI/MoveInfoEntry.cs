@@ -1,7 +1,7 @@
 using DG.Tweening;
 using Game.CoreLogic;
 using Game.CoreLogic.Cards;
-using Game.CoreLogic.GameConfig;
+using static Game.CoreLogic.GameConfig;
 using Game.Localisation;
 using LoveLetter.Scenes;
 using Sirenix.OdinInspector;

@@ -136,7 +136,7 @@ namespace Game.UI
 			_positionTween.Kill();
 			// Duration grows with squared distance and stays between 0.2 and 0.6 seconds, so short
 			// hops stay quick.
-			var duration = UIUtils.CalcScaledDuration((transform.localPosition - GetTargetPosition()).sqrMagnitude, 0.2f, 0.6f);
+			var duration = UIUtils.CalcScaledDuration((transform.localPosition - GetTargetPosition()).sqrMagnitude, 0.2f, 0.6f, 500f * 500f);
 			_positionTween = transform.DOLocalMove(GetTargetPosition(), duration).SetEase(Ease.OutSine)
 					.SetFrameRatePriority(_fpsService, FrameRatePriority.High);
 		}
@@ -491,7 +491,7 @@ namespace Game.UI
 			
 			OnLanguageChanged();
 			
-			Stars.SetCard(card.Data, known, isCardInHand: false, fromDeal: fromDeal);
+			Stars.SetCard(card.Data, known, freshlyDiscarded: false, skipLastStar: fromDeal);
 		}
 
 		public bool IsIdleHighlighting { get; private set; }

@@ -4,6 +4,7 @@ using DG.Tweening;
 using Game.CoreLogic;
 using Game.Localisation;
 using Game.UI.Events;
+using Game.UI.Gameplay;
 using LoveLetter.Scripts.Audio;
 using Shared.Scripts.UI;
 using UnityEngine;
@@ -115,7 +116,7 @@ namespace Game.UI
                 newCardUI.GetComponent<CanvasGroup>(),
                 cardIdx,
                 newCardUI.transform.parent.TransformPoint(newCardUI.GetTargetPosition()),
-                newCardUI.GetTargetRotation());
+                newCardUI.GetTargetRotation(), 0.6f);
             newCardUI.enabled = true;
         }
 

@@ -179,7 +179,7 @@ namespace Game.UI
             _cardTransform.GetComponent<CanvasGroup>().DOFade(0, 0.2f);
             _discardScoreCanvasGroup.gameObject.SetActive(true);
             _discardScoreCanvasGroup.DOFade(1, 0.1f);
-            yield return _discardScoreText.DOTweenCount(playerResult.discardScore);
+            yield return _discardScoreText.DOTweenCount(playerResult.discardScore, 20);
             _fpsService.PopObject(this);
         }
 

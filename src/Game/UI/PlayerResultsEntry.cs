@@ -185,7 +185,7 @@ namespace Game.UI
                 yield return new WaitForSeconds(0.1f);
 
                 var pin = _roundCounterHud.GetPin(i - 1);
-                UIUtils.PlayParticle(_heartIdleParticle, pin.parent, pin.localPosition);
+                UIUtils.PlayParticle(_heartIdleParticle, pin.parent, pin.localPosition, false);
             }
 
             int roundScore = Scoring.GetRoundScoreTotal(_player.Score, numPlayers, online);

@@ -22,6 +22,7 @@ using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
+using Player = Game.CoreLogic.Player;
 
 namespace Game.UI
 {
@@ -795,7 +796,7 @@ namespace Game.UI
             // this card, hence the +1.
             int cardIdx = _gameState.Deck.Remaining + 1;
             IEnumerator dealRoutine = _gameController.IsLocalHuman(playerIdx)
-                ? _playerHand.AddCard(newCard, _deckDisplay, cardIdx, new KnownCardCountsLookup(_gameState, _gameController))
+                ? _playerHand.AddCard(newCard, _deckDisplay, cardIdx, new KnownCardCountsLookup(_gameState, _gameController), true)
                 : _playerHUDs[_playerHUDLookupTable[playerIdx]].AnimateCardDraw(_deckDisplay, cardIdx, shouldSkipToEndOfRound);
 
             _sfx.PlayEffect(LLSFXRepo.EventSoundEffect.CardDeal);
@@ -858,9 +859,9 @@ namespace Game.UI
                     new MoveInfoEffectEntryConfig(
                         -1,
                         -1,
-                        Cards.eEffect.Discard,
+                        CoreLogic.Cards.eEffect.Discard,
                         oldCard.Data,
-                        Cards.eEffectResult.None
+                        CoreLogic.Cards.eEffectResult.None
                     )
                     }
                     );

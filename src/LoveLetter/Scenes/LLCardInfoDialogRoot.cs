@@ -90,7 +90,7 @@ namespace LoveLetter.Scenes {
 
 			// Reuses pooled entries, one per config; the parent is enabled because pooled items
 			// may be inactive.
-			_cardEntries = _cardScrollView.content.InitPooledList(cardConfigs.Count, _diContainer, (cardEntry, idx) => {
+			_cardEntries = _cardScrollView.content.InitPooledList<LLCardInfoEntry>(cardConfigs.Count, _diContainer, (cardEntry, idx) => {
 				cardEntry.transform.parent.gameObject.SetActive(true);
 				cardEntry.Init(cardConfigs[idx], knownCards, currentPlayerIdx);
 			});

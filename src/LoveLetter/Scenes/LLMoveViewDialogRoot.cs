@@ -396,7 +396,7 @@ namespace LoveLetter.Scenes {
             // 30% follows.
             yield return new WaitForSeconds(duration * 0.7f);
 
-            UIUtils.PlayParticle(playerDiscardHUD.dustParticle, playerDiscardHUD.transform, targetPos);
+            UIUtils.PlayParticle(playerDiscardHUD.dustParticle, playerDiscardHUD.transform, targetPos, true);
 
             _sfx.PlayEffect(LLSFXRepo.EventSoundEffect.CardPlaced, 0);
             yield return new WaitForSeconds(duration * 0.3f);
@@ -404,8 +404,8 @@ namespace LoveLetter.Scenes {
             if (_currentCard.Data.PlayedEffect != null && !_currentCard.Darken) {
                 MoveInfoEffectEntryConfig effectConfig = _infoPanel.GetMoveInfoEffectConfig();
                 // A King shows no played effect when its move info effect is Discard.
-                if (_currentCard.Data.Type != CardData.eType.King || effectConfig == null || effectConfig.effect != Cards.eEffect.Discard) {
-                    ParticleSystem particleSystem = UIUtils.PlayParticle(_currentCard.Data.PlayedEffect, playerDiscardHUD.transform, targetPos);
+                if (_currentCard.Data.Type != CardData.eType.King || effectConfig == null || effectConfig.effect != Game.CoreLogic.Cards.eEffect.Discard) {
+                    ParticleSystem particleSystem = UIUtils.PlayParticle(_currentCard.Data.PlayedEffect, playerDiscardHUD.transform, targetPos, true);
                     if (LoveLetterGlobalSettings.Platform.isStandalone || LoveLetterGlobalSettings.Platform.isTablet) {
                         particleSystem.transform.localScale *= _currentCard.Data.PlayedEffectDesktopScalar;
                     }

@@ -52,7 +52,7 @@ namespace LoveLetter.Scenes {
             _gameState = Parameter.gameState;
             Player[] orderedPlayers = _gameState.Players.OrderByDescending(player => player.Score).ToArray();
 
-            _playerEntries = UIUtils.InitPooledList(_playerEntriesContainer, _gameState.Players.Length, _diContainer, (entry, idx) => {
+            _playerEntries = UIUtils.InitPooledList<PlayerResultsEntry>(_playerEntriesContainer, _gameState.Players.Length, _diContainer, (entry, idx) => {
                 // Entries are in score order, but each entry is given its player's index in game
                 // state so the local player can be picked out.
                 int gameStateIndex = Array.IndexOf(_gameState.Players, orderedPlayers[idx]);

@@ -71,7 +71,7 @@ namespace LoveLetter.Scenes
         public CardData cardData;
 
         public MoveInfoEffectEntryConfig(int sourcePlayerIdx, int targetPlayerIdx, Game.CoreLogic.Cards.eEffect effect, CardData card,
-            Game.CoreLogic.Cards.eEffectResult effectResult, string text) : base(sourcePlayerIdx, targetPlayerIdx, effectResult, text)
+            Game.CoreLogic.Cards.eEffectResult effectResult, string text = null) : base(sourcePlayerIdx, targetPlayerIdx, effectResult, text)
         {
             this.effect = effect;
             this.cardData = card;

@@ -247,7 +247,7 @@ namespace Shared.DordaTec
                 var createResult = new NetRoutines.CreatePublicRoom.Result();
                 yield return NetRoutines.CreatePublicRoom.Run(createResult, _masterChannel);
 
-                if (createResult.Status != NetRoutines.CreatePublicRoom.eStatus.success)
+                if (createResult.Status != Reply.Status.ok)
                 {
                     NotifyJoinRoomFailed(JoinGameEvent.eResult.cannot_create);
                     yield break;
@@ -286,7 +286,7 @@ namespace Shared.DordaTec
             // Six-digit key: Range's upper bound is exclusive, so 100000 to 999999.
             yield return NetRoutines.CreatePrivateRoom.RunTest(result, _masterChannel, UnityEngine.Random.Range(100000, 1000000).ToString());
 
-            if (result.Status != NetRoutines.CreatePrivateRoom.eStatus.success)
+            if (result.Status != Reply.Status.ok)
             {
                 NotifyJoinRoomFailed(JoinGameEvent.eResult.cannot_create);
                 yield break;
@@ -306,7 +306,7 @@ namespace Shared.DordaTec
             // The soak iteration string is passed where the private flow passes a random key.
             yield return NetRoutines.CreatePrivateRoom.RunTest(result, _masterChannel, soakIteration);
 
-            if (result.Status != NetRoutines.CreatePrivateRoom.eStatus.success)
+            if (result.Status != Reply.Status.ok)
             {
                 NotifyJoinRoomFailed(JoinGameEvent.eResult.cannot_create);
                 yield break;

@@ -1,5 +1,4 @@
 using Newtonsoft.Json.Linq;
-using Shared.Utils;
 using UnityEngine;
 
 namespace Shared.DordaTec

@@ -4,7 +4,7 @@ using System.Linq;
 using AiUnity.NLog.Core;
 using AiUnity.Common.Patterns;
 using Game.Shared.Online;
-using Shared.DordaTec.NetRoutines.GetRoomState;
+using static Shared.DordaTec.NetRoutines.GetRoomState;
 
 namespace Shared.DordaTec
 {

@@ -51,7 +51,7 @@ namespace Game.CoreLogic.Cards
             yield return ui.DiscardCard(gameState.Round.CurrentPlayer, card.CardId, discardInfo);
 
             // Other players are informed only after the discard animation has finished.
-            AI.InformOthersOfMove(gameState, card, sourcePlayer);
+            AI.InformOthersOfMove(gameState, card, sourcePlayer, null, eEffectResult.None);
         }
 
         /// <summary>

@@ -108,7 +108,7 @@ namespace Game.CoreLogic.Cards
                 targetPlayer.SetOutOfRound(gameState.Round.CurrentTurn, gameState.Round.CurrentPlayer);
                 targetPlayer.Discard(targetCard.CardId);
 
-                yield return ui.DiscardCard(targetPlayerIdx, targetCard.CardId, overrideStopPosition: true);
+                yield return ui.DiscardCard(targetPlayerIdx, targetCard.CardId, null, true);
 
                 AI.InformOthersOfMove(gameState, card, sourcePlayer, targetPlayer, eEffectResult.Succeeded, targetCard);
             }

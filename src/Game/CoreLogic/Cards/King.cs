@@ -214,9 +214,9 @@ namespace Game.CoreLogic.Cards
                     .Replace("{n}", sourcePlayerName);
 
                 return new MoveInfoConfig(
-                    isFlipped: false,
-                    playerIdxToHide: false,
-                    moveDescription: moveDescription,
+                    showForLocalPlayer: false,
+                    instantDiscard: false,
+                    description: moveDescription,
                     new MoveInfoEntryConfig[]
                     {
                         new MoveInfoEffectEntryConfig(sourcePlayerIdx, action.PlayerId, eEffect.Discard, GetComponent<CardData>(), eEffectResult.None)
@@ -224,9 +224,9 @@ namespace Game.CoreLogic.Cards
             }
 
             return new MoveInfoConfig(
-                isFlipped: false,
-                playerIdxToHide: gameController.IsLocalHuman(sourcePlayerIdx),
-                moveDescription: moveDescription,
+                showForLocalPlayer: false,
+                instantDiscard: gameController.IsLocalHuman(sourcePlayerIdx),
+                description: moveDescription,
                 new MoveInfoEntryConfig[]
                 {
                     new MoveInfoPlayerEntryConfig(sourcePlayerIdx, action.PlayerId, sourcePlayerIdx, gameState.Config.Players[sourcePlayerIdx], eEffectResult.None, sourcePlayerName),

@@ -152,9 +152,9 @@ namespace Game.CoreLogic.Cards
                     .Replace("{n}", pronounSource);
 
                 return new MoveInfoConfig(
-                    isFlipped: false,
-                    playerIdxToHide: false,
-                    moveDescription: moveDescription,
+                    showForLocalPlayer: false,
+                    instantDiscard: false,
+                    description: moveDescription,
                     new MoveInfoEntryConfig[]
                     {
                         new MoveInfoEffectEntryConfig(sourcePlayerIdx, action.PlayerId, eEffect.Discard, GetComponent<CardData>(), eEffectResult.None)
@@ -162,9 +162,9 @@ namespace Game.CoreLogic.Cards
             }
 
             return new MoveInfoConfig(
-                isFlipped: false,
-                playerIdxToHide: gameController.IsLocalHuman(sourcePlayerIdx),
-                moveDescription: moveDescription,
+                showForLocalPlayer: false,
+                instantDiscard: gameController.IsLocalHuman(sourcePlayerIdx),
+                description: moveDescription,
                 new MoveInfoEntryConfig[]
                 {
                     new MoveInfoPlayerEntryConfig(sourcePlayerIdx, action.PlayerId, sourcePlayerIdx, gameState.Config.Players[sourcePlayerIdx], eEffectResult.None, sourcePlayerName),

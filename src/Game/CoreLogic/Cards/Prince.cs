@@ -220,9 +220,9 @@ namespace Game.CoreLogic.Cards
                 if (gameState.Players[action.PlayerId].GetRemainingCard().Data.Type == CardData.eType.Princess)
                 {
                     return new MoveInfoConfig(
-                        isFlipped: false,
-                        playerIdxToHide: gameController.IsLocalHuman(sourcePlayerIdx) && sourcePlayerIdx != action.PlayerId,
-                        moveDescription: moveDescription,
+                        showForLocalPlayer: false,
+                        instantDiscard: gameController.IsLocalHuman(sourcePlayerIdx) && sourcePlayerIdx != action.PlayerId,
+                        description: moveDescription,
                         new MoveInfoEntryConfig[]
                         {
                             new MoveInfoPlayerEntryConfig(sourcePlayerIdx, action.PlayerId, sourcePlayerIdx, gameState.Config.Players[sourcePlayerIdx], eEffectResult.None, sourcePlayerName),
@@ -232,9 +232,9 @@ namespace Game.CoreLogic.Cards
                 }
 
                 return new MoveInfoConfig(
-                    isFlipped: false,
-                    playerIdxToHide: gameController.IsLocalHuman(sourcePlayerIdx) && sourcePlayerIdx != action.PlayerId,
-                    moveDescription: moveDescription,
+                    showForLocalPlayer: false,
+                    instantDiscard: gameController.IsLocalHuman(sourcePlayerIdx) && sourcePlayerIdx != action.PlayerId,
+                    description: moveDescription,
                     new MoveInfoEntryConfig[]
                     {
                         new MoveInfoPlayerEntryConfig(sourcePlayerIdx, action.PlayerId, sourcePlayerIdx, gameState.Config.Players[sourcePlayerIdx], eEffectResult.None, sourcePlayerName),
@@ -258,9 +258,9 @@ namespace Game.CoreLogic.Cards
                     .Replace("{player}", targetPlayerName);
 
                 return new MoveInfoConfig(
-                    isFlipped: false,
-                    playerIdxToHide: gameController.IsLocalHuman(sourcePlayerIdx) && sourcePlayerIdx != action.PlayerId,
-                    moveDescription: moveDescription,
+                    showForLocalPlayer: false,
+                    instantDiscard: gameController.IsLocalHuman(sourcePlayerIdx) && sourcePlayerIdx != action.PlayerId,
+                    description: moveDescription,
                     new MoveInfoEntryConfig[]
                     {
                         new MoveInfoEffectEntryConfig(sourcePlayerIdx, action.PlayerId, eEffect.Discard, GetComponent<CardData>(), eEffectResult.None),

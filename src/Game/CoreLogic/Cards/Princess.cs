@@ -137,9 +137,9 @@ namespace Game.CoreLogic.Cards
                 .Replace("{n}", sourcePlayerName);
 
             return new MoveInfoConfig(
-                isFlipped: false,
-                playerIdxToHide: false,
-                moveDescription: moveDescription,
+                showForLocalPlayer: false,
+                instantDiscard: false,
+                description: moveDescription,
                 new MoveInfoEntryConfig[]
                 {
                     new MoveInfoEffectEntryConfig(sourcePlayerIdx, action.PlayerId, eEffect.Discard, GetComponent<CardData>(), eEffectResult.None)

@@ -181,8 +181,8 @@ namespace Game.UI.Events
     /// </summary>
     public class AchievementEarnedEvent : IGameEvent
     {
-        public Shared.Scripts.Achievements.Achievement earnedAchievement;
-        public Shared.Scripts.Achievements.AchievementService achievementService;
+        public global::Shared.Scripts.Achievements.Achievement earnedAchievement;
+        public global::Shared.Scripts.Achievements.AchievementService achievementService;
 
         public AchievementEarnedEvent()
         {

@@ -95,7 +95,7 @@ namespace Game.UI.Gameplay
 		{
 			var message = _localisation.GetText("pun_error_" + error);
 			// Only when a callback is given does the notification fire it on any way of leaving.
-			_ui.NotifyUser(message, priority, onErrorComplete, onErrorComplete != null ? UIDelegate.CallbackTrigger.onAnyExit : UIDelegate.CallbackTrigger.none);
+			_ui.NotifyUser(message, priority, onErrorComplete, UIDelegate.CallbackTrigger.auto);
 		}
 		
 		public void OnStatusChanged(OnlineStatus status)

@@ -30,7 +30,7 @@ namespace Game.UI.Gameplay
             }
         }
 
-        public void SetCard(CardData cardData, KnownCardCountsLookup knownCards, bool freshlyDiscarded, bool skipLastStar)
+        public void SetCard(CardData cardData, KnownCardCountsLookup knownCards, bool freshlyDiscarded, bool skipLastStar = false)
         {
             _cardData = cardData;
             int cardCount = _cardData.DeckCount;

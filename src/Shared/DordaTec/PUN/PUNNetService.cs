@@ -4,12 +4,10 @@ using System.Collections.Generic;
 using AiUnity.NLog.Core;
 using AiUnity.Common.Patterns;
 using ExitGames.Client.Photon;
-using Game.Shared.Events;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 using Game.UI;
 using Newtonsoft.Json.Linq;
 using Shared.Scripts.Services;
-using Shared.Scripts.Services.Scripts.Enums;
-using Shared.Scripts.Services.Xapis;
 using UnityEngine;
 using Zenject;
 

@@ -47,8 +47,8 @@ namespace Shared.DordaTec.PUN
                 id = room.Name,
                 room_key = room.Name,
                 type = room.IsVisible
-                ? NetRoutines.GetRoomState.Dao.eType.Public
-                : NetRoutines.GetRoomState.Dao.eType.Private
+                ? NetRoutines.GetRoomState.Dao.eType.public_room
+                : NetRoutines.GetRoomState.Dao.eType.private_room
             });
 
             // Seeds RoomData and RoomUsers with players already present before this object

@@ -687,7 +687,7 @@ namespace Shared.DordaTec.Scenes
             {
                 // Seats follow the room's player order, and each seat index doubles as the player
                 // icon index; soak runs make every seat AI.
-                players[i] = new GamePlayerConfig(LoveLetterGlobalSettings.Soak ? GameConfig.ePlayerType.AI : GameConfig.ePlayerType.Local, _room.Data.Players[i].Id, GameConfig.AIDifficulty.Medium)
+                players[i] = new GamePlayerConfig(LoveLetterGlobalSettings.Soak ? GameConfig.ePlayerType.AI : GameConfig.ePlayerType.Human, _room.Data.Players[i].Id, GameConfig.AIDifficulty.Medium)
                 {
                     playerIconIndex = i,
                 };
@@ -797,7 +797,7 @@ namespace Shared.DordaTec.Scenes
 
         public void RoomJoined(Room room)
         {
-            if (room.Data.RoomType == Room.eRoomType.Private)
+            if (room.Data.RoomType == NetRoutines.GetRoomState.Dao.eType.private_room)
             {
                 this._shareCodeLabel.text = room.Data.InviteKey;
                 this._waitingForPlayersDisplay.gameObject.SetActive(false);

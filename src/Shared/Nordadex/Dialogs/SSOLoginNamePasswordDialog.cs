@@ -1,7 +1,6 @@
 using AiUnity.Common.Patterns;
 using AiUnity.NLog.Core;
 using Game.Localisation;
-using Shared.Utils;
 using Shared.Scripts.NordadexSSO;
 using Sirenix.OdinInspector;
 using UnityEngine;

@@ -716,7 +716,7 @@ namespace Shared.Scripts.NordadexSSO
 			// been popped when the flow completed.
 			if (_backBtnMgr.ContainsAction(CancelSSO))
 			{
-				_backBtnMgr.Pop(CancelSSO, suppress: true);
+				_backBtnMgr.Pop(CancelSSO, success: true);
 			}
 
 			_director.OnDialogShown(gameObject.GetComponentInParent<NordadexSSORoot>());

@@ -19,7 +19,7 @@ namespace Shared.Scripts.UI
 {
 	public static class UIUtils
 	{
-		public static Vector3 GetWorldPosFromEvent(RectTransform transform, PointerEventData eventData)
+		public static Vector3 GetWorldPosFromEvent(this RectTransform transform, PointerEventData eventData)
 		{
 			Vector3 worldPosition;
 
@@ -199,7 +199,7 @@ namespace Shared.Scripts.UI
 	        return DOTweenPunch(transform, Vector3.one, duration, targetScaleMultiplier);
         }
 
-        public static void TweenPunch(Transform[] transforms, float initialDelay = 0f, float duration = 0.4f, float targetScaleMultiplier = 1.15f)
+        public static void TweenPunch(this Transform[] transforms, float initialDelay = 0f, float duration = 0.4f, float targetScaleMultiplier = 1.15f)
         {
 	        // Only active entries advance the stagger, so hidden ones leave no gap: the third
 	        // visible entry starts at initialDelay + 0.1s.
@@ -473,7 +473,7 @@ namespace Shared.Scripts.UI
 		/// <param name="initMethod">(Optional) An init method to be called for each element. A 0-indexed version of startIdx is passed as an argument.</param>
 		/// <typeparam name="T"></typeparam>
 		/// <returns>The pooled list</returns>
-		public static T[] InitPooledList<T>(Transform listContent, int num, DiContainer diContainer = null, Action<T, int> initMethod = null) where T : MonoBehaviour
+		public static T[] InitPooledList<T>(this Transform listContent, int num, DiContainer diContainer = null, Action<T, int> initMethod = null) where T : MonoBehaviour
 		{
 			return InitPooledList(listContent, 0, num, default, diContainer, initMethod);
 		}
@@ -509,7 +509,7 @@ namespace Shared.Scripts.UI
 			return result;
 		}
 
-		public static T GetPooledListEntry<T>(Transform listContent, int idx, DiContainer diContainer = null) where T : MonoBehaviour
+		public static T GetPooledListEntry<T>(this Transform listContent, int idx, DiContainer diContainer = null) where T : MonoBehaviour
 		{
 			return GetPooledListEntry<T>(listContent, idx, null, diContainer);
 		}

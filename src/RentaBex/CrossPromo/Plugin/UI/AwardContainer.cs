@@ -1,15 +1,12 @@
 using System;
 using RentaBex.CrossPromo.Plugin.Manager;
 using RentaBex.Common.Plugin.UI;
-using AwesomeAssets.Utils;
 using DG.Tweening;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 using Zenject;
-using Animator = UnityEngine.Animator;
 using RentaBex.CrossPromo.Plugin.Utils;
 
 namespace RentaBex.CrossPromo.Plugin.UI

@@ -3,8 +3,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using RentaBex.Common.Plugin.UI;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
-using UnityEngine.UI.Extensions.EasingCore;
 
 namespace RentaBex.CrossPromo.Plugin.UI
 {

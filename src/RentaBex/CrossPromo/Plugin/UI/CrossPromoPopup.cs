@@ -1,22 +1,14 @@
 using RentaBex.CrossPromo.Plugin.Utils;
 using RentaBex.CrossPromo.Plugin.Manager;
-using AwesomeAssets.Utils;
 using RentaBex.Common.Plugin.UI;
-using AwesomeAssets.UI.Attributes;
-using AwesomeAssets.UI.Attributes.Enums;
 using BestHTTP.Extensions;
 using DG.Tweening;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 using RentaBex.CrossPromo.Plugin.View;
 
-using RentaBex.CrossPromo.Plugin.Dto;
-using GameCenter.CrossPromoNS.async;
 using Zenject;
-using GameCenter.CrossPromoNS.Utils.Domain;
-using GameCenter.CrossPromoNS.Utils;
 
 namespace RentaBex.CrossPromo.Plugin.UI
 {

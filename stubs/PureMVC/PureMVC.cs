@@ -1,0 +1,5 @@
+// Stand-in for PureMVC: src imports PureMVC.Interfaces and uses nothing from it.
+namespace PureMVC.Interfaces
+{
+    internal static class NamespacePlaceholder { }
+}

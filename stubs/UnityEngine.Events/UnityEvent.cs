@@ -1,0 +1,64 @@
+// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent with runtime listeners.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
+    public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
+
+    /// <summary>Listeners are called in the order added; one added or removed during Invoke takes effect next time.</summary>
+    [Serializable]
+    public abstract class UnityEventBase
+    {
+        [NonSerialized] readonly List<Delegate> _listeners = new List<Delegate>();
+
+        protected void AddDelegate(Delegate d) { if (d != null) _listeners.Add(d); }
+        protected void RemoveDelegate(Delegate d)
+        {
+            int i = _listeners.FindIndex(x => x.Equals(d));
+            if (i >= 0) _listeners.RemoveAt(i);
+        }
+        protected Delegate[] Snapshot() => _listeners.ToArray();
+
+        public void RemoveAllListeners() => _listeners.Clear();
+        public int GetPersistentEventCount() => 0;
+        internal int ListenerCount => _listeners.Count;
+        public override string ToString() => base.ToString() + " " + GetType().FullName;
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call) => AddDelegate(call);
+        public void RemoveListener(UnityAction call) => RemoveDelegate(call);
+        public void Invoke() { foreach (UnityAction d in Snapshot()) d(); }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call) => AddDelegate(call);
+        public void RemoveListener(UnityAction<T0> call) => RemoveDelegate(call);
+        public void Invoke(T0 arg0) { foreach (UnityAction<T0> d in Snapshot()) d(arg0); }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0, T1> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1> call) => AddDelegate(call);
+        public void RemoveListener(UnityAction<T0, T1> call) => RemoveDelegate(call);
+        public void Invoke(T0 arg0, T1 arg1) { foreach (UnityAction<T0, T1> d in Snapshot()) d(arg0, arg1); }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0, T1, T2> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1, T2> call) => AddDelegate(call);
+        public void RemoveListener(UnityAction<T0, T1, T2> call) => RemoveDelegate(call);
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (UnityAction<T0, T1, T2> d in Snapshot()) d(arg0, arg1, arg2); }
+    }
+}
