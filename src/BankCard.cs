@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using Shared.Scripts;
-using Shared.Mirage;
 using DG.Tweening;
 using Game.UI;
 

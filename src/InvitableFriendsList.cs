@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Game.Data.Scriptables;
 using Game.Localisation;
 using Zenject;
 using Shared.Scripts;

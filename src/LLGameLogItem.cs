@@ -6,7 +6,6 @@ using TMPro;
 using Sirenix.OdinInspector;
 using Game.CoreLogic;
 using Shared.Scripts;
-using Shared.Mirage;
 
 public class LLGameLogItem : MonoBehaviour
 {

@@ -3,7 +3,6 @@ using Assets.Shared.Scripts.UI;
 using DG.Tweening;
 using Game.CoreLogic;
 using Game.UI.Events;
-using Game.UI.Game_Log;
 using LoveLetter.Scripts;
 using LoveLetter.Scripts.Audio;
 using Shared.Scripts;

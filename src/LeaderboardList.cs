@@ -1,4 +1,3 @@
-using Game.Data.Scriptables;
 using Game.Localisation;
 using UnityEngine;
 using Zenject;

@@ -1,10 +1,8 @@
 using Zenject;
-using Shared.Tasks;
 using Shared.Scripts;
 using UnityEngine;
 using Sirenix.OdinInspector;
 using DG.Tweening;
-using RentaBex.CrossPromo.Plugin.Data;
 using RentaBex.CrossPromo.Plugin.View;
 
 /// <summary>

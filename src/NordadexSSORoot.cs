@@ -1,5 +1,4 @@
 using Zenject;
-using Shared.Tasks;
 using Shared.Scripts;
 using UnityEngine;
 using Sirenix.OdinInspector;

@@ -30,6 +30,7 @@ namespace DG.Tweening
         internal int loops = 1, completedLoops;
         internal LoopType loopType = LoopType.Restart;
         internal Ease ease = Ease.OutQuad;
+        internal UnityEngine.AnimationCurve easeCurve;
         internal bool independentUpdate, speedBased;
         internal bool active = true, playing = true, started, isComplete, restarted;
         internal Sequence parent;
@@ -97,7 +98,7 @@ namespace DG.Tweening
         internal void ApplyCycle(int cycle, float frac)
         {
             float p = loopType == LoopType.Yoyo && cycle % 2 == 1 ? 1f - frac : frac;
-            float v = EaseManager.Evaluate(ease, p);
+            float v = easeCurve != null ? easeCurve.Evaluate(p) : EaseManager.Evaluate(ease, p);
             if (loopType == LoopType.Incremental) v += cycle;
             Apply(v);
         }
@@ -223,7 +224,8 @@ namespace DG.Tweening
     /// <summary>The fluent settings (each returns the same tween).</summary>
     public static class TweenSettingsExtensions
     {
-        public static T SetEase<T>(this T t, Ease ease) where T : Tween { if (t != null) t.ease = ease; return t; }
+        public static T SetEase<T>(this T t, Ease ease) where T : Tween { if (t != null) { t.ease = ease; t.easeCurve = null; } return t; }
+        public static T SetEase<T>(this T t, UnityEngine.AnimationCurve curve) where T : Tween { if (t != null) t.easeCurve = curve; return t; }
         public static T SetDelay<T>(this T t, float delay) where T : Tween { if (t != null && !t.started) t.delay = Math.Max(0f, delay); return t; }
         public static T SetLoops<T>(this T t, int loops) where T : Tween { if (t != null && !t.started) t.loops = loops; return t; }
         public static T SetLoops<T>(this T t, int loops, LoopType loopType) where T : Tween

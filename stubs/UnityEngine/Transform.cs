@@ -115,6 +115,14 @@ namespace UnityEngine
             else rotation = q * rotation;
         }
         public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z), Space.Self);
+        public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
+        public void Rotate(Vector3 axis, float angle, Space space)
+        {
+            var a = axis.normalized * (float)Math.Sin(angle * Mathf.Deg2Rad / 2);
+            var q = new Quaternion(a.x, a.y, a.z, (float)Math.Cos(angle * Mathf.Deg2Rad / 2));
+            if (space == Space.Self) localRotationRaw = localRotationRaw * q;
+            else rotation = q * rotation;
+        }
         public void Rotate(float x, float y, float z, Space space) => Rotate(new Vector3(x, y, z), space);
         public void Translate(Vector3 d) => position += rotation * d;
     }

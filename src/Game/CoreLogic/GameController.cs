@@ -6,7 +6,6 @@ using UnityEngine;
 using AiUnity.NLog.Core;
 using AiUnity.Common.Patterns;
 using Assets.Game.CoreLogic;
-using Game.Behaviours;
 using Game.Data;
 using Game.Localisation;
 using Game.UI;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
-using Game.Audio;
 using Game.UI;
 using Game.UI.Dialogs;
 using Game.UI.Gameplay;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Linq;
 using DG.Tweening;
-using Game.Audio;
 using Game.UI;
 using Game.UI.Gameplay;
 using LoveLetter.Scripts;

@@ -2,7 +2,6 @@ using System.Collections;
 using Game.CoreLogic;
 using Game.Scenes;
 using Game.UI;
-using Game.UI.MenuControllers;
 using Shared.DordaTec;
 using Shared.Scripts;
 using TMPro;

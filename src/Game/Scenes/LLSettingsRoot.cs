@@ -2,7 +2,6 @@ using System.Collections;
 using DG.Tweening;
 using LoveLetter.Scripts.Audio;
 using Shared.Scripts;
-using Shared.Scripts.Helpers;
 using Shared.Scripts.Services;
 using Shared.Scripts.UI;
 using Sirenix.OdinInspector;

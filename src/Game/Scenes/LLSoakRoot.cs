@@ -1,5 +1,4 @@
 using System;
-using CoreLogic.Curtains;
 using Game.CoreLogic;
 using Shared.Scripts;
 using UnityEngine;

@@ -6,7 +6,6 @@ using AiUnity.Common.Log;
 using AiUnity.Common.Patterns;
 using AiUnity.NLog.Core;
 using Assets.Game.CoreLogic;
-using AudioSystem;
 using Game;
 using Game.CoreLogic;
 using Game.Data;

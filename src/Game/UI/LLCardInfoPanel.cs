@@ -8,7 +8,6 @@ using Game.UI.Events;
 using Game.Localisation;
 using LoveLetter.Scenes;
 using LoveLetter.Scripts.Audio;
-using LoveLetter.Scripts.UI.InfoPanels;
 using Shared.Scripts.UI;
 using Sirenix.OdinInspector;
 using TMPro;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using Game.CoreLogic;
 using Game.Localisation;
-using Game.Sound;
 using Game.UI.Events;
 using LoveLetter.Scenes;
 using LoveLetter.Scripts.Audio;

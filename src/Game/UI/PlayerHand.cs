@@ -9,7 +9,6 @@ using LoveLetter.Scripts.Audio;
 using Shared.Scripts.UI;
 using UnityEngine;
 using Zenject;
-using Game.Sound;
 
 namespace Game.UI
 {

@@ -2,7 +2,6 @@ using System.Collections;
 using Assets.Game.CoreLogic;
 using DG.Tweening;
 using Game.CoreLogic;
-using Game.Facepunch;
 using Game.Localisation;
 using LoveLetter.Scripts.Audio;
 using Shared.Scripts;

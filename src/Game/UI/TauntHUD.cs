@@ -1,6 +1,5 @@
 using DG.Tweening;
 using Game.Localisation;
-using Game.RLPlayer;
 using Shared.Scripts.Services;
 using Sirenix.OdinInspector;
 using TMPro;

@@ -6,7 +6,6 @@ using Game.CoreLogic;
 using Game.Localisation;
 using Game.UI;
 using Game.UI.Events;
-using Game.UI.NMUI;
 using NLog;
 using Shared.Scripts;
 using Shared.Scripts.UI;

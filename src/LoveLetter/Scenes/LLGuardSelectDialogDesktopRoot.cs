@@ -2,9 +2,6 @@ namespace LoveLetter.Scenes
 {
 	using DG.Tweening;
 	using UnityEngine;
-	using UI;
-	using CoreLogic;
-	using Scripts.UI;
 	using Game.CoreLogic;
 	using Game.UI;
 	using Scripts.Audio;

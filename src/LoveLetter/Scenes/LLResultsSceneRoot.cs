@@ -7,7 +7,6 @@ using Game.Achievements;
 using Game.CoreLogic;
 using Game.Scenes;
 using Game.UI;
-using Game.UI.MenuControllers;
 using Shared.Scripts;
 using Shared.Scripts.Services;
 using Shared.Scripts.UI;

@@ -5,7 +5,6 @@ using System.Reflection;
 using AiUnity.Common.Patterns;
 using AiUnity.NLog.Core;
 using ModestTree;
-using Shared.Scripts.Services.Logger;
 using Sirenix.Utilities;
 using UnityEngine;
 using Zenject;

@@ -1,7 +1,5 @@
 using Shared.Scripts;
 using UnityEngine;
-using Shared.Scripts.Debugging;
-using Shared.Scripts.Events;
 
 namespace Shared.Scripts
 {

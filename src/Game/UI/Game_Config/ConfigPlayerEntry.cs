@@ -1,7 +1,6 @@
 using Game.Data;
 using Game.Localisation;
 using Shared.Scripts;
-using Shared.Mirage;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.UI;

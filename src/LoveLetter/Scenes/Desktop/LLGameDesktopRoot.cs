@@ -1,7 +1,6 @@
 namespace LoveLetter.Scenes.Desktop
 {
 	using Assets.Game.CoreLogic;
-	using Game.Assets.Scripts.Tutorial;
 	using Game.Scenes;
 	using Game.Tutorial;
 	using Game.UI;

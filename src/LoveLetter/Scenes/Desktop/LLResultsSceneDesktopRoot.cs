@@ -2,7 +2,6 @@ namespace LoveLetter.Scenes.Desktop
 {
 	using DG.Tweening;
 	using UnityEngine;
-	using LoveLetter.Scripts.Services;
 	using Zenject;
 	using Assets.Game.CoreLogic;
 	using UnityEngine.UI;
@@ -10,14 +9,9 @@ namespace LoveLetter.Scenes.Desktop
 	using Game.CoreLogic;
 	using Shared.Scripts;
 	using Shared.Scripts.Achievements;
-	using LoveLetter.Scripts.Achievements;
 	using LoveLetter.Scripts.Audio;
 	using Game.Localisation;
 	using Shared.Scripts.UI;
-	using LoveLetter.Scripts.Analytics;
-	using Game.Analytics;
-	using Shared.Scripts.Resources;
-	using Shared.Scripts.RepositoryData;
 	using Game.Achievements;
 	using Shared.Scripts.Services;
 

@@ -3,7 +3,6 @@ using AiUnity.Common.Patterns;
 using AiUnity.NLog.Core;
 using Shared.Scripts;
 using Shared.Scripts.Services;
-using Shared.Scripts.Services.Logger;
 using Shared.Scripts.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;

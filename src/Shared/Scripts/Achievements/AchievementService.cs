@@ -13,7 +13,6 @@ using TorsaNix.RestApi;
 using TorsaNix.Web;
 using Shared.Nordadex;
 using Shared.Scripts.Achievements;
-using Shared.Scripts.Extensions;
 using Shared.Scripts.Services;
 using UnityEngine;
 using Zenject;

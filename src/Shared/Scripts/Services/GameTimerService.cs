@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using AiUnity.NLog.Core;
-using AmarokFramework.Scripts.GameServices;
-using Shared.Scripts.GameServices.Analytics;
 using UnityEngine;
 using Zenject;
 

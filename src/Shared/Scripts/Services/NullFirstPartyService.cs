@@ -1,4 +1,3 @@
-using LoveLetter.Services;
 
 namespace Shared.Scripts.Services
 {

@@ -1,9 +1,6 @@
 using DG.Tweening;
-using DiBlockTypes;
-using Game.GameBoard;
 using Game.Localisation;
 using Shared.Scripts;
-using Shared.Scripts.UI.Assets;
 using System;
 using System.Collections;
 using System.Collections.Generic;
