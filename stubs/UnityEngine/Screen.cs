@@ -63,3 +63,15 @@ namespace UnityEngine
         }
     }
 }
+
+namespace UnityEngine
+{
+    /// <summary>The one display of this machine, the size of the screen.</summary>
+    public sealed class Display
+    {
+        public static Display[] displays { get; } = { new Display() };
+        public static Display main => displays[0];
+        public int systemWidth => 1920;
+        public int systemHeight => 1080;
+    }
+}

@@ -280,6 +280,14 @@ namespace UnityEngine
             }
         }
 
+        static readonly Dictionary<Type, Type> DefaultConcrete = new Dictionary<Type, Type>
+        {
+            { typeof(TMPro.TMP_Text), typeof(TMPro.TextMeshProUGUI) },
+            { typeof(UnityEngine.UI.Graphic), typeof(UnityEngine.UI.Image) },
+            { typeof(UnityEngine.UI.MaskableGraphic), typeof(UnityEngine.UI.Image) },
+            { typeof(UnityEngine.UI.Selectable), typeof(UnityEngine.UI.Button) },
+        };
+
         /// <summary>What a scene would hold for a null serialized field of this type.</summary>
         static object AutoValue(Type t, LoadContext ctx, GameObject owner, string name, List<Type> chain)
         {
@@ -291,6 +299,8 @@ namespace UnityEngine
             if (typeof(Transform).IsAssignableFrom(t)) return GameObject.CreateChild(name, owner?.transform).transform;
             if (typeof(Component).IsAssignableFrom(t))
             {
+                // A scene holds the usual concrete component for the engine's abstract UI types.
+                if (DefaultConcrete.TryGetValue(t, out var concrete)) t = concrete;
                 if (t.IsAbstract || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour)) return null;
                 if (chain.Any(c => t.IsAssignableFrom(c))) return null;
                 var child = GameObject.CreateChild(name, owner?.transform);
