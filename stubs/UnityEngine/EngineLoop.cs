@@ -326,6 +326,12 @@ namespace UnityEngine
             }
         }
 
+        internal static void ResumeWaitingOn(object awaited)
+        {
+            foreach (var co in _coroutines.ToList())
+                if (!co.done && ReferenceEquals(co.waitingOn, awaited) && !co.owner.destroyed) Advance(co);
+        }
+
         static bool Ready(Coroutine co)
         {
             switch (co.waitingOn)
@@ -435,7 +441,9 @@ namespace UnityEngine
         public bool allowSceneActivation { get; set; } = true;
         public int priority { get; set; }
         public event Action<AsyncOperation> completed;
-        internal void Complete() { isDone = true; completed?.Invoke(this); }
+        /// <summary>As in Unity, the coroutines waiting on the operation resume as it completes, before the
+        /// Start of the objects it loaded.</summary>
+        internal void Complete() { isDone = true; completed?.Invoke(this); EngineLoop.ResumeWaitingOn(this); }
     }
 
     public static class Time

@@ -49,6 +49,16 @@ namespace Zenject
     /// bindings and the injection queue, then calls Initialize; Update ticks the ITickables; the
     /// IDisposables are disposed when this object is destroyed or the application quits.
     /// </summary>
+    /// <summary>Injects its GameObject from the running scene context on Awake (for scenes loaded without one).</summary>
+    public sealed class ZenAutoInjecter : MonoBehaviour
+    {
+        void Awake()
+        {
+            SceneContext.Running.RemoveAll(c => c == null);
+            if (SceneContext.Running.Count > 0) SceneContext.Running[0].Container.InjectGameObject(gameObject);
+        }
+    }
+
     public class SceneContext : MonoBehaviour
     {
         readonly DiContainer _container = new DiContainer();
@@ -59,10 +69,13 @@ namespace Zenject
         public DiContainer Container => _container;
         public bool HasResolved => _hasRun;
 
+        internal static readonly List<SceneContext> Running = new List<SceneContext>();
+
         public void Run()
         {
             if (_hasRun) throw new ZenjectException("SceneContext.Run called twice");
             _hasRun = true;
+            Running.Add(this);
             foreach (var installer in GetComponents<MonoInstaller>())
             {
                 installer.SetContainer(_container);
