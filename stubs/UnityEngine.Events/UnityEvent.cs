@@ -16,6 +16,39 @@ namespace UnityEngine.Events
     {
         [NonSerialized] readonly List<Delegate> _listeners = new List<Delegate>();
 
+        /// <summary>The listeners a scene wires in its data: the component named by type on the target
+        /// object, its method, and a fixed argument (else the event's own argument, if the method takes one).</summary>
+        [Serializable]
+        public class PersistentCall
+        {
+            public GameObject target;
+            public string type;
+            public string method;
+            public string argument;
+        }
+
+        [SerializeField] List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
+        protected void InvokePersistent(object arg)
+        {
+            foreach (var call in m_PersistentCalls.ToArray())
+            {
+                if (call.target == null) continue;
+                foreach (var c in call.target.GetComponents<Component>())
+                {
+                    if (c.GetType().Name != call.type && c.GetType().BaseType?.Name != call.type) continue;
+                    var m = Array.Find(c.GetType().GetMethods(), x => x.Name == call.method && x.GetParameters().Length <= 1);
+                    if (m == null) continue;
+                    var ps = m.GetParameters();
+                    object[] args = ps.Length == 0 ? null : new[] { call.argument != null
+                        ? Convert.ChangeType(call.argument, ps[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) : arg };
+                    try { m.Invoke(c, args); }
+                    catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException); }
+                    break;
+                }
+            }
+        }
+
         protected void AddDelegate(Delegate d) { if (d != null) _listeners.Add(d); }
         protected void RemoveDelegate(Delegate d)
         {
@@ -25,7 +58,7 @@ namespace UnityEngine.Events
         protected Delegate[] Snapshot() => _listeners.ToArray();
 
         public void RemoveAllListeners() => _listeners.Clear();
-        public int GetPersistentEventCount() => 0;
+        public int GetPersistentEventCount() => m_PersistentCalls.Count;
         internal int ListenerCount => _listeners.Count;
         public override string ToString() => base.ToString() + " " + GetType().FullName;
     }
@@ -35,7 +68,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) => AddDelegate(call);
         public void RemoveListener(UnityAction call) => RemoveDelegate(call);
-        public void Invoke() { foreach (UnityAction d in Snapshot()) d(); }
+        public void Invoke() { InvokePersistent(null); foreach (UnityAction d in Snapshot()) d(); }
     }
 
     [Serializable]
@@ -43,7 +76,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) => AddDelegate(call);
         public void RemoveListener(UnityAction<T0> call) => RemoveDelegate(call);
-        public void Invoke(T0 arg0) { foreach (UnityAction<T0> d in Snapshot()) d(arg0); }
+        public void Invoke(T0 arg0) { InvokePersistent(arg0); foreach (UnityAction<T0> d in Snapshot()) d(arg0); }
     }
 
     [Serializable]

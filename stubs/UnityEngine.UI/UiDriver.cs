@@ -234,12 +234,19 @@ namespace Stubs
                 dropdown.value = i;
                 return true;
             }
+            var slider = go.GetComponentInParent<Slider>();
+            if (slider != null && slider.isActiveAndEnabled && slider.IsInteractable()
+                && float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var v))
+            {
+                slider.value = v;
+                return true;
+            }
             return false;
         }
 
         /// <summary>The screen as lines: "scene NAME: ROOT, ROOT" for each loaded scene's active roots; then
         /// "text OBJECT: TEXT" for every active text (" (hidden)" when fully transparent); "input OBJECT: TEXT" and
-        /// "dropdown OBJECT: OPTION" for the fields; "button OBJECT" / "toggle OBJECT: on|off" for what can be pressed.</summary>
+        /// "dropdown OBJECT: OPTION" and "slider OBJECT: VALUE" for the fields; "button OBJECT" / "toggle OBJECT: on|off" for what can be pressed.</summary>
         public static IEnumerable<string> Screen()
         {
             var lines = new List<string>();
@@ -263,6 +270,8 @@ namespace Stubs
                 if (tmp != null && tmp.isActiveAndEnabled) lines.Add($"input {go.name}: {OneLine(tmp.text)}{(tmp.IsInteractable() ? "" : " (disabled)")}");
                 var field = go.GetComponent<InputField>();
                 if (field != null && field.isActiveAndEnabled) lines.Add($"input {go.name}: {OneLine(field.text)}{(field.IsInteractable() ? "" : " (disabled)")}");
+                var slider = go.GetComponent<Slider>();
+                if (slider != null && slider.isActiveAndEnabled) lines.Add($"slider {go.name}: {slider.value.ToString(System.Globalization.CultureInfo.InvariantCulture)}{(slider.IsInteractable() ? "" : " (disabled)")}");
                 var dd = go.GetComponent<Dropdown>();
                 if (dd != null && dd.isActiveAndEnabled)
                     lines.Add($"dropdown {go.name}: {(dd.options.Count > 0 ? dd.options[Mathf.Clamp(dd.value, 0, dd.options.Count - 1)].text : "")}{(dd.IsInteractable() ? "" : " (disabled)")}");

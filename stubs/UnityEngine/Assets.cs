@@ -26,7 +26,9 @@
 //   file with that name; an inline GameObject object makes a new child of the owner;
 //   for art/audio fields (Sprite, AudioClip...) a string is a blank placeholder's name, an object
 //   sets its properties ({"name": "click", "length": 0.4}); ScriptableObject fields: a Resources path
-//   or an inline {"type", "fields"}; null leaves a field empty (no auto-fill).
+//   or an inline {"type", "fields"}; null leaves a field empty (no auto-fill); a UnityEvent field (a
+//   button's onClick, a slider's onValueChanged) takes the calls the scene wires to it:
+//   {"m_PersistentCalls": [{"target": PATH, "type": "ClassName", "method": "Name", "argument": "x"}]}.
 // Fields not named are auto-filled (Serialization.cs). Without a data file, a GameObject asset or a scene
 // named N is an object N carrying the MonoBehaviour whose class is named N; a missing art or audio asset
 // is a blank placeholder; a missing text or ScriptableObject asset is null. Loaded assets are templates:
