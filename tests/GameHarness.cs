@@ -25,6 +25,8 @@ public sealed class GameHarness : IDisposable
         Environment.SetEnvironmentVariable("STUBS_DATA_PATH", DataPath);
         EngineLoop.Reset();
         typeof(CurtainsScene).GetField("_controllerInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        Console.SetOut(Output);
+        Console.SetError(new StreamWriter(Path.Combine(DataPath, "log.txt")) { AutoFlush = true });
         Player = new Player(Output, paced: false);
         Player.Boot();
     }
@@ -41,10 +43,13 @@ public sealed class GameHarness : IDisposable
     /// <summary>Boots through the splash until the title's overlays are all loaded.</summary>
     public Game.Scenes.LLTitleRoot RunToTitle()
     {
-        RunUntil(() => Find<LLLeaderboardRoot>() is LLLeaderboardRoot l && !l.Ready.keepWaiting, 20, "the title");
+        // The leaderboard is the last overlay the title loads; hidden overlays are inactive.
+        RunUntil(() => Find<Game.Scenes.LLTitleRoot>() is Game.Scenes.LLTitleRoot t
+            && Field<Game.Scenes.LLLeaderboardRoot>(t, "_leaderboard") is Game.Scenes.LLLeaderboardRoot l && !l.Ready.keepWaiting, 20, "the title");
         return Find<Game.Scenes.LLTitleRoot>();
     }
 
+    /// <summary>Runs a player command; returns what it (and the game, e.g. OpenURL) printed.</summary>
     public string Run(string command)
     {
         Output.GetStringBuilder().Clear();
@@ -52,8 +57,21 @@ public sealed class GameHarness : IDisposable
         return Output.ToString();
     }
 
+    public static T Field<T>(object owner, string name) =>
+        (T)owner.GetType().GetFieldInHierarchy(name).GetValue(owner);
+
     public void Dispose()
     {
         EngineLoop.Quit();
+    }
+}
+
+static class ReflectionExtensions
+{
+    public static FieldInfo GetFieldInHierarchy(this Type t, string name)
+    {
+        for (; t != null; t = t.BaseType)
+            if (t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is FieldInfo f) return f;
+        return null;
     }
 }
