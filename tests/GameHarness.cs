@@ -31,6 +31,8 @@ public sealed class GameHarness : IDisposable
         Player.Boot();
     }
 
+    public static T Resolve<T>() => Find<Zenject.SceneContext>().Container.Resolve<T>();
+
     public static T Find<T>() where T : UnityEngine.Object =>
         UnityEngine.Object.FindObjectsOfType<T>().OrderByDescending(o => o.GetInstanceID()).FirstOrDefault();
 

@@ -84,6 +84,35 @@ public class StartTests
         }
     }
 
+    /// <summary>The desktop settings are what Windows and macOS players load for the settings; this
+    /// machine's player loads the other layout, so the test adds the desktop one itself.</summary>
+    [Fact]
+    public void DesktopSettingsSetWindowModeMonitorAndPauseOnFocusLoss()
+    {
+        using var game = new GameHarness();
+        game.RunToTitle();
+        var load = GameHarness.Resolve<SceneDirector>().AddNewScene<LoveLetter.Scenes.Desktop.LLDesktopSettingsRoot>();
+        game.RunUntil(() => load.Root != null && !load.Root.Ready.keepWaiting, 5, "the desktop settings");
+        load.Root.Show();
+        game.Player.Wait(1);
+        Assert.Contains("dropdown Monitor: Monitor 0", game.Run("screen"));
+
+        game.Run("click Windowed");
+        game.Player.Wait(0.5f);
+        Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
+        Assert.True(Screen.width < Display.main.systemWidth);
+        game.Run("click Windowed");
+        game.Player.Wait(0.5f);
+        Assert.Equal(FullScreenMode.FullScreenWindow, Screen.fullScreenMode);
+        Assert.Equal(Display.main.systemWidth, Screen.width);
+        Assert.Contains("dropdown ScreenMode: Borderless Windowed", game.Run("screen"));
+
+        game.Run("click PauseOutOfFocus");
+        game.Run("click MusicDown");
+        Assert.Equal(1, PlayerPrefs.GetInt("pause_when_out_of_focus"));
+        Assert.Equal(0.4f, PlayerPrefs.GetFloat("music_volume"), 3);
+    }
+
     [Fact]
     public void SupportAndCreditsOpenFromTheSettings()
     {
