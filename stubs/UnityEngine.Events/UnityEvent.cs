@@ -37,7 +37,7 @@ namespace UnityEngine.Events
                 foreach (var c in call.target.GetComponents<Component>())
                 {
                     if (c.GetType().Name != call.type && c.GetType().BaseType?.Name != call.type) continue;
-                    var m = Array.Find(c.GetType().GetMethods(), x => x.Name == call.method && x.GetParameters().Length <= 1);
+                    var m = Array.Find(c.GetType().GetMethods(), x => x.Name == call.method && x.ReturnType == typeof(void) && x.GetParameters().Length <= 1);
                     if (m == null) continue;
                     var ps = m.GetParameters();
                     object[] args = ps.Length == 0 ? null : new[] { call.argument != null

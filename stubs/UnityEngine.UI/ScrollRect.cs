@@ -144,7 +144,9 @@ namespace UnityEngine.UI
                     if (m_Velocity.magnitude < 1f) m_Velocity = Vector2.zero;
                 }
             }
-            if (m_NormalizedPosition != m_PrevPosition)
+            // Compared exactly: Unity compares the content position in pixels, where a change this approximate
+            // equality of normalized values would miss (1 to 0.999999) still shows.
+            if (!m_NormalizedPosition.Equals(m_PrevPosition))
             {
                 m_PrevPosition = m_NormalizedPosition;
                 m_OnValueChanged.Invoke(m_NormalizedPosition);
