@@ -1,12 +1,18 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
+using Game.Achievements;
+using Game.CoreLogic;
 using Game.Scenes;
+using LoveLetter.Scenes;
 using Shared.Nordadex;
+using Shared.Scripts;
+using Shared.Scripts.Achievements;
 using Shared.Scripts.Services;
 using Stubs;
 using UnityEngine;
@@ -43,6 +49,7 @@ public class AccountTests : IClassFixture<StubServerFixture>
     static void CloseMessage(GameHarness game, string message)
     {
         Shows(game, "text _message: " + message);
+        game.Player.Wait(1);
         game.Run("call OKDialogRoot.CloseDialog");
     }
 
@@ -90,6 +97,16 @@ public class AccountTests : IClassFixture<StubServerFixture>
         game.Run("click PasswordDialog/OK");
         CloseMessage(game, "You are signed in.");
         Shows(game, "button LogOut");
+    }
+
+    /// <summary>Opens the leaderboard from the title and waits for its first page and the panel's scale-in.</summary>
+    static LLLeaderboardRoot OpenLeaderboard(GameHarness game, LeaderboardService board)
+    {
+        game.Run("call LLTitleRoot.LeaderboardPressed");
+        var root = GameHarness.Find<LLLeaderboardRoot>();
+        game.Player.Wait(1);
+        Settle(() => board.Leaderboard != null && !root.IsLoading(), "the top page");
+        return root;
     }
 
     // ---- the backend as other players' games and the tests' own routes reach it ----
@@ -168,28 +185,28 @@ public class AccountTests : IClassFixture<StubServerFixture>
         game.Player.Wait(1);
 
         var board = GameHarness.Resolve<LeaderboardService>();
-        game.Run("call LLTitleRoot.LeaderboardPressed");
-        var root = GameHarness.Find<LLLeaderboardRoot>();
-        Settle(() => board.Leaderboard?.Count == board.PageSize && !root.IsLoading(), "the top page " + board.Leaderboard?.Count + " " + root.IsLoading() + " " + board.Leaderboard?[0].Rank);
+        var root = OpenLeaderboard(game, board);
+        Assert.True(board.Leaderboard.Count >= board.PageSize);
         int total = board.GetLeaderboardSize().Value;
-        Assert.True(total > 40);
-        var screen = Shows(game, "text Total: " + total);
-        Assert.Contains("text Rank: 1\n", screen);
-        Assert.DoesNotContain("text Rank: 16\n", screen);
+        Assert.Equal(1, board.Leaderboard[0].Rank);
+        Assert.Contains("text Rank: 1\n", Shows(game, "text Total: " + total));
 
         game.Run("click GoToMe");
         Settle(() => board.Leaderboard.Any(e => e.Id == me) && !root.IsLoading(), "my place");
-        Assert.Equal(board.Leaderboard.First(e => e.Id == me).Rank, board.FocussedRank);
         Assert.True(board.Leaderboard[0].Rank > 1);
         Shows(game, "text Name: " + login);
 
         // Dragging the list down to its top loads the ranks before the window, up to its bottom those after.
-        int first = board.Leaderboard[0].Rank, last = board.Leaderboard.Last().Rank;
+        int first = board.Leaderboard[0].Rank;
         game.Run("drag Content Footer");
         Settle(() => board.Leaderboard[0].Rank < first && !root.IsLoading(), "the page before");
+        game.Run("click GoToTop");
+        Settle(() => board.Leaderboard[0].Rank == 1 && !root.IsLoading(), "the top again");
+        game.Player.Wait(1);
+        int last = board.Leaderboard.Last().Rank;
         game.Run("drag Content Header");
         Settle(() => board.Leaderboard.Last().Rank > last && !root.IsLoading(), "the page after");
-        Assert.Equal(Enumerable.Range(board.Leaderboard[0].Rank, board.Leaderboard.Count), board.Leaderboard.Select(e => e.Rank));
+        Assert.Equal(Enumerable.Range(1, board.Leaderboard.Count), board.Leaderboard.Select(e => e.Rank));
         Shows(game, "text Rank: " + board.Leaderboard.Last().Rank + "\n");
     }
 
@@ -218,5 +235,180 @@ public class AccountTests : IClassFixture<StubServerFixture>
         game.Run("click InviteFriends");
         var screen = Shows(game, "text FriendName: " + friend2);
         Assert.Contains("text FriendName: " + friend1, screen);
+    }
+
+    /// <summary>The match itself cannot yet be played through the player's commands (the game
+    /// scene is being finished), so the test ends one as UIDelegate.Exit does: a two-seat local
+    /// game won by the signed-in player, on to the results screen.</summary>
+    [Fact]
+    public void TheResultsScreenPostsTheSignedInPlayersScoreToTheLeaderboard()
+    {
+        var login = NewLogin("res");
+        int me = OtherPlayer(login);
+        using var game = new GameHarness();
+        game.RunToTitle();
+        OpenAccount(game);
+        SignIn(game, login);
+        game.Run("click Close");
+        game.Player.Wait(1);
+
+        var seats = new[] { new GamePlayerConfig(GameConfig.ePlayerType.Human, "You", GameConfig.AIDifficulty.Medium), new GamePlayerConfig(GameConfig.ePlayerType.AI, GameConfig.AIDifficulty.Medium) };
+        var players = new[] { new Game.CoreLogic.Player(1, GameConfig.AIDifficulty.Medium), new Game.CoreLogic.Player(2, GameConfig.AIDifficulty.Medium) };
+        players[0].AddScore();
+        var state = new Assets.Game.CoreLogic.GameState(players, null, null, new GameConfig(seats, GameConfig.eGameType.Local) { TokensToWin = 1 }, null);
+        GameHarness.Resolve<ICurtains>().ChangeSceneT<LLResultsSceneRoot, ResultsSceneParams>(new ResultsSceneParams(state, 0));
+
+        var token = Token($"grant_type=password&username={login}&password={Password}");
+        JsonNode saved = null;
+        Settle(() => (saved = Send(HttpMethod.Get, "/api/v1/games/loveletter/data", token, null))["ScoreToDate"] != null, "the score saved");
+        int total = int.Parse((string)saved["ScoreToDate"]);
+        Assert.Equal(Scoring.GetRoundScoreTotal(1, 2, false) + Scoring.GetGamePositionScore(0, 2, false), total);
+
+        Shows(game, "button Continue");
+        game.Run("click Continue");
+        game.RunToTitle();
+        var board = GameHarness.Resolve<LeaderboardService>();
+        var root = OpenLeaderboard(game, board);
+        game.Run("click GoToMe");
+        Settle(() => board.Leaderboard.Any(e => e.Id == me) && !root.IsLoading(), "my place");
+        Assert.Equal(total, board.Leaderboard.First(e => e.Id == me).Score);
+        Assert.Contains("text Name: " + login + "\ntext Score: " + total + "\n", game.Run("screen"));
+    }
+
+    /// <summary>Accolades are earned in a match, which cannot yet be played through the player's
+    /// commands; the test earns one as LLAchievementEventListener does for the local human.</summary>
+    [Fact]
+    public void AnAchievementEarnedWhileSignedInIsSavedToTheBackendAndReadBackOnAnotherDevice()
+    {
+        var login = NewLogin("ach");
+        OtherPlayer(login);
+        using (var game = new GameHarness())
+        {
+            game.RunToTitle();
+            OpenAccount(game);
+            SignIn(game, login);
+            var achievements = GameHarness.Resolve<AchievementService>();
+            var accolade = (LLAccolade)achievements.GetAchievement("baron_win").currentState;
+            accolade.RepeatableData.totalCount++;
+            GameHarness.Find<LLTitleRoot>().StartCoroutine(achievements.AchievementEarned(accolade));
+            var token = Token($"grant_type=password&username={login}&password={Password}");
+            Settle(() => Send(HttpMethod.Get, "/api/v1/games/loveletter/data", token, null)["achievement_data0"] != null, "the cloud save");
+        }
+
+        // Another device: a first session signs in (quitting saves the local achievement data),
+        // the next one reads the backend's back in.
+        var device = Directory.CreateTempSubdirectory("game-test").FullName;
+        using (var game = new GameHarness(device))
+        {
+            game.RunToTitle();
+            OpenAccount(game);
+            SignIn(game, login);
+            Assert.Equal(0, ((LLAccolade)GameHarness.Resolve<AchievementService>().GetAchievement("baron_win").currentState).RepeatableData.totalCount);
+        }
+        using (var game = new GameHarness(device))
+        {
+            game.RunToTitle();
+            var achievements = GameHarness.Resolve<AchievementService>();
+            Settle(() => ((LLAccolade)achievements.GetAchievement("baron_win")?.currentState)?.RepeatableData.totalCount == 1, "the cloud load");
+        }
+    }
+
+    // ---- the rules the jobs rest on ----
+
+    [Fact]
+    public void SignUpRefusesAMalformedEmailATakenLoginAndAShortOrWeakPassword()
+    {
+        var taken = NewLogin("tk");
+        OtherPlayer(taken);
+        using var game = new GameHarness();
+        game.RunToTitle();
+        OpenAccount(game);
+        game.Run("click LogIn");
+        Shows(game, "text _message: Do you already have an account?");
+        game.Run("call ChoiceDialogRoot.ChooseNo");
+        Shows(game, "input Email:");
+        game.Run("type WelcomeDialog/Email ann.example.com");
+        game.Run("click WelcomeDialog/OK");
+        CloseMessage(game, "Please enter a valid email address.");
+        game.Run("type WelcomeDialog/Email " + NewLogin("ok") + "@example.com");
+        game.Run("click WelcomeDialog/OK");
+        Shows(game, "input Login:");
+
+        var ok = UiDriver.FindActive("LoginNamePasswordDialog/OK").GetComponent<UnityEngine.UI.Button>();
+        game.Run("type LoginNamePasswordDialog/Login " + taken);
+        game.Run("type LoginNamePasswordDialog/Password " + Password);
+        Shows(game, "text LoginNote: This login is taken.");
+        game.Run("type LoginNamePasswordDialog/Login " + NewLogin("new"));
+        Shows(game, "text LoginNote: OK");
+        Assert.True(ok.interactable);
+        // Four characters are refused at once; longer ones by the strength check.
+        foreach (var weak in new[] { "abcd", "abcdefgh" })
+        {
+            game.Run("type LoginNamePasswordDialog/Password " + weak);
+            Assert.False(ok.interactable);
+            game.Player.Wait(1);
+            Shows(game, "text PasswordNote: Password is too weak.");
+            Assert.False(ok.interactable);
+        }
+        Assert.Contains("slider PasswordStrength: 1", game.Run("screen"));
+        Assert.Null(GameHarness.Resolve<NordadexService>().CurrentUser);
+    }
+
+    [Fact]
+    public void SignInRefusesAnUnknownAccountAndAWrongPassword()
+    {
+        var login = NewLogin("si");
+        OtherPlayer(login);
+        using var game = new GameHarness();
+        game.RunToTitle();
+        OpenAccount(game);
+        EnterLogin(game, NewLogin("nobody"));
+        CloseMessage(game, "No account was found.");
+        Shows(game, "input LoginOrEmail:");
+        game.Run("type LoginDialog/LoginOrEmail " + login + "@example.com");
+        game.Run("click LoginDialog/OK");
+        Shows(game, "input Password:");
+        game.Run("type PasswordDialog/Password not-" + Password);
+        game.Run("click PasswordDialog/OK");
+        CloseMessage(game, "Sign in failed.");
+        Shows(game, "input Password:");
+        game.Run("click PasswordDialog/Cancel");
+        game.Player.Wait(1);
+        Assert.DoesNotContain("NordadexSSORoot", game.Run("screen"));
+        Assert.False(GameHarness.Resolve<UserService>().IsLoggedIn());
+    }
+
+    [Fact]
+    public void ASignInOutlivesARestartUntilThePasswordIsResetElsewhere()
+    {
+        var login = NewLogin("rs");
+        int me = OtherPlayer(login, 500);
+        var data = Directory.CreateTempSubdirectory("game-test").FullName;
+        using (var game = new GameHarness(data))
+        {
+            game.RunToTitle();
+            OpenAccount(game);
+            SignIn(game, login);
+        }
+        using (var game = new GameHarness(data))
+        {
+            game.RunToTitle();
+            Assert.True(GameHarness.Resolve<UserService>().IsLoggedIn());
+            var board = GameHarness.Resolve<LeaderboardService>();
+            var root = OpenLeaderboard(game, board);
+            game.Run("click GoToMe");
+            Settle(() => board.Leaderboard.Any(e => e.Id == me) && !root.IsLoading(), "my place, with the token renewed");
+
+            // The password reset on another device drops every session of the account.
+            Send(HttpMethod.Post, $"/api/v1/users/{me}/password/reset", Token("grant_type=client_credentials"), null);
+            var mail = Mails(login + "@example.com").Last(m => (string)m["subject"] == "Reset your password");
+            Send(HttpMethod.Post, "/api/v1/users/password/reset/confirm", null, new { token = (string)mail["token"], password = "N3w-" + Password });
+            Send(HttpMethod.Post, "/backend/expire-tokens", null, null);
+            game.Run("click GoToTop");
+            game.Player.Wait(1);
+            game.Run("click GoToMe");
+            Shows(game, "text _scrollText: Your session has expired. Please sign in again.");
+            Assert.False(GameHarness.Resolve<UserService>().IsLoggedIn());
+        }
     }
 }

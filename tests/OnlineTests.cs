@@ -1,96 +1,257 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
+using Assets.Game.CoreLogic;
 using Game.CoreLogic;
+using Game.Localisation;
 using Game.Scenes;
+using Game.UI;
+using LoveLetter.Scenes;
+using Microsoft.AspNetCore.Builder;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Shared.DordaTec;
+using Shared.DordaTec.Scenes;
 using UnityEngine;
+using Stubs;
 using Xunit;
 using Xunit.Abstractions;
 
-/// <summary>Another player of the game: the player program run as a child process, fed by stdin.</summary>
-sealed class ChildPlayer : IDisposable
+/// <summary>
+/// The stand-in servers for the online jobs: the shared one for HTTP, and a relay of our own (the
+/// setting STUBS_PHOTON_SERVER), so that players of other runs on the shared relay do not meet ours.
+/// </summary>
+public sealed class OnlineFixture : IDisposable
 {
-    readonly Process _process;
-    readonly StringBuilder _out = new StringBuilder(), _err = new StringBuilder();
-    public readonly string DataPath = Directory.CreateTempSubdirectory("game-child").FullName;
+    readonly StubServerFixture _http = new StubServerFixture();
+    readonly WebApplication _relay;
+    public readonly string Relay;
 
-    public ChildPlayer(params string[] args)
+    public OnlineFixture()
     {
-        var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
-        start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
-        foreach (var a in args) start.ArgumentList.Add(a);
-        start.Environment["STUBS_DATA_PATH"] = DataPath;
-        start.Environment["STUBS_HTTP_SERVER"] = StubServerFixture.Address;
-        _process = Process.Start(start);
-        _process.OutputDataReceived += (_, e) => { lock (_out) _out.AppendLine(e.Data); };
-        _process.ErrorDataReceived += (_, e) => { lock (_err) _err.AppendLine(e.Data); };
-        _process.BeginOutputReadLine();
-        _process.BeginErrorReadLine();
+        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        _relay = StubServer.Program.Build(new[] { "--port", port.ToString() });
+        _relay.StartAsync().GetAwaiter().GetResult();
+        Relay = "127.0.0.1:" + port;
+        Environment.SetEnvironmentVariable("STUBS_PHOTON_SERVER", Relay);
     }
-
-    public void Send(params string[] commands)
-    {
-        foreach (var c in commands) _process.StandardInput.WriteLine(c);
-        _process.StandardInput.Flush();
-    }
-
-    public string Output { get { lock (_out) return _out.ToString(); } }
-    public string Log { get { lock (_err) return _err.ToString(); } }
 
     public void Dispose()
     {
-        try { if (!_process.HasExited) { Send("quit"); if (!_process.WaitForExit(5000)) _process.Kill(); } } catch (Exception) { }
-        _process.Dispose();
+        Environment.SetEnvironmentVariable("STUBS_PHOTON_SERVER", null);
+        _relay.StopAsync().GetAwaiter().GetResult();
+        _http.Dispose();
     }
 }
 
-public class OnlineTests : IClassFixture<StubServerFixture>
+/// <summary>A plain client of the relay, as another player's Photon client: what arrives is kept in order.</summary>
+sealed class RelayClient : IDisposable
 {
-    readonly ITestOutputHelper _out;
-    public OnlineTests(ITestOutputHelper output) { _out = output; }
+    readonly ClientWebSocket _ws = new ClientWebSocket();
+    public readonly ConcurrentQueue<JObject> Received = new ConcurrentQueue<JObject>();
+    public readonly string Nick;
 
-    /// <summary>Runs frames paced to the wall clock (network replies take real time) until the condition holds.</summary>
-    static void RunPaced(Func<bool> condition, float seconds, string what)
+    public RelayClient(string relay, string nick)
+    {
+        Nick = nick;
+        _ws.ConnectAsync(new Uri("ws://" + relay + "/photon"), CancellationToken.None).GetAwaiter().GetResult();
+        new Thread(Receive) { IsBackground = true }.Start();
+        Send(new JObject { ["op"] = "connect", ["appId"] = LoveLetterGlobalSettings.PhotonAppId, ["version"] = BuildVersion.OnlineVersion, ["userId"] = nick, ["nick"] = nick });
+    }
+
+    void Receive()
+    {
+        var buffer = new byte[65536];
+        var text = new MemoryStream();
+        try
+        {
+            while (true)
+            {
+                var r = _ws.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None).GetAwaiter().GetResult();
+                if (r.MessageType == WebSocketMessageType.Close) return;
+                text.Write(buffer, 0, r.Count);
+                if (!r.EndOfMessage) continue;
+                Received.Enqueue(JObject.Parse(Encoding.UTF8.GetString(text.ToArray())));
+                text.SetLength(0);
+            }
+        }
+        catch (Exception) { }
+    }
+
+    public void Send(JObject op)
+    {
+        lock (_ws) _ws.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(op.ToString(Formatting.None))), WebSocketMessageType.Text, true, CancellationToken.None).GetAwaiter().GetResult();
+    }
+
+    public void Join(string mode, string room = null) => Send(new JObject { ["op"] = "join", ["mode"] = mode, ["room"] = room, ["nick"] = Nick, ["maxPlayers"] = 4 });
+
+    /// <summary>A room message as PUNRoom sends it: event code 100, JSON text {event, payload}, to all, cached.</summary>
+    public void SendRoomMessage(string eventName, JToken payload) =>
+        Send(new JObject { ["op"] = "raise", ["code"] = 100, ["receivers"] = 1, ["cache"] = 4,
+            ["content"] = new JObject { ["event"] = eventName, ["payload"] = payload }.ToString(Formatting.None) });
+
+    public void SendMove(UseCardAction action) =>
+        SendRoomMessage("game_action", JObject.FromObject(new GameEvent { eventData = action, senderId = Nick }, new JsonSerializer { TypeNameHandling = TypeNameHandling.Auto }));
+
+    /// <summary>The room messages that arrived, as {event, payload}.</summary>
+    public IEnumerable<JObject> RoomMessages => Received.Where(m => (string)m["type"] == "event" && (int)m["code"] == 100).Select(m => JObject.Parse((string)m["content"]));
+
+    public bool Got(string type) => Received.Any(m => (string)m["type"] == type);
+
+    public void Dispose()
+    {
+        try { _ws.CloseAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).Wait(2000); } catch (Exception) { }
+        _ws.Dispose();
+    }
+}
+
+public class OnlineTests : IClassFixture<OnlineFixture>
+{
+    readonly OnlineFixture _servers;
+    readonly ITestOutputHelper _out;
+
+    public OnlineTests(OnlineFixture servers, ITestOutputHelper output)
+    {
+        _servers = servers;
+        _out = output;
+    }
+
+    /// <summary>Runs frames, resting a little between them so that network replies come in, until the condition holds.</summary>
+    static void Run(Func<bool> condition, float wallSeconds, string what)
     {
         var clock = Stopwatch.StartNew();
-        long frames = 0;
-        while (!condition())
+        for (long frame = 0; !condition(); frame++)
         {
-            Assert.True(clock.Elapsed.TotalSeconds < seconds, "timed out waiting for " + what);
-            var ahead = TimeSpan.FromSeconds(frames * EngineLoop.FrameStep) - clock.Elapsed;
-            if (ahead > TimeSpan.Zero) Thread.Sleep(ahead);
-            frames++;
+            Assert.True(clock.Elapsed.TotalSeconds < wallSeconds, "timed out waiting for " + what);
             EngineLoop.Step();
+            if (frame % 4 == 0) Thread.Sleep(1);
         }
     }
 
-    [Fact]
-    public void Scratch()
+    static readonly System.Random Guess = new System.Random(6);
+
+    static GameState State => GameHarness.Find<GameController>() is GameController gc ? GameHarness.Field<GameState>(gc, "_gameState") : null;
+
+    static NMGameConnectRoot Lobby => GameHarness.Find<NMGameConnectRoot>();
+
+    /// <summary>From the title to the lobby: Play, then online public (true) or private (false).</summary>
+    static void OpenLobby(GameHarness game, bool publicGame)
     {
-        using var other = new ChildPlayer();
-        other.Send("wait 9", "call LLTitleRoot.LocalPlayPressed", "wait 2", "call LLGameModeSelectDialogRoot.PlayOnlineGame true");
-        using var game = new GameHarness();
         game.RunToTitle();
-        Thread.Sleep(8000);
         game.Run("call LLTitleRoot.LocalPlayPressed");
-        game.Player.Wait(2);
-        game.Run("call LLGameModeSelectDialogRoot.PlayOnlineGame true");
-        RunPaced(() => GameHarness.Find<GameController>() != null, 60, "the match");
-        _out.WriteLine(other.Output);
+        game.Player.Wait(1);
+        game.Run("call LLGameModeSelectDialogRoot.PlayOnlineGame " + (publicGame ? "true" : "false"));
+    }
+
+    static bool InRoom => GameHarness.Resolve<INetService>().Room is Shared.DordaTec.Room room && Lobby is NMGameConnectRoot lobby && GameHarness.Field<Shared.DordaTec.Room>(lobby, "_room") == room;
+
+    /// <summary>
+    /// The local human's turn, as a user plays it: one of the hand's cards is dragged onto the HUD of
+    /// a player the rules let it be used on (the HUDs the game highlights), and a Guard's guess is picked.
+    /// </summary>
+    static bool PlayLocalTurn(GameHarness game)
+    {
+        var ui = GameHarness.Find<UIDelegate>();
         var gc = GameHarness.Find<GameController>();
-        var clock = Stopwatch.StartNew();
-        other.Send("quit");
-        for (int i = 0; i < 20; i++)
+        var state = State;
+        var guard = GameHarness.Find<LLGuardSelectDialogRoot>();
+        if (guard != null && GameHarness.Field<bool>(guard, "_active"))
         {
-            var until = clock.Elapsed.TotalSeconds + 5;
-            RunPaced(() => clock.Elapsed.TotalSeconds > until, 10, "x");
-            dynamic st = GameHarness.Field<object>(gc, "_gameState");
-            if (st == null || st.Round == null) { _out.WriteLine("no state"); continue; }
-            var online = GameHarness.Resolve<Shared.DordaTec.INetService>();
-            _out.WriteLine($"t={clock.Elapsed.TotalSeconds:0} cur={st.Round.CurrentPlayer} deck={st.Deck.Remaining} events={GameHarness.Field<System.Collections.ICollection>(gc, "_events").Count} disc0={gc.HasDisconnected(0)} disc1={gc.HasDisconnected(1)} players={string.Join(",", online.Room.Data.Players.Select(p => p.Id))} pause={gc.PauseGameFlow}");
+            game.Run("call LLGuardSelectDialogRoot.Select" + Guess.Next(2, 9));
+            return true;
         }
+        if (state?.Round == null || !gc.IsLocalHuman(state.Round.CurrentPlayer)) return false;
+        var cards = GameHarness.Field<PlayerHand>(ui, "_playerHand").GetComponentsInChildren<PlayerCard>()
+            .Where(c => c.isActiveAndEnabled && c.IsCardEnabled() && c.Card != null).ToList();
+        if (cards.Count < 2) return false;
+        var huds = GameHarness.Field<PlayerHUD[]>(ui, "_playerHUDs");
+        var lookup = GameHarness.Field<Dictionary<int, int>>(ui, "_playerHUDLookupTable");
+        var localisation = GameHarness.Resolve<LLLocalisationService>();
+        int me = state.Round.CurrentPlayer;
+        foreach (var card in cards)
+            for (int target = 0; target < state.Players.Length; target++)
+                if (card.Card.Data.Behaviour.CanUse(localisation, me, target, state).canUse)
+                    return UiDriver.Drag(card.gameObject, huds[lookup[target]].gameObject);
+        return false;
+    }
+
+    /// <summary>The other player's move at its turn, made from the rules as a player would: a card it may play, on a player it may target.</summary>
+    static UseCardAction RemoteMove(int seat)
+    {
+        var state = State;
+        var localisation = GameHarness.Resolve<LLLocalisationService>();
+        foreach (var card in state.Players[seat].Hand.Where(c => c != null))
+            for (int target = 0; target < state.Players.Length; target++)
+                if (card.Data.Behaviour.CanUse(localisation, seat, target, state).canUse)
+                    return new UseCardAction(state.GameActions.Count, card.CardId, target) { GuardTargetCard = target == seat ? 0 : Guess.Next(2, 9) };
+        return null;
+    }
+
+    /// <summary>
+    /// Plays the match from both seats until the condition holds: the local seat through the hand,
+    /// the other seat's moves sent by the relay client when its turn comes.
+    /// </summary>
+    void PlayUntil(GameHarness game, RelayClient other, Func<bool> done, float wallSeconds, List<UseCardAction> sent = null)
+    {
+        int lastSentAt = -1;
+        Run(() =>
+        {
+            if (done()) return true;
+            var state = State;
+            var gc = GameHarness.Find<GameController>();
+            if (state?.Round == null || gc == null) return false;
+            int cur = state.Round.CurrentPlayer;
+            if (gc.IsLocalHuman(cur)) PlayLocalTurn(game);
+            else if (state.Players[cur].Hand.All(c => c != null) && lastSentAt != state.GameActions.Count)
+            {
+                var move = RemoteMove(cur);
+                if (move != null) { other.SendMove(move); sent?.Add(move); lastSentAt = state.GameActions.Count; }
+            }
+            return false;
+        }, wallSeconds, "the match");
+    }
+
+    [Fact]
+    public void J6_TwoPlayersMeetInAPublicRoomAndTheCountdownStartsAMatchWhoseMovesPassBothWays()
+    {
+        using var game = new GameHarness();
+        OpenLobby(game, true);
+        Run(() => InRoom, 20, "the public room");
+        var room = GameHarness.Resolve<INetService>().Room;
+        Assert.Equal(Shared.DordaTec.NetRoutines.GetRoomState.Dao.eType.public_room, room.Data.RoomType);
+
+        // The other player's random join finds this room.
+        using var other = new RelayClient(_servers.Relay, "Opponent");
+        other.Join("random");
+        Run(() => room.Data.PlayerCount == 2, 10, "the second player");
+        Assert.Equal(room.Data.Name, (string)other.Received.First(m => (string)m["type"] == "joined")["room"]["name"]);
+        Assert.Contains("Starting in", game.Run("screen"));
+
+        // The countdown runs out and the match starts on both sides.
+        Run(() => State?.Round != null, 30, "the match");
+        Assert.Equal(GameConfig.eGameType.Network, State.Config.GameType);
+        Assert.Equal(new[] { PhotonNetwork.playerName, "Opponent" }, State.Config.Players.Select(p => p.playerName));
+        Run(() => other.RoomMessages.Any(m => (string)m["event"] == "game_started"), 5, "the start at the other player");
+        Assert.Equal(State.Config.Seed, (int)other.RoomMessages.First(m => (string)m["event"] == "game_started")["payload"]["seed"]);
+
+        // Moves pass both ways: this player's reach the other, the other's are played here.
+        var sent = new List<UseCardAction>();
+        IEnumerable<JObject> fromHere() => other.RoomMessages.Where(m => (string)m["event"] == "game_action" && (string)m["payload"]["senderId"] == PhotonNetwork.playerName);
+        PlayUntil(game, other, () => sent.Count >= 2 && fromHere().Count() >= 2, 60, sent);
+        var actions = State.GameActions.OfType<UseCardAction>().ToList();
+        Assert.Contains(actions, a => a.UID == sent[0].UID && a.CardId == sent[0].CardId);
+        Assert.Contains(actions, a => a.CardId == (int)fromHere().First()["payload"]["eventData"]["CardId"]);
+        var clock = Stopwatch.StartNew();
+        PlayUntil(game, other, () => GameHarness.Find<LoveLetter.Scenes.LLResultsSceneRoot>() != null, 600);
+        _out.WriteLine("to results: " + clock.Elapsed + " " + game.Run("screen"));
     }
 }

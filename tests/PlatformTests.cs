@@ -117,28 +117,49 @@ public class PlatformTests : IClassFixture<StubServerFixture>
         game.RunToTitle();
         game.Run("call LLTitleRoot.LocalPlayPressed");
         game.Player.Wait(1);
-        game.Run("call LLGameModeSelectDialogRoot.PlayLocalGame");
+        game.Run("click LocalGame");
         game.Player.Wait(2);
-        game.Run("call LLGameConfigRoot.Complete");
+        game.Run("click Start");
         game.RunUntil(() => GameHarness.Find<Game.Scenes.LLGameRoot>() != null, 10, "the match");
         game.Player.Wait(5);
-        game.Run("key Escape");
+        game.Run("click PauseButton");
         game.Player.Wait(1);
-        game.Run("call LLPauseScreenRoot.QuitGame");
+        game.Run("click QuitGame");
         game.Player.Wait(1);
-        game.Run("call ChoiceDialogRoot.ChooseYes");
+        game.Run("click Yes");
 
-        Until(game, () => Event("MATCH_STOP", "end_reason", "resign") != null, "the match's end");
+        // Each second the pub/sub messages go out before the screen changes.
+        Until(game, () => Event("MATCH_STOP", "end_reason", "resign") != null && Event("SCREEN_DISPLAY", "screen_current", "LLPauseScreenRoot") != null, "the match's end");
         var boot = Event("APP_BOOT", "launch_method", "boot");
         Assert.Equal("Standalone", (string)boot["event_properties"]["first_party"]);
         Assert.Equal(GameHarness.Resolve<UserService>().UserUID.ToString(), (string)boot["user_id"]);
         Assert.NotNull(Event("SCREEN_DISPLAY", "screen_current", "LLTitleDesktopRoot"));
         Assert.NotNull(Event("SCREEN_DISPLAY", "screen_current", "LLGameModeSelectDialogDesktopRoot"));
-        Assert.Equal("ingame", Event("SCREEN_DISPLAY", "screen_current", "LLGameRoot")["event_properties"]["context"].ToString());
+        Assert.Equal("ingame", Event("SCREEN_DISPLAY", "screen_current", "LLPauseScreenRoot")["event_properties"]["context"].ToString());
         var start = Event("MATCH_START", "mode", "solo");
         Assert.False((bool)start["event_properties"]["is_tutorial"]);
         Assert.Equal(start["event_properties"]["match_session_id"].ToString(),
             Event("MATCH_STOP", "end_reason", "resign")["event_properties"]["match_session_id"].ToString());
+    }
+
+    [Fact]
+    public void ATutorialStepReachesTheAnalyticsSink()
+    {
+        using var game = new GameHarness();
+        game.RunToTitle();
+        game.Run("call LLTitleRoot.LocalPlayPressed");
+        game.Player.Wait(1);
+        game.Run("click Tutorial");
+        game.RunUntil(() => game.Run("screen").Contains("button TapToContinue"), 15, "the tutorial's first message");
+        Until(game, () =>
+        {
+            if (game.Run("screen").Contains("button TapToContinue")) game.Run("click TapToContinue");
+            return Event("TUTORIAL_STEP", "step_id", "0000tut_start") != null;
+        }, "the first tutorial step");
+        var step = Event("TUTORIAL_STEP", "step_id", "0000tut_start")["event_properties"];
+        Assert.Equal("COMPLETED", (string)step["step_status"]);
+        Assert.False((bool)step["is_tuto_complete"]);
+        Assert.NotNull(Event("MATCH_START", "is_tutorial", "true"));
     }
 
     [Fact]

@@ -25,7 +25,7 @@ namespace UnityEngine.UI
         [SerializeField] Vector2 m_NormalizedPosition = new Vector2(0f, 1f);
         ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
         Vector2 m_Velocity, m_PrevPosition = new Vector2(0f, 1f);
-        bool m_Dragging;
+        bool m_Dragging, m_Reported;
 
         /// <summary>The scrolled content; without one, the child "Content" (under "Viewport"), made when missing.</summary>
         public RectTransform content
@@ -144,10 +144,12 @@ namespace UnityEngine.UI
                     if (m_Velocity.magnitude < 1f) m_Velocity = Vector2.zero;
                 }
             }
+            // As Unity's first layout after enabling changes the bounds, the first LateUpdate reports the position.
             // Compared exactly: Unity compares the content position in pixels, where a change this approximate
             // equality of normalized values would miss (1 to 0.999999) still shows.
-            if (!m_NormalizedPosition.Equals(m_PrevPosition))
+            if (!m_Reported || !m_NormalizedPosition.Equals(m_PrevPosition))
             {
+                m_Reported = true;
                 m_PrevPosition = m_NormalizedPosition;
                 m_OnValueChanged.Invoke(m_NormalizedPosition);
             }

@@ -37,6 +37,7 @@ namespace Shared.Scripts.Achievements
 		[Inject] private AssetBundleService _assetBundles;
 		[Inject] private SceneDirector _director;
 		[Inject] private LLLocalisationService _localisation = null;
+		[Inject] private PubSubService _pubSub = null;
 
 		private AchievementNotificationRoot _notifications;
 
@@ -191,6 +192,7 @@ namespace Shared.Scripts.Achievements
 		{
 			logger.Info("Achievement earned " + GetLocalisedName(achievement.achievementID) + " - " + achievement.achievementID);
 			SaveAchievements();
+			_pubSub.Publish(Game.LoveLetterChannels.LLC_Achievement, new AchievementUnlockMessage(achievement.achievementID));
 
 			yield return _notifications.DisplayUnlock(achievement.achievementID);
 
