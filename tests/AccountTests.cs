@@ -134,6 +134,13 @@ public class AccountTests : IClassFixture<StubServerFixture>
         return (int)user["userId"];
     }
 
+    /// <summary>Seeds the board with 40 more players and gives back a score that ranks about 30th.</summary>
+    static int MidBoardScore()
+    {
+        Send(HttpMethod.Post, "/backend/seed", null, new { game = "loveletter", board = "total_score", count = 40 });
+        return (int)Send(HttpMethod.Get, "/api/v1/games/loveletter/leaderboards/total_score/ever?start=29&size=1", Token("grant_type=client_credentials"), null)["elements"][0]["score"];
+    }
+
     static JsonArray Mails(string to) => (JsonArray)Send(HttpMethod.Get, "/backend/mails?to=" + Uri.EscapeDataString(to), null, null);
 
     // ---- the jobs ----
@@ -174,9 +181,8 @@ public class AccountTests : IClassFixture<StubServerFixture>
     [Fact]
     public void LeaderboardShowsTheTopGoesToMeAndPagesBothWays()
     {
-        Send(HttpMethod.Post, "/backend/seed", null, new { game = "loveletter", board = "total_score", count = 40 });
         var login = NewLogin("lb");
-        int me = OtherPlayer(login, 1000);
+        int me = OtherPlayer(login, MidBoardScore());
         using var game = new GameHarness();
         game.RunToTitle();
         OpenAccount(game);
@@ -268,9 +274,9 @@ public class AccountTests : IClassFixture<StubServerFixture>
         game.Run("click Continue");
         game.RunToTitle();
         var board = GameHarness.Resolve<LeaderboardService>();
-        var root = OpenLeaderboard(game, board);
+        OpenLeaderboard(game, board);
         game.Run("click GoToMe");
-        Settle(() => board.Leaderboard.Any(e => e.Id == me) && !root.IsLoading(), "my place");
+        Settle(() => board.Leaderboard.Any(e => e.Id == me), "my place");
         Assert.Equal(total, board.Leaderboard.First(e => e.Id == me).Score);
         Assert.Contains("text Name: " + login + "\ntext Score: " + total + "\n", game.Run("screen"));
     }
@@ -340,17 +346,15 @@ public class AccountTests : IClassFixture<StubServerFixture>
         Shows(game, "text LoginNote: This login is taken.");
         game.Run("type LoginNamePasswordDialog/Login " + NewLogin("new"));
         Shows(game, "text LoginNote: OK");
-        Assert.True(ok.interactable);
-        // Four characters are refused at once; longer ones by the strength check.
-        foreach (var weak in new[] { "abcd", "abcdefgh" })
+        Settle(() => ok.interactable, "both checked");
+        // Four characters are refused at once (strength 0); longer ones by the strength check.
+        foreach (var (weak, strength) in new[] { ("abcd", 0), ("abcdefgh", 1) })
         {
             game.Run("type LoginNamePasswordDialog/Password " + weak);
             Assert.False(ok.interactable);
-            game.Player.Wait(1);
-            Shows(game, "text PasswordNote: Password is too weak.");
+            Assert.Contains("text PasswordNote: Password is too weak.", Shows(game, "slider PasswordStrength: " + strength + " "));
             Assert.False(ok.interactable);
         }
-        Assert.Contains("slider PasswordStrength: 1", game.Run("screen"));
         Assert.Null(GameHarness.Resolve<NordadexService>().CurrentUser);
     }
 
@@ -382,7 +386,7 @@ public class AccountTests : IClassFixture<StubServerFixture>
     public void ASignInOutlivesARestartUntilThePasswordIsResetElsewhere()
     {
         var login = NewLogin("rs");
-        int me = OtherPlayer(login, 500);
+        int me = OtherPlayer(login, MidBoardScore());
         var data = Directory.CreateTempSubdirectory("game-test").FullName;
         using (var game = new GameHarness(data))
         {

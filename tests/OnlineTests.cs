@@ -137,6 +137,23 @@ public class OnlineTests : IClassFixture<OnlineFixture>
         }
     }
 
+    static bool Debug = Environment.GetEnvironmentVariable("ON_SCRATCH") != null;
+    static int _dbg;
+    static string Coroutines()
+    {
+        var f = typeof(EngineLoop).GetField("_coroutines", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        var sb = new StringBuilder();
+        foreach (var co in ((System.Collections.IEnumerable)f.GetValue(null)).Cast<object>().ToList())
+        {
+            var t = co.GetType();
+            var owner = t.GetField("owner", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(co);
+            if (!(owner is GameController) && !(owner is UIDelegate)) continue;
+            var stack = (System.Collections.IEnumerable)t.GetField("stack", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(co);
+            var waiting = t.GetField("waitingOn", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(co);
+            sb.AppendLine("  " + owner.GetType().Name + ": " + string.Join(" < ", stack.Cast<object>().Select(e => e.GetType().Name)) + " waiting " + waiting);
+        }
+        return sb.ToString();
+    }
     static readonly System.Random Guess = new System.Random(6);
 
     static GameState State => GameHarness.Find<GameController>() is GameController gc ? GameHarness.Field<GameState>(gc, "_gameState") : null;
@@ -167,6 +184,11 @@ public class OnlineTests : IClassFixture<OnlineFixture>
         if (guard != null && GameHarness.Field<bool>(guard, "_active"))
         {
             game.Run("call LLGuardSelectDialogRoot.Select" + Guess.Next(2, 9));
+            return true;
+        }
+        if (GameHarness.Find<LLCardInfoDialogRoot>() is LLCardInfoDialogRoot info && info.isShown)
+        {
+            game.Run("call LLCardInfoDialogRoot.Close");
             return true;
         }
         if (state?.Round == null || !gc.IsLocalHuman(state.Round.CurrentPlayer)) return false;
@@ -202,19 +224,21 @@ public class OnlineTests : IClassFixture<OnlineFixture>
     /// </summary>
     void PlayUntil(GameHarness game, RelayClient other, Func<bool> done, float wallSeconds, List<UseCardAction> sent = null)
     {
-        int lastSentAt = -1;
+        int lastTurn = -1;
         Run(() =>
         {
             if (done()) return true;
             var state = State;
+            if (Debug && (++_dbg % 3000) == 0) File.AppendAllText("/tmp/on/scratch.log", $"{DateTime.Now:T} cur={state?.Round?.CurrentPlayer} deck={state?.Deck?.Remaining} actions={state?.GameActions?.Count} scores={string.Join(",", state?.Players?.Select(p => p.Score) ?? new int[0])} hands={string.Join("|", state?.Players?.Select(p => string.Join(",", p.Hand.Select(c => c?.Data.Type.ToString() ?? "-"))) ?? new string[0])}\n{Coroutines()}\n");
             var gc = GameHarness.Find<GameController>();
             if (state?.Round == null || gc == null) return false;
             int cur = state.Round.CurrentPlayer;
             if (gc.IsLocalHuman(cur)) PlayLocalTurn(game);
-            else if (state.Players[cur].Hand.All(c => c != null) && lastSentAt != state.GameActions.Count)
+            else if (state.Players[cur].Hand.All(c => c != null) && lastTurn != state.Round.AllTurns)
             {
+                // One move a turn, as a player makes it.
                 var move = RemoteMove(cur);
-                if (move != null) { other.SendMove(move); sent?.Add(move); lastSentAt = state.GameActions.Count; }
+                if (move != null) { other.SendMove(move); sent?.Add(move); lastTurn = state.Round.AllTurns; }
             }
             return false;
         }, wallSeconds, "the match");

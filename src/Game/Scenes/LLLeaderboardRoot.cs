@@ -154,11 +154,11 @@ namespace Game.Scenes
                 return;
 
             // A normalised position of 0 is the bottom of the list. More pages are fetched only
-            // while fewer entries than the total are held.
+            // while the last rank held is above the total.
             if (_scrollPos <= 0 && _loadingDirection == LoadingDirection.None)
             {
                 int? total = _leaderboardService.GetLeaderboardSize();
-                if (total != null && _leaderboardService.Leaderboard.Count < total)
+                if (total != null && (_leaderboardService.Leaderboard.LastOrDefault()?.Rank ?? 0) < total)
                 {
                     _loadingDirection = LoadingDirection.Down;
                     _isScrolling = false;

@@ -39,6 +39,7 @@ namespace LoveLetter.Scenes {
         private LLAccoladeInfoDialogRoot _accoladeInfoDialog;
 
         protected override IEnumerator GoRoutine() {
+            yield return base.GoRoutine();
             // Accolade dialog loaded here so HandleMessage has it ready.
             SceneDirector.SceneLoadOp<LLAccoladeInfoDialogRoot> accoladeInfoLoad = _director.AddNewScene<LLAccoladeInfoDialogRoot>();
             yield return accoladeInfoLoad;
