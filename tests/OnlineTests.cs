@@ -202,7 +202,10 @@ public class OnlineTests : IClassFixture<OnlineFixture>
         foreach (var card in cards)
             for (int target = 0; target < state.Players.Length; target++)
                 if (card.Card.Data.Behaviour.CanUse(localisation, me, target, state).canUse)
+                {
+                    if (Debug) File.AppendAllText("/tmp/on/scratch.log", $"DRAG {card.name}#{card.GetInstanceID()} {card.Card.Data.Type}/{card.Card.CardId} onto {target}; ui cards {string.Join(",", cards.Select(c => c.Card.Data.Type + "/" + c.Card.CardId + "#" + c.GetInstanceID()))}; hand {string.Join(",", state.Players[me].Hand.Select(c => c == null ? "-" : c.Data.Type + "/" + c.CardId))}\n");
                     return UiDriver.Drag(card.gameObject, huds[lookup[target]].gameObject);
+                }
         return false;
     }
 
@@ -238,6 +241,7 @@ public class OnlineTests : IClassFixture<OnlineFixture>
             {
                 // One move a turn, as a player makes it.
                 var move = RemoteMove(cur);
+                if (move != null && Debug) File.AppendAllText("/tmp/on/scratch.log", $"REMOTE {state.Index.Get(move.CardId).Data.Type}/{move.CardId} onto {move.PlayerId} guess {move.GuardTargetCard} turn {state.Round.AllTurns} uid {move.UID} scores {string.Join(",", state.Players.Select(p => p.Score))} hands={string.Join("|", state.Players.Select(p => string.Join(",", p.Hand.Select(c => c?.Data.Type.ToString() ?? "-"))))} acts={string.Join(",", state.GameActions.Select(a => a is UseCardAction u ? state.Index.Get(u.CardId).Data.Type + "/" + u.UID : a.GetType().Name))}\n");
                 if (move != null) { other.SendMove(move); sent?.Add(move); lastTurn = state.Round.AllTurns; }
             }
             return false;
@@ -274,8 +278,51 @@ public class OnlineTests : IClassFixture<OnlineFixture>
         var actions = State.GameActions.OfType<UseCardAction>().ToList();
         Assert.Contains(actions, a => a.UID == sent[0].UID && a.CardId == sent[0].CardId);
         Assert.Contains(actions, a => a.CardId == (int)fromHere().First()["payload"]["eventData"]["CardId"]);
-        var clock = Stopwatch.StartNew();
-        PlayUntil(game, other, () => GameHarness.Find<LoveLetter.Scenes.LLResultsSceneRoot>() != null, 600);
-        _out.WriteLine("to results: " + clock.Elapsed + " " + game.Run("screen"));
+    }
+
+    [Fact]
+    public void J7_AWrongCodeIsRefusedThenTheLeaderSharesACodeSetsTheMatchAndStartsIt()
+    {
+        using var game = new GameHarness();
+        OpenLobby(game, false);
+        Run(() => game.Run("screen").Contains("button JoinRoom"), 10, "the private game buttons");
+
+        // Joining by a code that names no room is refused, and the create/join choice comes back.
+        game.Run("click JoinRoom");
+        Run(() => game.Run("screen").Contains("input RoomKeyInput"), 20, "the room code entry");
+        game.Run("type RoomKeyInput 999999");
+        Run(() => game.Run("screen").Contains("This game no longer exists."), 20, "the refusal");
+        Assert.Equal(OnlineStatus.Offline, GameHarness.Resolve<INetService>().Status);
+        Run(() => game.Run("screen").Contains("button CreateRoom"), 10, "the private game buttons again");
+
+        // A new private room: hidden, named by the code shown to share.
+        game.Run("click CreateRoom");
+        Run(() => InRoom, 20, "the private room");
+        var room = GameHarness.Resolve<INetService>().Room;
+        Assert.Equal(Shared.DordaTec.NetRoutines.GetRoomState.Dao.eType.private_room, room.Data.RoomType);
+        Assert.Matches("^[0-9]{6}$", room.Data.InviteKey);
+        Assert.Contains("text RoomCode: " + room.Data.InviteKey, game.Run("screen"));
+
+        // The other player joins by that code; the leader sets one token to win and 90 s turns, and starts.
+        using var other = new RelayClient(_servers.Relay, "Friend");
+        other.Join("join", room.Data.InviteKey);
+        Run(() => room.Data.PlayerCount == 2, 10, "the friend");
+        Run(() => game.Run("screen").Contains("button StartButton"), 5, "the start button");
+        game.Run("click ViewSettings");
+        for (int i = 0; i < 6; i++) game.Run("click SubtractTokens");
+        game.Run("click SubtractTurnTime");
+        var screen = game.Run("screen");
+        Assert.Contains("text TokensToWin: 1", screen);
+        Assert.Contains("text TurnTime: 90", screen);
+        game.Run("click StartButton");
+        Run(() => State?.Round != null, 20, "the match");
+        var start = other.RoomMessages.First(m => (string)m["event"] == "game_started")["payload"];
+        Assert.Equal(1, (int)start["tokensToWin"]);
+        Assert.Equal(90, (int)start["turnTimeLimit"]);
+        Assert.Equal(90, State.Config.NetTurnTimeLimit);
+
+        // One round decides it; then the results.
+        PlayUntil(game, other, () => GameHarness.Find<LLResultsSceneRoot>() != null, 60);
+        Assert.Equal(1, State == null ? 1 : State.Players.Max(p => p.Score));
     }
 }
