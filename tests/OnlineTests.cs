@@ -301,7 +301,7 @@ public class OnlineTests : IClassFixture<OnlineFixture>
         var room = GameHarness.Resolve<INetService>().Room;
         Assert.Equal(Shared.DordaTec.NetRoutines.GetRoomState.Dao.eType.private_room, room.Data.RoomType);
         Assert.Matches("^[0-9]{6}$", room.Data.InviteKey);
-        Assert.Contains("text RoomCode: " + room.Data.InviteKey, game.Run("screen"));
+        Run(() => game.Run("screen").Contains("text RoomCode: " + room.Data.InviteKey), 5, "the code shown");
 
         // The other player joins by that code; the leader sets one token to win and 90 s turns, and starts.
         using var other = new RelayClient(_servers.Relay, "Friend");
@@ -319,10 +319,68 @@ public class OnlineTests : IClassFixture<OnlineFixture>
         var start = other.RoomMessages.First(m => (string)m["event"] == "game_started")["payload"];
         Assert.Equal(1, (int)start["tokensToWin"]);
         Assert.Equal(90, (int)start["turnTimeLimit"]);
-        Assert.Equal(90, State.Config.NetTurnTimeLimit);
+        var state = State;
+        Assert.Equal(90, state.Config.NetTurnTimeLimit);
 
         // One round decides it; then the results.
         PlayUntil(game, other, () => GameHarness.Find<LLResultsSceneRoot>() != null, 60);
-        Assert.Equal(1, State == null ? 1 : State.Players.Max(p => p.Score));
+        Assert.Equal(1, state.Players.Max(p => p.Score));
+    }
+
+    /// <summary>A private room made here, the other player joined by its code, the match started by this leader.</summary>
+    static void StartPrivateMatch(GameHarness game, RelayClient other)
+    {
+        OpenLobby(game, false);
+        Run(() => game.Run("screen").Contains("button CreateRoom"), 10, "the private game buttons");
+        game.Run("click CreateRoom");
+        Run(() => InRoom, 20, "the private room");
+        var room = GameHarness.Resolve<INetService>().Room;
+        other.Join("join", room.Data.InviteKey);
+        Run(() => room.Data.PlayerCount == 2 && game.Run("screen").Contains("button StartButton"), 10, "the other player");
+        game.Run("click StartButton");
+        Run(() => State?.Round != null, 20, "the match");
+    }
+
+    [Fact]
+    public void APlayerWhoseConnectionDropsReconnectsIntoTheMatchAndPlayGoesOn()
+    {
+        using var game = new GameHarness();
+        using var other = new RelayClient(_servers.Relay, "Rival");
+        StartPrivateMatch(game, other);
+        var state = State;
+        PlayUntil(game, other, () => state.GameActions.OfType<UseCardAction>().Count() >= 2, 30);
+        int me = PhotonNetwork.player.ID;
+
+        // The relay cuts this player's connection: the other player sees it inactive, then back.
+        using (var http = new System.Net.Http.HttpClient())
+            Assert.Equal("1 dropped", http.GetStringAsync($"http://{_servers.Relay}/photon/drop?userId={PhotonNetwork.AuthValues.UserId}").Result);
+        Run(() => game.Run("screen").Contains("Reconnecting..."), 10, "the reconnecting notice");
+        Run(() => other.Received.Any(m => (string)m["type"] == "playerActivity" && (int)m["id"] == me && !(bool)m["inactive"]), 20, "the rejoin");
+        Assert.Contains(other.Received, m => (string)m["type"] == "playerActivity" && (int)m["id"] == me && (bool)m["inactive"]);
+        Run(() => GameHarness.Resolve<INetService>().Status == OnlineStatus.Online && PhotonNetwork.room != null, 10, "online again");
+        Assert.Same(state, State);
+
+        // The match goes on with both players' moves.
+        int played = state.GameActions.OfType<UseCardAction>().Count();
+        PlayUntil(game, other, () => state.GameActions.OfType<UseCardAction>().Count() >= played + 2, 30);
+    }
+
+    [Fact]
+    public void WhenTheOtherPlayerLeavesTheMatchItsSeatIsPlayedByTheComputer()
+    {
+        using var game = new GameHarness();
+        using var other = new RelayClient(_servers.Relay, "Quitter");
+        StartPrivateMatch(game, other);
+        var state = State;
+        other.Send(new JObject { ["op"] = "leave", ["inactive"] = false });
+        Run(() => GameHarness.Find<GameController>().HasDisconnected(1), 10, "the leave seen");
+
+        // Only this player moves now; the other seat's moves come from the computer.
+        Run(() =>
+        {
+            PlayLocalTurn(game);
+            return state.GameActions.OfType<UseCardAction>().Count(a => a.UID >= 0) >= 4
+                && state.GameActions.OfType<UseCardAction>().Any(a => state.Index.Get(a.CardId) is Card c && state.Players[1].DiscardPile.Contains(c));
+        }, 30, "the computer's moves for the other seat");
     }
 }

@@ -37,7 +37,11 @@ namespace UnityEngine.Events
                 foreach (var c in call.target.GetComponents<Component>())
                 {
                     if (c.GetType().Name != call.type && c.GetType().BaseType?.Name != call.type) continue;
-                    var m = Array.Find(c.GetType().GetMethods(), x => x.Name == call.method && x.ReturnType == typeof(void) && x.GetParameters().Length <= 1);
+                    // As Unity binds a call without an argument on a plain UnityEvent to the overload without
+                    // parameters, and any other call to the one-parameter overload.
+                    int want = call.argument == null && this is UnityEvent ? 0 : 1;
+                    var ms = Array.FindAll(c.GetType().GetMethods(), x => x.Name == call.method && x.ReturnType == typeof(void) && x.GetParameters().Length <= 1);
+                    var m = Array.Find(ms, x => x.GetParameters().Length == want) ?? (ms.Length > 0 ? ms[0] : null);
                     if (m == null) continue;
                     var ps = m.GetParameters();
                     object[] args = ps.Length == 0 ? null : new[] { call.argument != null
