@@ -71,28 +71,51 @@ public class GameTests : IClassFixture<StubServerFixture>
     }
 
     [Fact]
-    public void Explore()
+    public void ExploreTutorial()
     {
         using var game = new GameHarness();
-        try
+        game.RunToTitle();
+        game.Run("call LLTitleRoot.LocalPlayPressed");
+        game.Player.Wait(1);
+        game.Run("call LLGameModeSelectDialogRoot.PlayTutorial");
+        game.RunUntil(() => GameHarness.Find<LLTutorialDialogRoot>() is LLTutorialDialogRoot d && GameHarness.Field<object>(d, "_tutorialUI") != null, 20, "the tutorial");
+        var root = GameHarness.Find<LLGameRoot>();
+        var st = State(root);
+        var dialog = GameHarness.Find<LLTutorialDialogRoot>();
+        var tap = GameHarness.Field<UnityEngine.UI.Button>(dialog, "_tapToContinue");
+        var text = GameHarness.Field<Shared.Scripts.TextLocalizer>(dialog, "_text");
+        var step = GameHarness.Field<Game.Tutorial.TutorialStep>(GameHarness.Field<object>(dialog, "_tutorialUI"), "_currentStep");
+        var cardInfo = GameHarness.Field<LLCardInfoDialogRoot>(Ui(root), "_cardInfoView");
+        var hand = GameHarness.Field<PlayerHand>(Ui(root), "_playerHand");
+        int Msg() { var k = GameHarness.Field<string>(text, "_key") ?? ""; var m = System.Text.RegularExpressions.Regex.Match(k, "[0-9]+$"); return m.Success ? int.Parse(m.Value) : -1; }
+        float seen = -1;
+        void Until(Func<bool> ready, string what) => game.RunUntil(() =>
         {
-            var root = StartLocalMatch(game, new string[0], new[] {
-                T.Guard, T.Guard, T.Guard, T.Guard,          // bank
-                T.Priest, T.Priest,                          // deal: human, AI
-                T.Handmaid, T.Priest, T.Baron, T.Priest, T.Priest, T.Priest });
-            var st = State(root);
-            WaitForTurn(game, root, 0);
-            _out.WriteLine(Hands(st));
-            Drag(root, T.Handmaid, 0);
-            game.Player.Wait(3);
-            _out.WriteLine(Hands(st) + " cur " + st.Round.CurrentPlayer);
-            WaitForTurn(game, root, 0);
-            _out.WriteLine(Hands(st));
-            Drag(root, T.Baron, 1);
-            game.Player.Wait(5);
-            _out.WriteLine(Hands(st) + " cur " + st.Round.CurrentPlayer);
-            _out.WriteLine(game.Run("screen"));
-        }
-        finally { LoveLetterGlobalSettings.UseRiggedTestDeck = false; }
+            if (tap.gameObject.activeInHierarchy)
+            {
+                if (seen < 0) seen = Time.unscaledTime;
+                else if (Time.unscaledTime - seen > 0.8f) { _out.WriteLine("tap " + Msg()); Assert.True(UiDriver.Click(tap.gameObject)); seen = -1; }
+                return false;
+            }
+            seen = -1;
+            return ready();
+        }, 120, what);
+        PlayerCard Card(T t) { var c = st.Players[0].Hand.FirstOrDefault(x => x != null && x.Data.Type == t); if (c == null) return null; try { return hand.GetCardForId(c.CardId); } catch (Exception) { return null; } }
+        void Open(int msg, T t) { Until(() => Msg() == msg && Card(t) is PlayerCard p && p.gameObject.activeInHierarchy && !cardInfo.isShown, "open " + t); _out.WriteLine("open " + t + " at " + Msg()); Assert.True(UiDriver.Click(Card(t).gameObject)); }
+        void Close(int msg) { Until(() => Msg() == msg && cardInfo.isShown && !GameHarness.Field<bool>(cardInfo, "_preventClose"), "close at " + msg); _out.WriteLine("close at " + Msg()); game.Run("call LLCardInfoDialogRoot.Close"); }
+        void Play(int msg, T t, int target) { Until(() => Msg() == msg && !cardInfo.isShown && Card(t) is PlayerCard p && p.IsCardEnabled() && !GameHarness.Field<bool>(p, "_tutorialInteractOverride"), "play " + t); _out.WriteLine("play " + t + " at " + Msg()); Drag(root, t, target); }
+        void Guess() { var g = GameHarness.Field<LLGuardSelectDialogRoot>(Ui(root), "_guardSelect"); Until(() => GameHarness.Field<bool>(g, "_active"), "guard dialog"); var b = GameHarness.Field<UnityEngine.UI.Button[]>(g, "_cardButtons").Single(x => x.interactable); _out.WriteLine("guess " + b.name); Assert.True(UiDriver.Click(b.gameObject)); }
+        void Move(int msg, string button) { Until(() => Msg() == msg && GameHarness.Field<LLMoveViewDialogRoot>(Ui(root), "_moveView").gameObject.activeInHierarchy, button); _out.WriteLine(button + " at " + Msg()); _out.WriteLine(game.Run("click " + (button == "CycleInfo" ? "Card/CycleInfo" : "LLMoveViewDialogRoot/Close"))); }
+
+        Open(6, T.Priest); Close(9); Play(10, T.Priest, 1); Close(11);
+        Move(181, "CycleInfo"); Move(182, "Close");
+        Open(19, T.Princess); Close(21); Open(22, T.Handmaid); Close(23); Play(24, T.Handmaid, 0);
+        Open(27, T.King); Close(29); Play(31, T.King, 1);
+        Play(38, T.Guard, 1); Guess();
+        Open(44, T.Guard); Close(48); Play(51, T.Guard, 1); Guess();
+        Play(55, T.Countess, 0); Play(59, T.Prince, 0);
+        Open(60, T.Baron); Close(62); Play(62, T.Baron, 1);
+        Until(() => step._tutorialComplete, "the end of the tutorial");
+        _out.WriteLine(step.ToString() + " scores " + st.Players[0].Score + "-" + st.Players[1].Score);
     }
 }

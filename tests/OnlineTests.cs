@@ -114,6 +114,41 @@ sealed class RelayClient : IDisposable
     }
 }
 
+/// <summary>Another player: the player program run as a child process (from this test's output folder), fed by stdin.</summary>
+sealed class ChildPlayer : IDisposable
+{
+    readonly Process _process;
+    readonly StringBuilder _out = new StringBuilder(), _err = new StringBuilder();
+
+    public ChildPlayer(params string[] args)
+    {
+        var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+        start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
+        foreach (var a in args) start.ArgumentList.Add(a);
+        start.Environment["STUBS_DATA_PATH"] = Directory.CreateTempSubdirectory("game-child").FullName;
+        _process = Process.Start(start);
+        _process.OutputDataReceived += (_, e) => { lock (_out) _out.AppendLine(e.Data); };
+        _process.ErrorDataReceived += (_, e) => { lock (_err) _err.AppendLine(e.Data); };
+        _process.BeginOutputReadLine();
+        _process.BeginErrorReadLine();
+    }
+
+    public void Send(params string[] commands)
+    {
+        foreach (var c in commands) _process.StandardInput.WriteLine(c);
+        _process.StandardInput.Flush();
+    }
+
+    public string Output { get { lock (_out) return _out.ToString(); } }
+    public string Log { get { lock (_err) return _err.ToString(); } }
+
+    public void Dispose()
+    {
+        try { if (!_process.HasExited) { Send("quit"); if (!_process.WaitForExit(5000)) _process.Kill(); } } catch (Exception) { }
+        _process.Dispose();
+    }
+}
+
 public class OnlineTests : IClassFixture<OnlineFixture>
 {
     readonly OnlineFixture _servers;
@@ -260,7 +295,7 @@ public class OnlineTests : IClassFixture<OnlineFixture>
         // The other player's random join finds this room.
         using var other = new RelayClient(_servers.Relay, "Opponent");
         other.Join("random");
-        Run(() => room.Data.PlayerCount == 2, 10, "the second player");
+        Run(() => room.Data.PlayerCount == 2 && other.Got("joined"), 10, "the second player");
         Assert.Equal(room.Data.Name, (string)other.Received.First(m => (string)m["type"] == "joined")["room"]["name"]);
         Assert.Contains("Starting in", game.Run("screen"));
 
@@ -382,5 +417,145 @@ public class OnlineTests : IClassFixture<OnlineFixture>
             return state.GameActions.OfType<UseCardAction>().Count(a => a.UID >= 0) >= 4
                 && state.GameActions.OfType<UseCardAction>().Any(a => state.Index.Get(a.CardId) is Card c && state.Players[1].DiscardPile.Contains(c));
         }, 30, "the computer's moves for the other seat");
+    }
+
+    static readonly System.Net.Http.HttpClient Backend = new System.Net.Http.HttpClient { BaseAddress = new Uri(StubServerFixture.Address) };
+
+    static JObject Post(string path, string form = null, object body = null, string token = null)
+    {
+        var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, path)
+        {
+            Content = form != null ? new System.Net.Http.StringContent(form, Encoding.UTF8, "application/x-www-form-urlencoded")
+                : new System.Net.Http.StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json")
+        };
+        if (token != null) request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
+        var response = Backend.Send(request);
+        var text = response.Content.ReadAsStringAsync().Result;
+        Assert.True(response.IsSuccessStatusCode, path + ": " + text);
+        return JObject.Parse(text);
+    }
+
+    /// <summary>An account as another player's game makes it.</summary>
+    static void Account(string login) =>
+        Post("/api/v1/users", body: new { login, password = "Tr1cky-Pass", email = login + "@example.com" },
+            token: (string)Post("/oauth/token", "grant_type=client_credentials&client_id=tests")["access_token"]);
+
+    static void Shows(GameHarness game, string text, float seconds = 20) => Run(() => game.Run("screen").Contains(text), seconds, text);
+
+    static string Log(GameHarness game) { using var f = new FileStream(Path.Combine(game.DataPath, "log.txt"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite); return new StreamReader(f).ReadToEnd(); }
+
+    [Fact]
+    public void J8_TheLeaderInvitesASignedInBuddyFromTheLobbyAndSharesTheRoomLink()
+    {
+        string login = "host" + Guid.NewGuid().ToString("N").Substring(0, 8), buddy = "pal" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        Account(login);
+        Account(buddy);
+        Post("/backend/buddies", body: new { user = login, buddy });
+        using var game = new GameHarness();
+        game.RunToTitle();
+        game.Run("call LLTitleRoot.NordadexPressed");
+        Shows(game, "button LogIn");
+        game.Run("click LogIn");
+        Shows(game, "Do you already have an account?");
+        game.Run("call ChoiceDialogRoot.ChooseYes");
+        Shows(game, "input LoginOrEmail:");
+        game.Run("type LoginDialog/LoginOrEmail " + login);
+        game.Run("click LoginDialog/OK");
+        Shows(game, "input Password:");
+        game.Run("type PasswordDialog/Password Tr1cky-Pass");
+        game.Run("click PasswordDialog/OK");
+        Shows(game, "You are signed in.");
+        game.Player.Wait(1);
+        game.Run("call OKDialogRoot.CloseDialog");
+        Shows(game, "button LogOut");
+        game.Run("click Close");
+        game.Player.Wait(1);
+
+        OpenLobby(game, false);
+        Shows(game, "button CreateRoom");
+        game.Run("click CreateRoom");
+        Shows(game, "button InviteFriends");
+        var key = GameHarness.Resolve<INetService>().Room.Data.InviteKey;
+
+        // The friends service lists the buddy; picking it allows the invite, which is sent for this room.
+        game.Run("click InviteFriends");
+        Shows(game, "text FriendName: " + buddy);
+        Assert.DoesNotContain("button Invite\n", game.Run("screen"));
+        Run(() => !GameHarness.Find<LLInviteFriendsRoot>().IsLoading(), 10, "the friends list loaded");
+        game.Run("click FriendCell");
+        Shows(game, "button Invite\n", 2);
+        game.Run("click Invite");
+        Run(() => Log(game).Contains($"Invites to room {key} for {buddy}"), 5, "the invite");
+        Run(() => !game.Run("screen").Contains("button Invite\n"), 5, "the invite panel closed");
+
+        // The share button hands out a link carrying the room code, the form a started game takes as an invite.
+        game.Run("click ShareLink");
+        Assert.Contains($"Share link: {Application.identifier}://invite?{LoveLetterGlobalSettings.InvitePrefix}{key}", Log(game));
+    }
+
+    [Fact]
+    public void J9_APlayerStartedWithAnInviteKeyJoinsThatRoom()
+    {
+        using var host = new RelayClient(_servers.Relay, "Host");
+        host.Send(new JObject { ["op"] = "join", ["mode"] = "create", ["room"] = "424242", ["nick"] = "Host",
+            ["options"] = new JObject { ["visible"] = false, ["maxPlayers"] = 4, ["playerTtl"] = 5000 } });
+        Run(() => host.Got("joined"), 5, "the host's room");
+
+        using var guest = new ChildPlayer(LoveLetterGlobalSettings.InvitePrefix + "424242");
+        var clock = Stopwatch.StartNew();
+        while (!host.Got("playerJoined"))
+        {
+            Assert.True(clock.Elapsed.TotalSeconds < 60, "timed out waiting for the invited player: " + guest.Log);
+            Thread.Sleep(100);
+        }
+        guest.Send("wait 2", "screen");
+        clock.Restart();
+        while (!guest.Output.Contains("text RoomCode: 424242"))
+        {
+            Assert.True(clock.Elapsed.TotalSeconds < 10, "the invited player's lobby: " + guest.Output);
+            Thread.Sleep(100);
+        }
+        Assert.Contains("Private game", guest.Output);
+    }
+
+    [Fact]
+    public void J19_TheNetworkSoakJoinsASoakRoomAndTheLeaderStartsAnAllComputerMatchAtFourPlayers()
+    {
+        using var game = new GameHarness();
+        game.RunToTitle();
+        game.Player.Wait(2);
+        game.Run("call LLTitleRoot.NetSoakPressed");
+        Run(() => GameHarness.Resolve<INetService>().Room != null, 20, "the soak room");
+        var room = GameHarness.Resolve<INetService>().Room;
+        Assert.StartsWith("SOAK", room.Data.Name);
+        Assert.True(room.IsLocalLeader);
+
+        // Three more soak players join the same room; at four the leader starts the match.
+        var others = new[] { "Soak1", "Soak2", "Soak3" }.Select(n => new RelayClient(_servers.Relay, n)).ToList();
+        try
+        {
+            foreach (var o in others) o.Join("joinOrCreate", room.Data.Name);
+            Run(() => State?.Round != null, 30, "the soak match");
+            Assert.True(State.Config.Soak);
+            Assert.Equal(4, State.Players.Length);
+            Assert.All(State.Config.Players, p => Assert.Equal(GameConfig.ePlayerType.AI, p.type));
+
+            // The computer plays this player's seat; the others' moves come over the network.
+            var state = State;
+            var gc = GameHarness.Find<GameController>();
+            int local = gc.GetLocalPlayerIdx(), lastTurn = -1;
+            Run(() =>
+            {
+                int cur = state.Round.CurrentPlayer;
+                if (Debug && (++_dbg % 3000) == 0) File.AppendAllText("/tmp/on/scratch.log", $"{DateTime.Now:T} local={local} cur={cur} deck={state.Deck.Remaining} actions={state.GameActions.Count} hands={string.Join("|", state.Players.Select(p => string.Join(",", p.Hand.Select(c => c?.Data.Type.ToString() ?? "-"))))} msgs={GameHarness.Resolve<INetService>().Room.Data.Messages.Count} names={string.Join(",", state.Config.Players.Select(p => p.playerName))}\n{Coroutines()}\n");
+                if (cur != local && state.Players[cur].Hand.All(c => c != null) && lastTurn != state.Round.AllTurns)
+                {
+                    var move = RemoteMove(cur);
+                    if (move != null) { others.First(o => o.Nick == state.Config.Players[cur].playerName).SendMove(move); lastTurn = state.Round.AllTurns; }
+                }
+                return state.GameActions.OfType<UseCardAction>().Count() >= 6 && others[0].RoomMessages.Any(m => (string)m["event"] == "game_action" && (string)m["payload"]["senderId"] == PhotonNetwork.playerName);
+            }, 60, "the moves of the soak match");
+        }
+        finally { others.ForEach(o => o.Dispose()); }
     }
 }
