@@ -106,6 +106,9 @@ public class AccountTests : IClassFixture<StubServerFixture>
         var root = GameHarness.Find<LLLeaderboardRoot>();
         game.Player.Wait(1);
         Settle(() => board.Leaderboard != null && !root.IsLoading(), "the top page");
+        // A page asked for at the bottom of the first one may follow at once.
+        game.Player.Wait(0.5f);
+        Settle(() => !root.IsLoading(), "the pages after the top one");
         return root;
     }
 

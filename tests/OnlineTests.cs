@@ -158,6 +158,9 @@ public class OnlineTests : IClassFixture<OnlineFixture>
     {
         _servers = servers;
         _out = output;
+        // The game keeps its event handlers in a static list that only a match's end clears: drop
+        // those of matches that earlier tests left unfinished.
+        Game.UI.Events.GameEventController.RemoveHandlers();
     }
 
     /// <summary>Runs frames, resting a little between them so that network replies come in, until the condition holds.</summary>
