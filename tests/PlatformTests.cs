@@ -103,7 +103,11 @@ public class PlatformTests : IClassFixture<StubServerFixture>
             game.Run("call LLTitleRoot.MoreGamesPressed");
             Until(game, () => game.Run("screen").Contains("Unable to show more Games"), "the message");
         }
-        finally { Environment.SetEnvironmentVariable("STUBS_HTTP_SERVER", StubServerFixture.Address); }
+        finally
+        {
+            Environment.SetEnvironmentVariable("STUBS_HTTP_SERVER", StubServerFixture.Address);
+            ((IDictionary)typeof(CrossPromoCacheManager).GetField("_lists", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+        }
         Assert.DoesNotContain("toggle Featured", game.Run("screen"));
         game.Run("click OK");
         game.Player.Wait(1);
