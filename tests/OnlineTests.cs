@@ -21,7 +21,6 @@ using Shared.DordaTec.Scenes;
 using UnityEngine;
 using Stubs;
 using Xunit;
-using Xunit.Abstractions;
 
 /// <summary>
 /// The stand-in servers for the online jobs: the shared one for HTTP, and a relay of our own (the
@@ -149,15 +148,19 @@ sealed class ChildPlayer : IDisposable
     }
 }
 
+/// <summary>
+/// J6 public match, J7 private room, J8 invites and the room link, J9 a start with an invite key, J19
+/// the network soak, and a dropped player's reconnect or leave (issue 6). This process's game is one
+/// player; the others are plain clients of the relay (whose moves are made from the rules, as a
+/// player's would be) or, for a start with arguments, the player program as a child process.
+/// </summary>
 public class OnlineTests : IClassFixture<OnlineFixture>
 {
     readonly OnlineFixture _servers;
-    readonly ITestOutputHelper _out;
 
-    public OnlineTests(OnlineFixture servers, ITestOutputHelper output)
+    public OnlineTests(OnlineFixture servers)
     {
         _servers = servers;
-        _out = output;
         // The game keeps its event handlers in a static list that only a match's end clears: drop
         // those of matches that earlier tests left unfinished.
         Game.UI.Events.GameEventController.RemoveHandlers();
@@ -175,23 +178,6 @@ public class OnlineTests : IClassFixture<OnlineFixture>
         }
     }
 
-    static bool Debug = Environment.GetEnvironmentVariable("ON_SCRATCH") != null;
-    static int _dbg;
-    static string Coroutines()
-    {
-        var f = typeof(EngineLoop).GetField("_coroutines", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-        var sb = new StringBuilder();
-        foreach (var co in ((System.Collections.IEnumerable)f.GetValue(null)).Cast<object>().ToList())
-        {
-            var t = co.GetType();
-            var owner = t.GetField("owner", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(co);
-            if (!(owner is GameController) && !(owner is UIDelegate)) continue;
-            var stack = (System.Collections.IEnumerable)t.GetField("stack", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(co);
-            var waiting = t.GetField("waitingOn", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(co);
-            sb.AppendLine("  " + owner.GetType().Name + ": " + string.Join(" < ", stack.Cast<object>().Select(e => e.GetType().Name)) + " waiting " + waiting);
-        }
-        return sb.ToString();
-    }
     static readonly System.Random Guess = new System.Random(6);
 
     static GameState State => GameHarness.Find<GameController>() is GameController gc ? GameHarness.Field<GameState>(gc, "_gameState") : null;
@@ -240,10 +226,7 @@ public class OnlineTests : IClassFixture<OnlineFixture>
         foreach (var card in cards)
             for (int target = 0; target < state.Players.Length; target++)
                 if (card.Card.Data.Behaviour.CanUse(localisation, me, target, state).canUse)
-                {
-                    if (Debug) File.AppendAllText("/tmp/on/scratch.log", $"DRAG {card.name}#{card.GetInstanceID()} {card.Card.Data.Type}/{card.Card.CardId} onto {target}; ui cards {string.Join(",", cards.Select(c => c.Card.Data.Type + "/" + c.Card.CardId + "#" + c.GetInstanceID()))}; hand {string.Join(",", state.Players[me].Hand.Select(c => c == null ? "-" : c.Data.Type + "/" + c.CardId))}\n");
                     return UiDriver.Drag(card.gameObject, huds[lookup[target]].gameObject);
-                }
         return false;
     }
 
@@ -270,7 +253,6 @@ public class OnlineTests : IClassFixture<OnlineFixture>
         {
             if (done()) return true;
             var state = State;
-            if (Debug && (++_dbg % 3000) == 0) File.AppendAllText("/tmp/on/scratch.log", $"{DateTime.Now:T} cur={state?.Round?.CurrentPlayer} deck={state?.Deck?.Remaining} actions={state?.GameActions?.Count} scores={string.Join(",", state?.Players?.Select(p => p.Score) ?? new int[0])} hands={string.Join("|", state?.Players?.Select(p => string.Join(",", p.Hand.Select(c => c?.Data.Type.ToString() ?? "-"))) ?? new string[0])}\n{Coroutines()}\n");
             var gc = GameHarness.Find<GameController>();
             if (state?.Round == null || gc == null) return false;
             int cur = state.Round.CurrentPlayer;
@@ -279,7 +261,6 @@ public class OnlineTests : IClassFixture<OnlineFixture>
             {
                 // One move a turn, as a player makes it.
                 var move = RemoteMove(cur);
-                if (move != null && Debug) File.AppendAllText("/tmp/on/scratch.log", $"REMOTE {state.Index.Get(move.CardId).Data.Type}/{move.CardId} onto {move.PlayerId} guess {move.GuardTargetCard} turn {state.Round.AllTurns} uid {move.UID} scores {string.Join(",", state.Players.Select(p => p.Score))} hands={string.Join("|", state.Players.Select(p => string.Join(",", p.Hand.Select(c => c?.Data.Type.ToString() ?? "-"))))} acts={string.Join(",", state.GameActions.Select(a => a is UseCardAction u ? state.Index.Get(u.CardId).Data.Type + "/" + u.UID : a.GetType().Name))}\n");
                 if (move != null) { other.SendMove(move); sent?.Add(move); lastTurn = state.Round.AllTurns; }
             }
             return false;
@@ -550,7 +531,6 @@ public class OnlineTests : IClassFixture<OnlineFixture>
             Run(() =>
             {
                 int cur = state.Round.CurrentPlayer;
-                if (Debug && (++_dbg % 3000) == 0) File.AppendAllText("/tmp/on/scratch.log", $"{DateTime.Now:T} local={local} cur={cur} deck={state.Deck.Remaining} actions={state.GameActions.Count} hands={string.Join("|", state.Players.Select(p => string.Join(",", p.Hand.Select(c => c?.Data.Type.ToString() ?? "-"))))} msgs={GameHarness.Resolve<INetService>().Room.Data.Messages.Count} names={string.Join(",", state.Config.Players.Select(p => p.playerName))}\n{Coroutines()}\n");
                 if (cur != local && state.Players[cur].Hand.All(c => c != null) && lastTurn != state.Round.AllTurns)
                 {
                     var move = RemoteMove(cur);

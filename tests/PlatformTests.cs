@@ -84,6 +84,8 @@ public class PlatformTests : IClassFixture<StubServerFixture>
         using var game = new GameHarness();
         game.RunToTitle();
         game.Run("call LLTitleRoot.MoreGamesPressed");
+        // The popup shows whichever list arrives last: let the featured one come first.
+        Until(game, () => Tiles(game.Run("screen")).Length > 0, "the featured products");
         game.Run("click Family");
         Until(game, () => Tiles(game.Run("screen")).Contains("tiny-kingdoms"), "the family products");
         Assert.Contains("OpenURL https://stores.example/steam/app/100005", game.Run("click \"Tile tiny-kingdoms\""));

@@ -53,8 +53,20 @@ namespace DG.Tweening.Core
             return t;
         }
 
+        static readonly List<(Tween tween, AsyncOperation wait)> _waits = new List<(Tween, AsyncOperation)>();
+
+        /// <summary>Done (seen by waiting coroutines the next frame) once the tween completes or is killed.</summary>
+        internal static AsyncOperation WaitFor(Tween t)
+        {
+            var wait = new AsyncOperation();
+            if (t == null || !t.active || t.isComplete) wait.isDone = true;
+            else _waits.Add((t, wait));
+            return wait;
+        }
+
         static void Reset()
         {
+            _waits.Clear();
             _tweens.Clear();
             _hooked = false; // EngineLoop.Reset drops the LateTick subscribers
             DOTween.timeScale = 1f;
@@ -77,6 +89,8 @@ namespace DG.Tweening.Core
                 }
             }
             _tweens.RemoveAll(t => !t.active || t.parent != null);
+            for (int i = _waits.Count - 1; i >= 0; i--)
+                if (!_waits[i].tween.active || _waits[i].tween.isComplete) { _waits[i].wait.isDone = true; _waits.RemoveAt(i); }
         }
 
         /// <summary>Kills the root tweens whose target is the given object; returns how many.</summary>

@@ -274,14 +274,8 @@ namespace DG.Tweening
         public static float Duration(this Tween t, bool includeLoops = true) => t == null ? 0f : t.FullDuration(includeLoops);
         public static float Delay(this Tween t) => t == null ? 0f : t.delay;
 
-        /// <summary>A yield instruction that waits until the tween completes or is killed.</summary>
-        public static CustomYieldInstruction WaitForCompletion(this Tween t) => new WaitForTweenCompletion(t);
-    }
-
-    sealed class WaitForTweenCompletion : CustomYieldInstruction
-    {
-        readonly Tween _tween;
-        public WaitForTweenCompletion(Tween t) { _tween = t; }
-        public override bool keepWaiting => _tween != null && _tween.active && !_tween.isComplete;
+        /// <summary>A yield instruction that waits until the tween completes or is killed: as DOTween's, a
+        /// YieldInstruction and not an enumerator, so code stepping a routine at once passes over it.</summary>
+        public static YieldInstruction WaitForCompletion(this Tween t) => TweenManager.WaitFor(t);
     }
 }

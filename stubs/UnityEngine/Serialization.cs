@@ -426,7 +426,16 @@ namespace UnityEngine
             if (t.IsValueType) return v;
             if (map.TryGetValue(v, out var done)) return done;
             if (v is Object) return v;
-            if (v is Delegate || IsUnityEvent(t)) return Keep;
+            if (v is Delegate) return Keep;
+            if (IsUnityEvent(t))
+            {
+                // As Unity's: the copy keeps the persistent (scene-wired) calls, aimed into the copy; not the runtime listeners.
+                var calls = typeof(Events.UnityEventBase).GetField("m_PersistentCalls", BindingFlags.Instance | BindingFlags.NonPublic);
+                var ne = Activator.CreateInstance(t, true);
+                map[v] = ne;
+                calls.SetValue(ne, DeepCopy(calls.GetValue(v), map, odin));
+                return ne;
+            }
             if (v is Array a)
             {
                 var na = Array.CreateInstance(t.GetElementType(), a.Length);

@@ -56,7 +56,6 @@ namespace Game.CoreLogic
             // ever plainer moves.
             for (var tries = 0; ; tries++)
             {
-                if (tries > 100000) throw new System.Exception("GTDEBUG AI stuck: seat " + playerIdx + " hands " + string.Join(" | ", gameState.Players.Select(p => (p.OutOfRound ? "OUT " : "") + (p.Handmaid ? "HM " : "") + string.Join(",", p.Hand.Where(c => c != null).Select(c => c.Data.Type)))));
                 var targetPlayerIdx = rand.Next() % gameState.Players.Length;
                 // Assumes a two-card hand; a null slot is rejected just below and the loop
                 // retries.
