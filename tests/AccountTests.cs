@@ -261,17 +261,15 @@ public class AccountTests : IClassFixture<StubServerFixture>
         game.Run("click Close");
         game.Player.Wait(1);
 
-        var seats = new[] { new GamePlayerConfig(GameConfig.ePlayerType.Human, "You", GameConfig.AIDifficulty.Medium), new GamePlayerConfig(GameConfig.ePlayerType.AI, GameConfig.AIDifficulty.Medium) };
-        var players = new[] { new Game.CoreLogic.Player(1, GameConfig.AIDifficulty.Medium), new Game.CoreLogic.Player(2, GameConfig.AIDifficulty.Medium) };
-        players[0].AddScore();
-        var state = new Assets.Game.CoreLogic.GameState(players, null, null, new GameConfig(seats, GameConfig.eGameType.Local) { TokensToWin = 1 }, null);
-        GameHarness.Resolve<ICurtains>().ChangeSceneT<LLResultsSceneRoot, ResultsSceneParams>(new ResultsSceneParams(state, 0));
-
+        GameTests.WinAOneTokenMatchByARightGuardGuess(game);
+        game.Run("click Dismiss");
+        game.RunUntil(() => GameHarness.Find<LLResultsSceneRoot>() != null, 60, "the results");
+        var you = GameHarness.Find<LLResultsSceneRoot>().Parameter.gameState.Players[0];
         var token = Token($"grant_type=password&username={login}&password={Password}");
         JsonNode saved = null;
         Settle(() => (saved = Send(HttpMethod.Get, "/api/v1/games/loveletter/data", token, null))["ScoreToDate"] != null, "the score saved");
         int total = int.Parse((string)saved["ScoreToDate"]);
-        Assert.Equal(Scoring.GetRoundScoreTotal(1, 2, false) + Scoring.GetGamePositionScore(0, 2, false), total);
+        Assert.Equal(Scoring.GetRoundScoreTotal(you.Score, 2, false) + Scoring.GetGamePositionScore(0, 2, false) + you.AccoladeScore, total);
 
         Shows(game, "button Continue");
         game.Run("click Continue");
@@ -284,8 +282,6 @@ public class AccountTests : IClassFixture<StubServerFixture>
         Assert.Contains("text Name: " + login + "\ntext Score: " + total + "\n", game.Run("screen"));
     }
 
-    /// <summary>Accolades are earned in a match, which cannot yet be played through the player's
-    /// commands; the test earns one as LLAchievementEventListener does for the local human.</summary>
     [Fact]
     public void AnAchievementEarnedWhileSignedInIsSavedToTheBackendAndReadBackOnAnotherDevice()
     {
@@ -296,12 +292,11 @@ public class AccountTests : IClassFixture<StubServerFixture>
             game.RunToTitle();
             OpenAccount(game);
             SignIn(game, login);
-            var achievements = GameHarness.Resolve<AchievementService>();
-            var accolade = (LLAccolade)achievements.GetAchievement("baron_win").currentState;
-            accolade.RepeatableData.totalCount++;
-            GameHarness.Find<LLTitleRoot>().StartCoroutine(achievements.AchievementEarned(accolade));
+            game.Run("click Close");
+            game.Player.Wait(1);
+            GameTests.WinAOneTokenMatchByARightGuardGuess(game);
             var token = Token($"grant_type=password&username={login}&password={Password}");
-            Settle(() => Send(HttpMethod.Get, "/api/v1/games/loveletter/data", token, null)["achievement_data0"] != null, "the cloud save");
+            Settle(() => ((string)Send(HttpMethod.Get, "/api/v1/games/loveletter/data", token, null)["achievement_data0"])?.Contains("guard_guess") == true, "the cloud save");
         }
 
         // Another device: a first session signs in (quitting saves the local achievement data),
@@ -312,13 +307,13 @@ public class AccountTests : IClassFixture<StubServerFixture>
             game.RunToTitle();
             OpenAccount(game);
             SignIn(game, login);
-            Assert.Equal(0, ((LLAccolade)GameHarness.Resolve<AchievementService>().GetAchievement("baron_win").currentState).RepeatableData.totalCount);
+            Assert.Equal(0, ((LLAccolade)GameHarness.Resolve<AchievementService>().GetAchievement("guard_guess").currentState).RepeatableData.totalCount);
         }
         using (var game = new GameHarness(device))
         {
             game.RunToTitle();
             var achievements = GameHarness.Resolve<AchievementService>();
-            Settle(() => ((LLAccolade)achievements.GetAchievement("baron_win")?.currentState)?.RepeatableData.totalCount == 1, "the cloud load");
+            Settle(() => ((LLAccolade)achievements.GetAchievement("guard_guess")?.currentState)?.RepeatableData.totalCount == 1, "the cloud load");
         }
     }
 

@@ -463,10 +463,11 @@ public class GameTests : IClassFixture<StubServerFixture>
 
     // ---- J14, J15 (local parts) ----
 
-    [Fact]
-    public void ARightGuardGuessEarnsItsAchievementWithTheBannerAndItsAccoladeIsDetailedInTheResults()
+    /// <summary>From the title, a match of one token that the human wins with a right Guard guess
+    /// (the guard_guess achievement), up to the achievement's banner.</summary>
+    internal static LLGameRoot WinAOneTokenMatchByARightGuardGuess(GameHarness game)
     {
-        using var game = new GameHarness();
+        Game.UI.Events.GameEventController.RemoveHandlers();
         try
         {
             var root = StartLocalMatch(game, Enumerable.Repeat("click SubtractTokens", 6).ToArray(),
@@ -476,30 +477,37 @@ public class GameTests : IClassFixture<StubServerFixture>
             Drag(root, T.Guard, 1);
             game.RunUntil(() => GameHarness.Field<bool>(GuardSelect(root), "_active"), 10, "the guess dialog");
             game.Run("click GuessPriest");
-
-            // The banner shows the achievement, which is saved.
             game.RunUntil(() => UiDriver.FindActive("Dismiss") != null, 20, "the banner");
-            var screen = game.Run("screen");
-            Assert.Contains("button Dismiss", screen);
-            Assert.Contains(GameHarness.Resolve<LLLocalisationService>().GetText("achievement_name_guard_guess"), screen);
-            Assert.Contains("guard_guess", PlayerPrefs.GetString("achievement_data"));
-            game.Run("click Dismiss");
-
-            // The match (one token) ends on the results; the human's accolade opens its details.
-            game.RunUntil(() => GameHarness.Find<LLResultsSceneRoot>() != null, 60, "the results");
-            game.Player.Wait(8);
-            var accolade = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().Single(b => b.name.StartsWith("AccoladeGroup") && b.gameObject.activeInHierarchy);
-            Assert.True(UiDriver.Click(accolade.gameObject));
-            game.Player.Wait(1);
-            var dialog = GameHarness.Find<LLAccoladeInfoDialogRoot>();
-            Assert.True(dialog.isShown);
-            game.Run("click Exit");
-            game.Player.Wait(1);
-            Assert.False(dialog.isShown);
-            game.Run("click Continue");
-            game.RunToTitle();
+            return root;
         }
         finally { EndRiggedDeck(); }
+    }
+
+    [Fact]
+    public void ARightGuardGuessEarnsItsAchievementWithTheBannerAndItsAccoladeIsDetailedInTheResults()
+    {
+        using var game = new GameHarness();
+        // The banner shows the achievement, which is saved.
+        WinAOneTokenMatchByARightGuardGuess(game);
+        var screen = game.Run("screen");
+        Assert.Contains("button Dismiss", screen);
+        Assert.Contains(GameHarness.Resolve<LLLocalisationService>().GetText("achievement_name_guard_guess"), screen);
+        Assert.Contains("guard_guess", PlayerPrefs.GetString("achievement_data"));
+        game.Run("click Dismiss");
+
+        // The match (one token) ends on the results; the human's accolade opens its details.
+        game.RunUntil(() => GameHarness.Find<LLResultsSceneRoot>() != null, 60, "the results");
+        game.Player.Wait(8);
+        var accolade = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().Single(b => b.name.StartsWith("AccoladeGroup") && b.gameObject.activeInHierarchy);
+        Assert.True(UiDriver.Click(accolade.gameObject));
+        game.Player.Wait(1);
+        var dialog = GameHarness.Find<LLAccoladeInfoDialogRoot>();
+        Assert.True(dialog.isShown);
+        game.Run("click Exit");
+        game.Player.Wait(1);
+        Assert.False(dialog.isShown);
+        game.Run("click Continue");
+        game.RunToTitle();
     }
 
     // ---- J18 ----

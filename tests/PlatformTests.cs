@@ -149,6 +149,14 @@ public class PlatformTests : IClassFixture<StubServerFixture>
     }
 
     [Fact]
+    public void AnAchievementEarnedInAMatchReachesTheAnalyticsSink()
+    {
+        using var game = new GameHarness();
+        GameTests.WinAOneTokenMatchByARightGuardGuess(game);
+        Until(game, () => Event("ACHIEVEMENT_UNLOCK", "achievement_id", "guard_guess") != null, "the achievement's event");
+    }
+
+    [Fact]
     public void ATutorialStepReachesTheAnalyticsSink()
     {
         using var game = new GameHarness();

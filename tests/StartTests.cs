@@ -30,7 +30,7 @@ public class StartTests
         var boot = GameHarness.Find<BootSceneRoot>();
         Assert.Equal(1f, GameHarness.Field<CanvasGroup>(boot, "_exception").alpha);
         Assert.Contains("unexpected error", GameHarness.Field<TMPro.TMP_Text>(boot, "_enLabel").text);
-        Assert.Contains("OpenURL " + CalmeFenGlobalSettings.HelpshiftFAQURL, game.Run("call BootSceneRoot.OnHelpPressed"));
+        Assert.Contains("OpenURL " + CalmeFenGlobalSettings.HelpshiftFAQURL, game.Run("click Support"));
     }
 
     [Fact]

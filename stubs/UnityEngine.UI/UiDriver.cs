@@ -36,15 +36,19 @@ namespace Stubs
         }
 
         /// <summary>An active object so named in the loaded scenes; "A/B" names B whose parent is A. When several
-        /// match, the most recently created one (the highest instance id) wins, which is the topmost dialog's.</summary>
+        /// match, the most recently created one (the highest instance id) wins, which is the topmost dialog's;
+        /// "NAME#N" names the N-th of them in the screen's order.</summary>
         public static GameObject FindActive(string name)
         {
             if (string.IsNullOrEmpty(name)) return null;
+            int nth = 0, hash = name.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(name.Substring(hash + 1), out nth)) name = name.Substring(0, hash);
             var parts = name.Split('/');
             GameObject best = null;
             foreach (var go in ActiveObjects())
             {
                 if (go.name != parts[parts.Length - 1] || !PathMatches(go.transform, parts)) continue;
+                if (nth > 0) { if (--nth == 0) return go; continue; }
                 if (best == null || go.GetInstanceID() > best.GetInstanceID()) best = go;
             }
             return best;
