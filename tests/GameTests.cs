@@ -518,9 +518,6 @@ public class GameTests : IClassFixture<StubServerFixture>
         using var game = new GameHarness();
         game.RunToTitle();
         WaitForCurtains(game);
-        // Seeded for a first match of three or four seats: with two, the results (two entries, 1.5 s each at
-        // 100 times speed) ask for the next scene while the curtains still open on them, and the soak stops.
-        UnityEngine.Random.InitState(1);
         game.Run("call LLTitleRoot.SoakPressed");
         game.RunUntil(() => GameHarness.Find<LLGameRoot>() is LLGameRoot r && r._gameController != null && State(r) != null, 30, "the first soak match");
         var first = GameHarness.Find<LLGameRoot>();

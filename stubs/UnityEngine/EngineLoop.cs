@@ -464,7 +464,8 @@ namespace UnityEngine
         {
             frameCount++;
             unscaledDeltaTime = EngineLoop.FrameStep;
-            deltaTime = EngineLoop.FrameStep * timeScale;
+            // As Unity's: maximumDeltaTime bounds the scaled step, so a high timeScale speeds up less.
+            deltaTime = Math.Min(EngineLoop.FrameStep * timeScale, maximumDeltaTime);
             time += deltaTime;
             unscaledTime += unscaledDeltaTime;
             realtimeSinceStartup += unscaledDeltaTime;
