@@ -407,7 +407,7 @@ public class AccountTests : IClassFixture<StubServerFixture>
             Send(HttpMethod.Post, "/api/v1/users/password/reset/confirm", null, new { token = (string)mail["token"], password = "N3w-" + Password });
             Send(HttpMethod.Post, "/backend/expire-tokens", null, null);
             game.Run("click GoToTop");
-            game.Player.Wait(1);
+            Shows(game, "button GoToMe");
             game.Run("click GoToMe");
             Shows(game, "text _scrollText: Your session has expired. Please sign in again.");
             Assert.False(GameHarness.Resolve<UserService>().IsLoggedIn());
