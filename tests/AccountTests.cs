@@ -55,7 +55,7 @@ public class AccountTests : IClassFixture<StubServerFixture>
 
     static string NewLogin(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
 
-    static void OpenAccount(GameHarness game)
+    internal static void OpenAccount(GameHarness game)
     {
         game.Run("call LLTitleRoot.NordadexPressed");
         Shows(game, "button Close");
@@ -89,7 +89,7 @@ public class AccountTests : IClassFixture<StubServerFixture>
         game.Run("click LoginDialog/OK");
     }
 
-    static void SignIn(GameHarness game, string loginOrEmail)
+    internal static void SignIn(GameHarness game, string loginOrEmail)
     {
         EnterLogin(game, loginOrEmail);
         Shows(game, "input Password:");

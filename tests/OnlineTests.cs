@@ -437,21 +437,8 @@ public class OnlineTests : IClassFixture<OnlineFixture>
         Post("/backend/buddies", body: new { user = login, buddy });
         using var game = new GameHarness();
         game.RunToTitle();
-        game.Run("call LLTitleRoot.NordadexPressed");
-        Shows(game, "button LogIn");
-        game.Run("click LogIn");
-        Shows(game, "Do you already have an account?");
-        game.Run("call ChoiceDialogRoot.ChooseYes");
-        Shows(game, "input LoginOrEmail:");
-        game.Run("type LoginDialog/LoginOrEmail " + login);
-        game.Run("click LoginDialog/OK");
-        Shows(game, "input Password:");
-        game.Run("type PasswordDialog/Password Tr1cky-Pass");
-        game.Run("click PasswordDialog/OK");
-        Shows(game, "You are signed in.");
-        game.Player.Wait(1);
-        game.Run("call OKDialogRoot.CloseDialog");
-        Shows(game, "button LogOut");
+        AccountTests.OpenAccount(game);
+        AccountTests.SignIn(game, login);
         game.Run("click Close");
         game.Player.Wait(1);
 
