@@ -48,9 +48,9 @@ public class AccountTests : IClassFixture<StubServerFixture>
 
     static void CloseMessage(GameHarness game, string message)
     {
-        Shows(game, "text _message: " + message);
+        Shows(game, "text Message: " + message);
         game.Player.Wait(1);
-        game.Run("call OKDialogRoot.CloseDialog");
+        game.Run("click Dialog/OK");
     }
 
     static string NewLogin(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -64,8 +64,8 @@ public class AccountTests : IClassFixture<StubServerFixture>
     static void SignUp(GameHarness game, string login, string email)
     {
         game.Run("click LogIn");
-        Shows(game, "text _message: Do you already have an account?");
-        game.Run("call ChoiceDialogRoot.ChooseNo");
+        Shows(game, "text Message: Do you already have an account?");
+        game.Run("click Dialog/No");
         Shows(game, "input Email:");
         game.Run("type WelcomeDialog/Email " + email);
         game.Run("click WelcomeDialog/OK");
@@ -82,8 +82,8 @@ public class AccountTests : IClassFixture<StubServerFixture>
     static void EnterLogin(GameHarness game, string loginOrEmail)
     {
         game.Run("click LogIn");
-        Shows(game, "text _message: Do you already have an account?");
-        game.Run("call ChoiceDialogRoot.ChooseYes");
+        Shows(game, "text Message: Do you already have an account?");
+        game.Run("click Dialog/Yes");
         Shows(game, "input LoginOrEmail:");
         game.Run("type LoginDialog/LoginOrEmail " + loginOrEmail);
         game.Run("click LoginDialog/OK");
@@ -328,8 +328,8 @@ public class AccountTests : IClassFixture<StubServerFixture>
         game.RunToTitle();
         OpenAccount(game);
         game.Run("click LogIn");
-        Shows(game, "text _message: Do you already have an account?");
-        game.Run("call ChoiceDialogRoot.ChooseNo");
+        Shows(game, "text Message: Do you already have an account?");
+        game.Run("click Dialog/No");
         Shows(game, "input Email:");
         game.Run("type WelcomeDialog/Email ann.example.com");
         game.Run("click WelcomeDialog/OK");

@@ -281,7 +281,12 @@ public class OnlineTests : IClassFixture<OnlineFixture>
         other.Join("random");
         Run(() => room.Data.PlayerCount == 2 && other.Got("joined"), 10, "the second player");
         Assert.Equal(room.Data.Name, (string)other.Received.First(m => (string)m["type"] == "joined")["room"]["name"]);
-        Assert.Contains("Starting in", game.Run("screen"));
+        game.Player.Wait(0.5f);
+        var screen = game.Run("screen");
+        Assert.Contains("Starting in", screen);
+        // The lobby names the two players; the two empty seats show no name.
+        Assert.Equal(new[] { "text PlayerName: " + PhotonNetwork.playerName, "text PlayerName: Opponent" },
+            screen.Split('\n').Where(l => l.StartsWith("text PlayerName: ") && !l.EndsWith("(hidden)")));
 
         // The countdown runs out and the match starts on both sides.
         Run(() => State?.Round != null, 30, "the match");

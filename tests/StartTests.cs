@@ -124,6 +124,9 @@ public class StartTests
         game.Run("click Credits");
         game.Player.Wait(1);
         Assert.Contains("LLCreditsRoot", game.Run("screen"));
+        game.Run("click LLCreditsRoot/Close");
+        game.Player.Wait(1);
+        Assert.DoesNotContain("LLCreditsRoot", game.Run("screen"));
     }
 
     [Fact]
@@ -131,16 +134,17 @@ public class StartTests
     {
         using var game = new GameHarness();
         game.RunToTitle();
-        game.Run("call LLTitleRoot.ExitGame");
+        game.Run("click Exit");
         game.Player.Wait(1);
-        game.Run("call LLExitGameRoot.Cancel");
+        Assert.Contains("text Message: Do you really want to quit?", game.Run("screen"));
+        game.Run("click Cancel");
         game.Player.Wait(1);
         Assert.False(EngineLoop.IsQuitting);
         Assert.DoesNotContain("LLExitGameRoot", game.Run("screen"));
 
         game.Run("key Escape");
         game.Player.Wait(1);
-        game.Run("call LLExitGameRoot.ExitGame");
+        game.Run("click Quit");
         Assert.True(EngineLoop.IsQuitting);
     }
 }
