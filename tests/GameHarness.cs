@@ -62,9 +62,12 @@ public sealed class GameHarness : IDisposable
     public static T Field<T>(object owner, string name) =>
         (T)owner.GetType().GetFieldInHierarchy(name).GetValue(owner);
 
+    /// <summary>Quits; a platform or Steam user that the test set goes with the game.</summary>
     public void Dispose()
     {
         EngineLoop.Quit();
+        foreach (var setting in new[] { "STUBS_PLATFORM", "STUBS_STEAM_USER", "STUBS_STEAM_FRIENDS" })
+            Environment.SetEnvironmentVariable(setting, null);
     }
 }
 

@@ -402,6 +402,35 @@ public class GameTests : IClassFixture<StubServerFixture>
         Assert.False(root._gameController.PauseGameFlow);
     }
 
+    /// <summary>A Windows player's match pauses into the desktop pause, whose settings set the window
+    /// mode; it resumes, then resigns.</summary>
+    [Fact]
+    public void OnWindowsTheMatchPausesIntoTheDesktopPauseWhichResumesAndResigns()
+    {
+        Environment.SetEnvironmentVariable("STUBS_PLATFORM", "WindowsPlayer");
+        using var game = new GameHarness();
+        var root = StartLocalMatch(game, new string[0]);
+        WaitForTurn(game, root, 0);
+        game.Run("click PauseButton");
+        game.Player.Wait(1);
+        Assert.Contains("LLPauseScreenDesktopRoot", game.Run("screen"));
+        Assert.True(root._gameController.PauseGameFlow);
+        game.Run("click Windowed");
+        game.Player.Wait(0.5f);
+        Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
+        game.Run("click Resume");
+        game.Player.Wait(1);
+        Assert.False(root._gameController.PauseGameFlow);
+        Assert.DoesNotContain("LLPauseScreenDesktopRoot", game.Run("screen"));
+
+        game.Run("click PauseButton");
+        game.Player.Wait(1);
+        game.Run("click QuitGame");
+        game.Player.Wait(1);
+        game.Run("click Yes");
+        Assert.Equal(LLTitleRoot.EntryType.SkipIntro, game.RunToTitle().Parameter);
+    }
+
     // ---- J5 ----
 
     /// <summary>The user does what each of the tutorial's messages asks (the number of the message

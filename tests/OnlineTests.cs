@@ -469,6 +469,32 @@ public class OnlineTests : IClassFixture<OnlineFixture>
         Assert.Contains($"Share link: {Application.identifier}://invite?{LoveLetterGlobalSettings.InvitePrefix}{key}", Log(game));
     }
 
+    /// <summary>A Windows player signed in to Steam invites a Steam friend from the lobby; the friend's
+    /// game, started with the invite's connect string, joins the room.</summary>
+    [Fact]
+    public void J8_OnWindowsTheLeaderInvitesASteamFriendWhoseGameJoinsByTheConnectString()
+    {
+        Environment.SetEnvironmentVariable("STUBS_PLATFORM", "WindowsPlayer");
+        Environment.SetEnvironmentVariable("STUBS_STEAM_USER", "Ann:76561190000000001");
+        Environment.SetEnvironmentVariable("STUBS_STEAM_FRIENDS", "Bob:76561190000000002:online,Cid:76561190000000003:offline");
+        using var game = new GameHarness();
+        OpenLobby(game, false);
+        Shows(game, "button CreateRoom");
+        game.Run("click CreateRoom");
+        Shows(game, "button InviteFriends");
+        var key = GameHarness.Resolve<INetService>().Room.Data.InviteKey;
+        game.Run("click InviteFriends");
+        Shows(game, "text FriendName: Bob\ntext FriendName: Cid");
+        game.Run("click FriendCell");
+        Shows(game, "button Invite\n", 2);
+        game.Run("click Invite");
+        var connect = LoveLetterGlobalSettings.InvitePrefix + key;
+        Run(() => Log(game).Contains("Steam invite to Bob (76561190000000002): " + connect), 5, "the Steam invite");
+
+        using var friend = new ChildPlayer(connect);
+        Run(() => GameHarness.Resolve<INetService>().Room.Data.PlayerCount == 2, 60, "the friend in the room: " + friend.Log);
+    }
+
     [Fact]
     public void J9_APlayerStartedWithAnInviteKeyJoinsThatRoom()
     {

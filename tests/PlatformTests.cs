@@ -148,6 +148,23 @@ public class PlatformTests : IClassFixture<StubServerFixture>
             Event("MATCH_STOP", "end_reason", "resign")["event_properties"]["match_session_id"].ToString());
     }
 
+    /// <summary>An Android player boots to the title with the Android network config; its events go
+    /// through the mobile analytics client to the sink.</summary>
+    [Fact]
+    public void AnAndroidPlayerBootsWithItsConfigAndSendsAnalyticsThroughTheMobileClient()
+    {
+        Environment.SetEnvironmentVariable("STUBS_PLATFORM", "Android");
+        using var game = new GameHarness();
+        game.RunToTitle();
+        Assert.Equal("game-android", GameHarness.Resolve<RentaBex.Common.Plugin.Domain.Data.NetworkParameters>().ClientId);
+        Assert.IsType<Shared.Scripts.NBS.AmplitudeAnalytics>(GameHarness.Resolve<IAnalytics>());
+        game.Player.Wait(30);
+        Until(game, () => Event("APP_BOOT", "launch_method", "boot") != null, "the boot event");
+        var boot = Event("APP_BOOT", "launch_method", "boot");
+        Assert.Equal("Android", (string)boot["platform"]);
+        Assert.Equal("GooglePlay", (string)boot["event_properties"]["first_party"]);
+    }
+
     [Fact]
     public void AnAchievementEarnedInAMatchReachesTheAnalyticsSink()
     {

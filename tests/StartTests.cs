@@ -84,18 +84,18 @@ public class StartTests
         }
     }
 
-    /// <summary>The desktop settings are what Windows and macOS players load for the settings; this
-    /// machine's player loads the other layout, so the test adds the desktop one itself.</summary>
+    /// <summary>A Windows player's title opens the desktop settings.</summary>
     [Fact]
     public void DesktopSettingsSetWindowModeMonitorAndPauseOnFocusLoss()
     {
+        Environment.SetEnvironmentVariable("STUBS_PLATFORM", "WindowsPlayer");
         using var game = new GameHarness();
         game.RunToTitle();
-        var load = GameHarness.Resolve<SceneDirector>().AddNewScene<LoveLetter.Scenes.Desktop.LLDesktopSettingsRoot>();
-        game.RunUntil(() => load.Root != null && !load.Root.Ready.keepWaiting, 5, "the desktop settings");
-        load.Root.Show();
+        game.Run("click Settings");
         game.Player.Wait(1);
-        Assert.Contains("dropdown Monitor: Monitor 0", game.Run("screen"));
+        var screen = game.Run("screen");
+        Assert.Contains("LLDesktopSettingsRoot", screen);
+        Assert.Contains("dropdown Monitor: Monitor 0", screen);
 
         game.Run("click Windowed");
         game.Player.Wait(0.5f);
@@ -111,6 +111,8 @@ public class StartTests
         game.Run("click MusicDown");
         Assert.Equal(1, PlayerPrefs.GetInt("pause_when_out_of_focus"));
         Assert.Equal(0.4f, PlayerPrefs.GetFloat("music_volume"), 3);
+        game.Run("click LanguageRight");
+        Assert.Contains("text Language: Deutsch", game.Run("screen"));
     }
 
     [Fact]

@@ -36,7 +36,9 @@ namespace UnityEngine.Events
                 if (call.target == null) continue;
                 foreach (var c in call.target.GetComponents<Component>())
                 {
-                    if (c.GetType().Name != call.type && c.GetType().BaseType?.Name != call.type) continue;
+                    var t = c.GetType();
+                    while (t != null && t.Name != call.type) t = t.BaseType;
+                    if (t == null) continue;
                     // As Unity binds a call without an argument on a plain UnityEvent to the overload without
                     // parameters, and any other call to the one-parameter overload.
                     int want = call.argument == null && this is UnityEvent ? 0 : 1;

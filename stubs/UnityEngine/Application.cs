@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's Application, SystemInfo, QualitySettings and the platform enums:
-// a Linux desktop player. Settings: STUBS_DATA_PATH moves persistentDataPath, STUBS_SYSTEM_LANGUAGE
-// (a SystemLanguage name) and STUBS_REACHABILITY (a NetworkReachability name) override the defaults.
+// a Linux desktop player. Settings: STUBS_DATA_PATH moves persistentDataPath, STUBS_PLATFORM (a
+// RuntimePlatform name), STUBS_SYSTEM_LANGUAGE (a SystemLanguage name) and STUBS_REACHABILITY (a
+// NetworkReachability name) override the defaults.
 using System;
 using System.IO;
 
@@ -29,9 +30,10 @@ namespace UnityEngine
 
     public static partial class Application
     {
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        public static RuntimePlatform platform =>
+            Enum.TryParse(Environment.GetEnvironmentVariable("STUBS_PLATFORM"), true, out RuntimePlatform p) ? p : RuntimePlatform.LinuxPlayer;
         public static bool isEditor => false;
-        public static bool isMobilePlatform => false;
+        public static bool isMobilePlatform => platform == RuntimePlatform.IPhonePlayer || platform == RuntimePlatform.Android;
         public static bool isConsolePlatform => false;
         public static bool isPlaying => true;
         public static bool isFocused { get; internal set; } = true;
