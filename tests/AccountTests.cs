@@ -112,6 +112,17 @@ public class AccountTests : IClassFixture<StubServerFixture>
         return root;
     }
 
+    /// <summary>Drags the list toward the footer (its top) or header (its bottom) until a page loads, as a
+    /// user drags on to the end of a long list.</summary>
+    static void DragToEnd(GameHarness game, string onto, Func<bool> loading)
+    {
+        for (int i = 0; i < 40 && !loading(); i++)
+        {
+            game.Run("drag Content " + onto);
+            game.Player.Wait(0.05f);
+        }
+    }
+
     // ---- the backend as other players' games and the tests' own routes reach it ----
 
     static JsonNode Send(HttpMethod method, string path, string token, object body)
@@ -207,16 +218,37 @@ public class AccountTests : IClassFixture<StubServerFixture>
 
         // Dragging the list down to its top loads the ranks before the window, up to its bottom those after.
         int first = board.Leaderboard[0].Rank;
-        game.Run("drag Content Footer");
+        DragToEnd(game, "Footer", () => root.IsLoading() || board.Leaderboard[0].Rank < first);
         Settle(() => board.Leaderboard[0].Rank < first && !root.IsLoading(), "the page before");
         game.Run("click GoToTop");
         Settle(() => board.Leaderboard[0].Rank == 1 && !root.IsLoading(), "the top again");
         game.Player.Wait(1);
         int last = board.Leaderboard.Last().Rank;
-        game.Run("drag Content Header");
+        DragToEnd(game, "Header", () => root.IsLoading() || board.Leaderboard.Last().Rank > last);
         Settle(() => board.Leaderboard.Last().Rank > last && !root.IsLoading(), "the page after");
         Assert.Equal(Enumerable.Range(1, board.Leaderboard.Count), board.Leaderboard.Select(e => e.Rank));
         Shows(game, "text Rank: " + board.Leaderboard.Last().Rank + "\n");
+    }
+
+    /// <summary>A board nobody has a score on opens empty and closes, and nothing throws.</summary>
+    [Fact]
+    public void AnEmptyLeaderboardOpensAndClosesWithoutAnException()
+    {
+        var name = CalmeFenGlobalSettings.LeaderboardName;
+        CalmeFenGlobalSettings.LeaderboardName = NewLogin("empty");
+        try
+        {
+            using var game = new GameHarness();
+            game.RunToTitle();
+            game.Run("click Leaderboard");
+            Shows(game, "text Total: 0");
+            game.Player.Wait(2);
+            game.Run("click Close");
+            game.Player.Wait(1);
+            Assert.DoesNotContain("LLLeaderboardRoot", game.Run("screen"));
+            Assert.DoesNotContain("Exception", File.ReadAllText(Path.Combine(game.DataPath, "log.txt")));
+        }
+        finally { CalmeFenGlobalSettings.LeaderboardName = name; }
     }
 
     [Fact]

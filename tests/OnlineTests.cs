@@ -464,9 +464,12 @@ public class OnlineTests : IClassFixture<OnlineFixture>
         Run(() => Log(game).Contains($"Invites to room {key} for {buddy}"), 5, "the invite");
         Run(() => !game.Run("screen").Contains("button Invite\n"), 5, "the invite panel closed");
 
-        // The share button hands out a link carrying the room code, the form a started game takes as an invite.
+        // The share button hands out a link carrying the room code; a game opened with it joins the room.
         game.Run("click ShareLink");
-        Assert.Contains($"Share link: {Application.identifier}://invite?{LoveLetterGlobalSettings.InvitePrefix}{key}", Log(game));
+        var link = $"{Application.identifier}://invite?{LoveLetterGlobalSettings.InvitePrefix}{key}";
+        Assert.Contains("Share link: " + link, Log(game));
+        using var friend = new ChildPlayer(link);
+        Run(() => GameHarness.Resolve<INetService>().Room.Data.PlayerCount == 2, 60, "the friend in the room: " + friend.Log);
     }
 
     /// <summary>A Windows player signed in to Steam invites a Steam friend from the lobby; the friend's

@@ -165,6 +165,28 @@ public class PlatformTests : IClassFixture<StubServerFixture>
         Assert.Equal("GooglePlay", (string)boot["event_properties"]["first_party"]);
     }
 
+    /// <summary>A config the publisher puts on the config service is applied to its settings at start.</summary>
+    [Fact]
+    public void APublishedRemoteConfigIsAppliedToTheSettingsAtStart()
+    {
+        var url = CalmeFenGlobalSettings.HelpshiftFAQURL;
+        try
+        {
+            Http.PutAsync("/api/config/loveletter/calmefen", new StringContent("{\"HelpshiftFAQURL\": \"http://127.0.0.1/faq\"}")).Result.EnsureSuccessStatusCode();
+            using var game = new GameHarness();
+            game.RunToTitle();
+            Until(game, () => CalmeFenGlobalSettings.HelpshiftFAQURL == "http://127.0.0.1/faq", "the config applied");
+            game.Run("click Settings");
+            game.Player.Wait(1);
+            Assert.Contains("OpenURL http://127.0.0.1/faq", game.Run("click Support"));
+        }
+        finally
+        {
+            Http.PutAsync("/api/config/loveletter/calmefen", new StringContent("{}")).Result.EnsureSuccessStatusCode();
+            CalmeFenGlobalSettings.HelpshiftFAQURL = url;
+        }
+    }
+
     [Fact]
     public void AnAchievementEarnedInAMatchReachesTheAnalyticsSink()
     {

@@ -1,6 +1,7 @@
-// Stand-in for UnityEngine.UI's layout and canvas helpers: layout groups, LayoutElement, ContentSizeFitter
-// (data only; LayoutRebuilder does nothing), RectMask2D, and CanvasScaler, which sets its root Canvas's
-// scale factor from the screen size as Unity does.
+// Stand-in for UnityEngine.UI's layout and canvas helpers: layout groups (nothing places children),
+// LayoutElement, ContentSizeFitter (a preferred-size fit takes a vertical group's height when a ScrollRect
+// rebuilds its content; LayoutRebuilder does nothing), RectMask2D, and CanvasScaler, which sets its root
+// Canvas's scale factor from the screen size as Unity does.
 using System;
 using UnityEngine.EventSystems;
 
@@ -44,7 +45,20 @@ namespace UnityEngine.UI
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    {
+        /// <summary>The active children's heights and the spacing between them.</summary>
+        public override float preferredHeight
+        {
+            get
+            {
+                float height = 0; int count = 0;
+                foreach (Transform child in transform)
+                    if (child.gameObject.activeSelf && child is RectTransform rt) { height += rt.rect.height; count++; }
+                return height + m_Spacing * Math.Max(0, count - 1);
+            }
+        }
+    }
 
     public class GridLayoutGroup : LayoutGroup
     {
@@ -89,8 +103,15 @@ namespace UnityEngine.UI
         [SerializeField] FitMode m_VerticalFit = FitMode.Unconstrained;
         public FitMode horizontalFit { get => m_HorizontalFit; set => m_HorizontalFit = value; }
         public FitMode verticalFit { get => m_VerticalFit; set => m_VerticalFit = value; }
-        public virtual void SetLayoutHorizontal() { }
-        public virtual void SetLayoutVertical() { }
+        /// <summary>A preferred-size fit takes the size that the layout group on the object prefers.</summary>
+        public virtual void SetLayoutHorizontal() => Fit(RectTransform.Axis.Horizontal, m_HorizontalFit);
+        public virtual void SetLayoutVertical() => Fit(RectTransform.Axis.Vertical, m_VerticalFit);
+        void Fit(RectTransform.Axis axis, FitMode fit)
+        {
+            var group = GetComponent<LayoutGroup>();
+            if (group == null || fit != FitMode.PreferredSize) return;
+            ((RectTransform)transform).SetSizeWithCurrentAnchors(axis, axis == RectTransform.Axis.Vertical ? group.preferredHeight : group.preferredWidth);
+        }
     }
 
     public class RectMask2D : UIBehaviour

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.UI's ScrollRect: content and viewport, scroll axes, normalized positions (held as
-// values; drags move them when the content is larger than the viewport), velocity with inertia, and
-// onValueChanged fired in LateUpdate when the position changed, as Unity does.
+// values; drags move them when the content is larger than the viewport; content no larger reports what its
+// bounds give), velocity with inertia, and onValueChanged fired in LateUpdate when the position changed, as
+// Unity does.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -91,11 +92,21 @@ namespace UnityEngine.UI
         /// <summary>0..1 per axis: 0 is the left / bottom end, 1 the right / top end.</summary>
         public Vector2 normalizedPosition
         {
-            get => m_NormalizedPosition;
+            get => new Vector2(NormalizedPosition(0), NormalizedPosition(1));
             set { SetNormalizedPosition(value.x, 0); SetNormalizedPosition(value.y, 1); }
         }
-        public float horizontalNormalizedPosition { get => m_NormalizedPosition.x; set => SetNormalizedPosition(value, 0); }
-        public float verticalNormalizedPosition { get => m_NormalizedPosition.y; set => SetNormalizedPosition(value, 1); }
+        public float horizontalNormalizedPosition { get => NormalizedPosition(0); set => SetNormalizedPosition(value, 0); }
+        public float verticalNormalizedPosition { get => NormalizedPosition(1); set => SetNormalizedPosition(value, 1); }
+        /// <summary>The held position, but, as Unity computes it from the bounds, content no larger than the
+        /// viewport on the axis reports 1 when the viewport's lower edge lies beyond the content's, else 0.</summary>
+        float NormalizedPosition(int axis)
+        {
+            var view = viewport != null ? viewport : (RectTransform)transform;
+            var c = content;
+            if (c == null || c.rect.size[axis] > view.rect.size[axis]) return m_NormalizedPosition[axis];
+            float contentMin = c.localPosition[axis] + c.rect.min[axis]; // the content sits in the viewport, unscaled
+            return view.rect.min[axis] > contentMin ? 1f : 0f;
+        }
         protected virtual void SetNormalizedPosition(float value, int axis)
         {
             if (m_MovementType != MovementType.Unrestricted) value = Mathf.Clamp01(value);
@@ -147,11 +158,18 @@ namespace UnityEngine.UI
             // As Unity's first layout after enabling changes the bounds, the first LateUpdate reports the position.
             // Compared exactly: Unity compares the content position in pixels, where a change this approximate
             // equality of normalized values would miss (1 to 0.999999) still shows.
-            if (!m_Reported || !m_NormalizedPosition.Equals(m_PrevPosition))
+            // As Unity's, the content's layout is rebuilt before its bounds are read.
+            if (content.GetComponent<ContentSizeFitter>() is ContentSizeFitter fitter && fitter.enabled)
+            {
+                fitter.SetLayoutHorizontal();
+                fitter.SetLayoutVertical();
+            }
+            var position = normalizedPosition;
+            if (!m_Reported || !position.Equals(m_PrevPosition))
             {
                 m_Reported = true;
-                m_PrevPosition = m_NormalizedPosition;
-                m_OnValueChanged.Invoke(m_NormalizedPosition);
+                m_PrevPosition = position;
+                m_OnValueChanged.Invoke(position);
             }
         }
 

@@ -44,6 +44,8 @@ namespace UnityEngine
         public static string version => "1.0.0";
         public static string unityVersion => "2019.4.40f1";
         public static ApplicationInstallMode installMode => ApplicationInstallMode.DeveloperBuild;
+        /// <summary>The link the player was opened with: the first command-line argument holding "://", else empty.</summary>
+        public static string absoluteURL => Array.Find(Environment.GetCommandLineArgs(), a => a.Contains("://")) ?? "";
         public static int targetFrameRate { get; set; } = -1;
 
         public static SystemLanguage systemLanguage =>

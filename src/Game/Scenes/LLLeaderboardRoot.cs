@@ -309,7 +309,7 @@ namespace Game.Scenes
         /// </summary>
         private float CalculateNormalisedScrollPositionForDesiredEntry()
         {
-            if (_leaderboardService.Leaderboard == null)
+            if (_leaderboardService.Leaderboard == null || _leaderboardService.Leaderboard.Count == 0)
             {
                 return 1;
             }

@@ -21,6 +21,17 @@ namespace Shared.Scripts.Services
 		}
 
 		/// <summary>
+		/// The link the game was opened with, if any.
+		/// </summary>
+		private void Start()
+		{
+			if (!string.IsNullOrEmpty(Application.absoluteURL))
+			{
+				OnLinkOpened(Application.absoluteURL);
+			}
+		}
+
+		/// <summary>
 		/// This platform has no share sheet, so the link is printed to the log for the player to pass on.
 		/// </summary>
 		public void ShareLink(string key)
