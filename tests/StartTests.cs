@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Game.Scenes;
 using Shared.Scripts.Services;
 using UnityEngine;
@@ -113,6 +114,22 @@ public class StartTests
         Assert.Equal(0.4f, PlayerPrefs.GetFloat("music_volume"), 3);
         game.Run("click LanguageRight");
         Assert.Contains("text Language: Deutsch", game.Run("screen"));
+    }
+
+    /// <summary>Every language the settings offer holds every term of the English one.</summary>
+    [Fact]
+    public void EveryLanguageHoldsEveryTermOfTheEnglish()
+    {
+        using var game = new GameHarness();
+        game.RunToTitle();
+        var localisation = GameHarness.Resolve<Game.Localisation.LLLocalisationService>();
+        localisation.SetLanguage(Shared.Scripts.Localize.NMSystemLanguage.English);
+        var keys = localisation.CurrentLanguageData.m_langItems.m_items.Select(i => i.m_key).ToList();
+        foreach (var language in Game.Localisation.LLLocalisationService.GetSupportedLanguages())
+        {
+            localisation.SetLanguage(language);
+            Assert.Empty(keys.Where(k => !localisation.TermExists(k)).Select(k => language + ": " + k));
+        }
     }
 
     [Fact]
