@@ -155,9 +155,6 @@ namespace UnityEngine.UI
                     if (m_Velocity.magnitude < 1f) m_Velocity = Vector2.zero;
                 }
             }
-            // As Unity's first layout after enabling changes the bounds, the first LateUpdate reports the position.
-            // Compared exactly: Unity compares the content position in pixels, where a change this approximate
-            // equality of normalized values would miss (1 to 0.999999) still shows.
             // As Unity's, the content's layout is rebuilt before its bounds are read.
             if (content.GetComponent<ContentSizeFitter>() is ContentSizeFitter fitter && fitter.enabled)
             {
@@ -165,6 +162,9 @@ namespace UnityEngine.UI
                 fitter.SetLayoutVertical();
             }
             var position = normalizedPosition;
+            // As Unity's first layout after enabling changes the bounds, the first LateUpdate reports the position.
+            // Compared exactly: Unity compares the content position in pixels, where a change this approximate
+            // equality of normalized values would miss (1 to 0.999999) still shows.
             if (!m_Reported || !position.Equals(m_PrevPosition))
             {
                 m_Reported = true;
