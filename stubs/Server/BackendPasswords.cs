@@ -1,4 +1,4 @@
-// Stand-in for the password strength check (GET /passwords/strength?pw=, header x-api-key): a score
+// Stand-in for the password strength check (POST /passwords/strength, form field pw, header x-api-key): a score
 // of 0-4 from the length and the kinds of characters, in the shape of ApiEvaluatePasswordResponse.
 namespace StubServer
 {
@@ -80,11 +80,12 @@ namespace StubServer
 
         public void Map(WebApplication app)
         {
-            app.MapGet("/passwords/strength", (HttpRequest req) =>
+            app.MapPost("/passwords/strength", async (HttpRequest req) =>
             {
                 if (string.IsNullOrEmpty(req.Headers["x-api-key"].ToString()))
                     return Results.Json(new { message = "Forbidden" }, statusCode: 403);
-                return Results.Json(Evaluate(req.Query["pw"].ToString()));
+                if (!req.HasFormContentType) return Results.Json(new { message = "The password goes in a form body." }, statusCode: 400);
+                return Results.Json(Evaluate((await req.ReadFormAsync())["pw"].ToString()));
             });
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Linq;
+using System.Text;
 using AiUnity.Common.Patterns;
 using AiUnity.NLog.Core;
 using TorsaNix.OAuth2;
@@ -123,7 +124,10 @@ namespace Shared.Scripts.NordadexSSO
 				yield break;
 			}
 
-			var request = new HTTPRequest(new Uri("https://lambda.nordadex.net/passwords/strength?pw=" + Uri.EscapeDataString(password)));
+			// The password goes in a form body, not in the address, where logs and proxies would keep it.
+			var request = new HTTPRequest(new Uri("https://lambda.nordadex.net/passwords/strength"), HTTPMethods.Post);
+			request.SetHeader("Content-Type", "application/x-www-form-urlencoded");
+			request.RawData = Encoding.UTF8.GetBytes("pw=" + Uri.EscapeDataString(password));
 			// The first entry of the pinned public keys doubles as the API key, so the array must
 			// hold at least one element.
 			request.AddHeader("x-api-key", _nordadexService.NetworkParameters.RestAPIPinPublicKeys[0]);
