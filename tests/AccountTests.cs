@@ -352,7 +352,7 @@ public class AccountTests : IClassFixture<StubServerFixture>
     // ---- the rules the jobs rest on ----
 
     [Fact]
-    public void SignUpRefusesAMalformedEmailATakenLoginAndAShortOrWeakPassword()
+    public void SignUpRefusesAMalformedEmailATakenOrMalformedLoginAndAShortOrWeakPassword()
     {
         var taken = NewLogin("tk");
         OtherPlayer(taken);
@@ -385,6 +385,18 @@ public class AccountTests : IClassFixture<StubServerFixture>
             Assert.Contains("text PasswordNote: Password is too weak.", Shows(game, "slider PasswordStrength: " + strength + " "));
             Assert.False(ok.interactable);
         }
+
+        // A login with a character the game refuses gets the game's own message, and the form,
+        // back at once after it, stays up.
+        game.Run("type LoginNamePasswordDialog/Login " + NewLogin("ann."));
+        game.Run("type LoginNamePasswordDialog/Password " + Password);
+        Settle(() => ok.interactable, "both checked");
+        game.Run("click LoginNamePasswordDialog/OK");
+        Shows(game, "text Message: Login cannot contain");
+        game.Run("click Dialog/OK");
+        Shows(game, "input Login:");
+        game.Player.Wait(1);
+        Assert.Contains("input Login:", game.Run("screen"));
         Assert.Null(GameHarness.Resolve<NordadexService>().CurrentUser);
     }
 

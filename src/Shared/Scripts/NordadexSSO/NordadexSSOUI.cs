@@ -331,9 +331,15 @@ namespace Shared.Scripts.NordadexSSO
 				yield break;
 			}
 
-			// The login must be free. A nonzero userID after the search means the name is taken; a
-			// failed search leaves the ID at 0 and sign-up goes ahead.
+			// The login must be valid and free. A login the search refuses (too short, forbidden
+			// characters) keeps the search's message; a nonzero userID after the search means the
+			// name is taken; a failed search leaves the ID at 0 and sign-up goes ahead.
 			yield return FindUserIDByLogin(context);
+
+			if (taskErrorMsg != null)
+			{
+				yield break;
+			}
 
 			if (context.userID != 0)
 			{

@@ -30,6 +30,8 @@ namespace Shared.Scripts.NordadexSSO
 			_completed = false;
 
 			gameObject.SetActive(true);
+			// A fade-out still running from the last close would deactivate the dialog shown now.
+			_dialogFade.DOKill();
 			_dialogFade.alpha = 0f;
 
 			_dialogFade.DOFade(1f, 0.5f);
