@@ -23,6 +23,17 @@ public class LeaderboardList : MonoBehaviour {
     /// </summary>
     private int _poolSize;
 
+    /// <summary>
+    /// Set when a refresh came while the list was inactive; OnEnable then runs it.
+    /// </summary>
+    private bool _refreshWhenShown;
+
+    private void OnEnable() {
+        if (_refreshWhenShown) {
+            Refresh();
+        }
+    }
+
     public void SetLeaderboard(LeaderboardService leaderboardService) {
         _leaderboardService = leaderboardService;
         GoToTop();
@@ -43,11 +54,13 @@ public class LeaderboardList : MonoBehaviour {
             return;
         }
         
-        // Inactive lists skip the update and never send StopLoading for the StartLoading sent
-        // earlier.
+        // Inactive lists can't load avatars, so the update, and the StopLoading for the
+        // StartLoading sent earlier, wait until the list is shown again.
         if (!gameObject.activeInHierarchy) {
+            _refreshWhenShown = true;
             return;
         }
+        _refreshWhenShown = false;
         var leaderboard = _leaderboardService.Leaderboard;
         
         var i = 0;

@@ -250,6 +250,9 @@ namespace Game.Scenes
             _backButtonManager.Pop(Hide);
             _leaderboardService.LogFunctions.Remove(LogScroll);
             _sfx.PlayEffect(LLSFXRepo.EventSoundEffect.MenuSelect);
+            // Stops a scale-in still running from Show, whose end would start loading the top
+            // after the panel has closed.
+            _panelRectTransform.DOKill();
             _panelRectTransform.DOScale(0.5f, 0.3f);
             _panelCanvasGroup.DOFade(0, 0.15f);
 
