@@ -59,6 +59,11 @@ public class NordadexSSORoot : SceneRoot
 		//  - black overlay fade in
 		//  - dialog fade in, scale up, rotate around Y axis into place
 
+		// Tweens still running from a Hide would fade out and deactivate the overlay shown now.
+		_backgroundFade.DOKill();
+		_dialogFade.DOKill();
+		_dialogFade.transform.DOKill();
+
 		_backgroundFade.alpha = 0f;
 		_dialogFade.alpha = 0f;
 
@@ -86,8 +91,8 @@ public class NordadexSSORoot : SceneRoot
 		_backgroundFade.DOFade(0, 0.3f);
 		_dialogFade.DOFade(0, 0.3f);
 		_dialogFade.transform.DOBlendableLocalRotateBy(new Vector3(0, -_rotAmount, 0), 0.25f);
-		// Deactivation waits for the scale tween to end; calling Show during those 0.3 s can be
-		// undone by this callback.
+		// Deactivation waits for the scale tween to end; Show kills it if called during those
+		// 0.3 s.
 		_dialogFade.transform.DOScale(0, 0.3f).SetFrameRatePriority(_fpsService, FrameRatePriority.High)
 			.OnComplete(() => { gameObject.SetActive(false); });
 	}

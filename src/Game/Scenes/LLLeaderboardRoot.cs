@@ -204,6 +204,9 @@ namespace Game.Scenes
         public void Show()
         {
             _backButtonManager.Push(Hide);
+            // Tweens still running from a Hide would deactivate or shrink the panel shown now.
+            _background.DOKill();
+            _panelRectTransform.DOKill();
             _background.alpha = 0;
             gameObject.SetActive(true);
             _background.DOFade(1.0f, 0.4f);
@@ -263,6 +266,13 @@ namespace Game.Scenes
 
             _background.DOFade(0, 0.3f).OnComplete(() => 
             {
+                // Update stops with the panel, so a scroll still running releases its high
+                // frame-rate request here.
+                if (_isScrolling)
+                {
+                    _isScrolling = false;
+                    _fpsService.PopObject(this);
+                }
                 gameObject.SetActive(false);
             });
 
@@ -290,7 +300,8 @@ namespace Game.Scenes
 
         /// <summary>
         /// Animates to the top only when rank 1 is already loaded. Otherwise the leaderboard is
-        /// reloaded from the start.
+        /// reloaded from the start, unless a load is already running, as when Show calls this
+        /// again at the end of its scale-in before the first page has come.
         /// </summary>
         public void OnGoToTopPressed()
         {
@@ -298,7 +309,7 @@ namespace Game.Scenes
             {
                 _scrollRect.DOVerticalNormalizedPos(1, 0.4f).SetEase(Ease.OutQuad);
             }
-            else
+            else if (!bLoading)
             {
                 _loadingDirection = LoadingDirection.Init;
                 _leaderboardUI.SetLeaderboard(_leaderboardService);
