@@ -8,7 +8,7 @@ using UnityEngine;
 public class ApiEvaluatePasswordResponse
 {
 	public int calc_time;
-	public int guesses;
+	public double guesses;
 	public double guesses_log10;
 	public string password;
 	public int score;
