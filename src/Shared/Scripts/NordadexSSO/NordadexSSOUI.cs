@@ -216,9 +216,10 @@ namespace Shared.Scripts.NordadexSSO
 				if (error != null)
 				{
 					logger.Info("SSO Error getting user: " + error);
-					// A failed fetch clears the user, but the details UI is not refreshed on this
-					// path.
+					// A failed fetch clears the user, and the details show that.
 					_nordadexService.SetUser(null);
+
+					RefreshDetailsUI();
 				}
 				else
 				{
