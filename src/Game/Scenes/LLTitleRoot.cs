@@ -108,9 +108,8 @@ namespace Game.Scenes
 
       _music.PlayTrack(MusicService.Track.Title);
 
-      if (_inviteService.InviteAvailable)
-        _inviteService.ClaimInvite();
-        
+      // An invite pending on entry is left for RunUpdate, which joins it once the transition ends.
+
       _gameTimerService.StartTimers();
 
       // The intro never plays in the editor, even when PlayIntro is requested.
