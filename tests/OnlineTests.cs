@@ -319,6 +319,18 @@ public class OnlineTests : IClassFixture<OnlineFixture>
         Assert.Equal(OnlineStatus.Offline, GameHarness.Resolve<INetService>().Status);
         Run(() => game.Run("screen").Contains("button CreateRoom"), 10, "the private game buttons again");
 
+        // Refused again while that refusal still shows: the new one is shown in its turn, then closes.
+        var bar = GameHarness.Field<Game.UI.Gameplay.HelpBar>(Lobby, "_errorDisplay");
+        game.Player.Wait(0.5f);
+        game.Run("click JoinRoom");
+        Run(() => game.Run("screen").Contains("input RoomKeyInput"), 20, "the room code entry again");
+        game.Run("type RoomKeyInput 999998");
+        Run(() => GameHarness.Resolve<INetService>().Status == OnlineStatus.Offline, 20, "the second refusal");
+        game.Player.Wait(1);
+        Assert.Contains("text _scrollText: This game no longer exists.\n", game.Run("screen"));
+        game.Player.Wait(3);
+        Assert.False(bar.bIsPlaying);
+
         // A new private room: hidden, named by the code shown to share.
         game.Run("click CreateRoom");
         Run(() => InRoom, 20, "the private room");

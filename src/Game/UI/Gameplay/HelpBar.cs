@@ -50,18 +50,14 @@ namespace Game.UI.Gameplay
                 {
                     Hide( 0.2f );
 
-                    // Without an anchor the open case returns with no new routine started, so the
-                    // new message is not shown.
-                    if( anchor != null )
-                    {
-                        tr.DOMove( anchor.position, 0f )
-                            .SetEase( Ease.OutSine )
-                            .SetDelay( 0.2f )
-                            .OnComplete( () =>
-                            {
-                                _lastCoroutine = StartCoroutine( ShowRoutine( message, onComplete ) );
-                            } );
-                    }
+                    // Without an anchor the bar stays where it is; the new message still follows.
+                    tr.DOMove( anchor != null ? anchor.position : tr.position, 0f )
+                        .SetEase( Ease.OutSine )
+                        .SetDelay( 0.2f )
+                        .OnComplete( () =>
+                        {
+                            _lastCoroutine = StartCoroutine( ShowRoutine( message, onComplete ) );
+                        } );
 
                     return;
                 }
