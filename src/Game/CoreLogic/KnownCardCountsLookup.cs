@@ -37,12 +37,12 @@ namespace Game.CoreLogic
             }
 
             var bankCount = gs.Bank.Count;
-            // With exactly two cards in the bank, the start index would be -1 and the indexer
-            // would throw; one or zero cards skips this step.
+            // With two cards in the bank the start index stops at 0, so both are counted; one or
+            // zero cards skips this step.
             if( bankCount > 1 )
             {
                 //Add the last 3 cards of the bank (these are the ones that are ever shown to the user)
-                for (int i = bankCount - 3; i < bankCount; i++)
+                for (int i = Mathf.Max(0, bankCount - 3); i < bankCount; i++)
                 {
                     knownCards.Add( gs.Bank[i] );
                 }
