@@ -637,7 +637,7 @@ namespace Game.Tutorial
             yield return _tutorialUI.DisableDialog();
 
             CompleteTutorial();
-            _tutorialUI.TogglePreventCardDrag(true);
+            _tutorialUI.TogglePreventCardDrag(false);
         }
 
         protected IEnumerator WaitForEventLogOpened()
