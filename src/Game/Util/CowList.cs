@@ -9,8 +9,8 @@ namespace Game.Util
     public class CowList<T> where T : class
     {
         /// <summary>
-        /// True while the list is still shared with the instance it was cloned from; the first
-        /// mutation takes a private copy.
+        /// True while the list may still be shared with a clone or the instance it was cloned
+        /// from; the first mutation takes a private copy.
         /// </summary>
         private bool isCopy;
         private List<T> list = new List<T>();
@@ -22,12 +22,13 @@ namespace Game.Util
         }
 
         /// <summary>
-        /// Only the clone is flagged; the source keeps writing into the shared list directly, so
-        /// source mutations after Clone show up in the clone.
+        /// Both sides are flagged, so whichever writes first takes its own copy and the other
+        /// keeps the shared list unchanged.
         /// </summary>
         private CowList(CowList<T> other)
         {
             isCopy = true;
+            other.isCopy = true;
             list = other.list;
         }
 
@@ -75,8 +76,7 @@ namespace Game.Util
         public int Count { get => list.Count; }
 
         /// <summary>
-        /// Exposed so foreach works; iterating a clone while the source adds or removes fails the
-        /// inner list's version check.
+        /// Exposed so foreach works.
         /// </summary>
         public IEnumerator<T> GetEnumerator()=> list.GetEnumerator(); 
     }

@@ -25,12 +25,13 @@ namespace Game.Util
         }
 
         /// <summary>
-        /// As with CowList, only the clone is marked shared; the source keeps mutating the same
-        /// queue.
+        /// As with CowList, both sides are marked shared, so the first to mutate takes its own
+        /// copy.
         /// </summary>
         private CowQueue(CowQueue<T> other)
         {
             isCopy = true;
+            other.isCopy = true;
             queue = other.queue;
         }
 
