@@ -295,6 +295,18 @@ public class OnlineTests : IClassFixture<OnlineFixture>
         Run(() => other.RoomMessages.Any(m => (string)m["event"] == "game_started"), 5, "the start at the other player");
         Assert.Equal(State.Config.Seed, (int)other.RoomMessages.First(m => (string)m["event"] == "game_started")["payload"]["seed"]);
 
+        // The taunts opened, closed and opened again at once end fully shown.
+        game.Run("click TauntButton");
+        game.Player.Wait(0.1f);
+        game.Run("click TauntButton");
+        game.Player.Wait(0.1f);
+        game.Run("click TauntButton");
+        game.Player.Wait(1);
+        var taunts = GameHarness.Find<TauntHUD>();
+        foreach (var part in new[] { "_closeButton", "_bgDial" })
+            Assert.Equal(Vector3.one, GameHarness.Field<CanvasGroup>(taunts, part).transform.localScale);
+        game.Run("click TauntButton");
+
         // Moves pass both ways: this player's reach the other, the other's are played here.
         var sent = new List<UseCardAction>();
         IEnumerable<JObject> fromHere() => other.RoomMessages.Where(m => (string)m["event"] == "game_action" && (string)m["payload"]["senderId"] == PhotonNetwork.playerName);

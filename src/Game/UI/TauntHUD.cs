@@ -93,12 +93,15 @@ namespace Game.UI
             if (_shown) return;
             _shown = true;
             // Kill running tweens first so a Hide still in flight, including its deactivate
-            // callback, cannot fight the enter animation.
+            // callback and its scale and turn of the close button and dial, cannot fight the enter
+            // animation.
             _entryContainer.DOKill();
 
             _fade.DOKill();
             _closeButton.DOKill();
+            _closeButton.transform.DOKill();
             _bgDial.DOKill();
+            _bgDial.transform.DOKill();
             for (var i = 0; i < _tauntEntries.Length; i++)
             {
                 _tauntEntries[i].Show(_hudEnterTime);
