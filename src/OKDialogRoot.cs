@@ -42,6 +42,7 @@ public class OKDialogRoot : SceneRoot
 
     public IEnumerator RunDialogRoutine(string title, string message)
     {
+        _completed = false;
         _title.text = title;
         // The title object is hidden when the title is null or empty.
         _title.gameObject.SetActive(!string.IsNullOrEmpty(title));
