@@ -120,6 +120,7 @@ public class PlayerHUD : MonoBehaviour, ILanguageChangedListener
 
         if (_lastOutOfRound != _player.OutOfRound)
         {
+            _lastOutOfRound = _player.OutOfRound;
             yield return SetOutOfRound(skipAnim);
         }
 
