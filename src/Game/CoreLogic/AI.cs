@@ -320,8 +320,9 @@ namespace Game.CoreLogic
                 case CardData.eType.Prince:
                     // This runs whatever the result: the mover would have been forced to play a
                     // held Countess instead of the Prince, so playing the Prince shows it held no
-                    // Countess.
-                    AddKnownUnheld(gameState, source, CardData.eType.Countess);
+                    // Countess. A Prince on itself swaps that hand for a new card, which may be one.
+                    if (source != target)
+                        AddKnownUnheld(gameState, source, CardData.eType.Countess);
                     break;
                 case CardData.eType.King:
                     InformKing(gameState, card, source, target, result, targetCard, sourceCard);
