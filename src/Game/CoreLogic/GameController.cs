@@ -681,7 +681,7 @@ namespace Game.CoreLogic
             message.activated_dlc = null;
             message.player_count_human = gameConfig.Players.Count(p => p.type == GameConfig.ePlayerType.Human);
             message.player_count_ai = gameConfig.Players.Count(p => p.type == GameConfig.ePlayerType.AI || (gameConfig.GameType == GameConfig.eGameType.Network && HasDisconnected(Array.IndexOf(gameConfig.Players, p))));
-            message.player_playorder = gameConfig.StartingPlayer;
+            message.player_playorder = lastRoundStarter ?? gameConfig.StartingPlayer;
             message.time_active_sec = _gameTimer.CurrentGameTime;
             message.end_reason = end_reason;
 
