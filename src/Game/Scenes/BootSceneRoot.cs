@@ -341,9 +341,9 @@ Try restarting the game.
                     yield return new WaitForSeconds(0.5f);
                     Screen.orientation = ScreenOrientation.LandscapeLeft;
                     var breakout = 0;
-                    // Waits while the reported layout is not portrait, giving up after 31 frames
-                    // so a device that never reports portrait cannot stall the boot.
-                    while (CalmeFenGlobalSettings.screenInfo.orientation != ScreenInfo.LayoutOrientation.Portrait)
+                    // Waits while the reported layout is not landscape, giving up after 31 frames
+                    // so a device that never reports landscape cannot stall the boot.
+                    while (CalmeFenGlobalSettings.screenInfo.orientation != ScreenInfo.LayoutOrientation.Horizontal)
                     {
                         yield return null;
                         breakout++;
