@@ -60,6 +60,10 @@ namespace Game.Scenes
         public void Show()
         {
             _backButtonManager.Push(this.Hide);
+            // A close still running would otherwise shrink, turn and deactivate the menu shown now.
+            _background.DOKill();
+            _container.DOKill();
+            _container.transform.DOKill();
             _background.alpha = 0;
             _container.alpha = 0;
             gameObject.SetActive(true);
