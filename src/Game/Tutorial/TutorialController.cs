@@ -314,6 +314,7 @@ namespace Game.Tutorial
 
             _tutorialUI.ShowActionMessage(23);
             yield return WaitForCardClosed(CardData.eType.Handmaid);
+            _tutorialUI.ToggleCardDescriptionHighlight(false);
 
             yield return new UnityEngine.WaitForSeconds(0.5f);
 

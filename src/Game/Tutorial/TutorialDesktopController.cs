@@ -200,6 +200,7 @@ namespace Game.Tutorial
 			_tutorialDesktopUI.ToggleCardDescriptionHighlight(true);
 			_tutorialDesktopUI.ShowActionMessage(23, 0.6f); // Show action message: Close card description
 			yield return WaitForCardClosed(CardData.eType.Handmaid, false);
+			_tutorialDesktopUI.ToggleCardDescriptionHighlight(false);
 			yield return new WaitForSeconds(0.5f);
 			_tutorialDesktopUI.ShowActionMessage(24, 0.6f); // Show action message: Play handmaid
 			ClearActionBlockers();
