@@ -86,6 +86,7 @@ namespace Game.UI
         private void InitEffect(MoveInfoEffectEntryConfig config)
         {
             _effectConfig = config;
+            _playerConfig = null;
             var icon = _iconRepo.GetEffectIcon(config.effect);
             _icon.sprite = icon;
             _nameBanner.SetText(config.text);
@@ -126,6 +127,7 @@ namespace Game.UI
         private void InitPlayer(MoveInfoPlayerEntryConfig config)
         {
             _playerConfig = config;
+            _effectConfig = null;
             _nameBanner.SetText(config.text);
             _nameBannerStyler.UpdateStyle();
             _nameBanner.gameObject.SetActive(true);
