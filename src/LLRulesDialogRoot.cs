@@ -102,7 +102,7 @@ public class LLRulesDialogRoot : SceneRoot
         // other hide tweens or they are cut off.
         _cardTransform.DOMove(_startAnimTarget.position, time).OnComplete( () => {gameObject.SetActive(false); });
         _cardTransform.DOScale(0, time).SetEase(Ease.OutSine);
-        _cardFade.DOFade(1, time*0.5f).SetDelay(time*0.5f);
+        _cardFade.DOFade(0, time*0.5f).SetDelay(time*0.5f);
         _bgFade.DOFade(0, time * 0.8f).SetEase(Ease.OutSine);
         _closeButton.DOFade(0, time * 0.8f);
         
