@@ -162,7 +162,7 @@ namespace LoveLetter.Scenes
 
             var originalSize = (_playedCardTransform.rect.size / _panel.rect.size) * 0.9f;
             _panel.DOScale(originalSize, ANIM_TIME).EnableFastMode();
-            _panel.DOLocalMove(_playedCardTransform.position, ANIM_TIME)
+            _panel.DOMove(_playedCardTransform.position, ANIM_TIME)
                 .SetFrameRatePriority(_fpsService, FrameRatePriority.High).EnableFastMode();
         }
 
