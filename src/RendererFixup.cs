@@ -8,6 +8,8 @@ public class RendererFixup : MonoBehaviour
 
 	public Texture2D tex;
 
+	private Material _copy;
+
 	public void Fixup()
 	{
 		SetTexture(tex);
@@ -16,8 +18,9 @@ public class RendererFixup : MonoBehaviour
 	public void SetTexture(Texture2D animAtlas)
 	{
 		tex = animAtlas;
-		// Copy keeps the shared material unchanged.
-		Material material = new Material(this.material);
+		// Copy keeps the shared material unchanged; the copy an earlier call made is destroyed.
+		if (_copy != null) Destroy(_copy);
+		Material material = _copy = new Material(this.material);
 		material.mainTexture =tex;
 		canvas.materialCount = 1;
 		canvas.SetMaterial(material, 0);
