@@ -77,8 +77,10 @@ public class LLGameLogRoot : SceneRoot
 
         _background.alpha = 0;
         _container.alpha = 0;
-        // Resets _root while the tween moves _container, so both start from the out position.
-        _root.transform.localPosition = outPos;
+        // Resets _container, which the tween moves, so it starts from the out position; a slide-out
+        // still running is stopped so it cannot deactivate the log opened now.
+        _container.transform.DOKill();
+        _container.transform.localPosition = outPos;
         gameObject.SetActive(true);
 
         // Raises the toggle event as the log opens; Hide raises the matching false event only
