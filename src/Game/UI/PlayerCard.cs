@@ -159,7 +159,17 @@ namespace Game.UI
 
 		public void OnEndDrag(PointerEventData eventData)
 		{
-			if (!_enabled || _tutorialInteractOverride) return;
+			if (!_enabled || _tutorialInteractOverride)
+			{
+				// A drag begun before the card was disabled still pops its priority and ends its hover.
+				_fpsService.PopObject(this);
+				if (_owner != null)
+				{
+					_owner.EndHoverOver();
+					_owner = null;
+				}
+				return;
+			}
 
 			_fpsService.PopObject(this);
 
@@ -227,6 +237,7 @@ namespace Game.UI
 				if (_isMouseOver)
 				{
 					gameObject.SendMsgUp(new CardMouseOverEnd(null));
+					_isMouseOver = false;
 
 					_mouseOverTween.Kill();
 					// The card-face tweens are killed only once the position tween has stopped.
