@@ -295,6 +295,18 @@ public class OnlineTests : IClassFixture<OnlineFixture>
         Run(() => other.RoomMessages.Any(m => (string)m["event"] == "game_started"), 5, "the start at the other player");
         Assert.Equal(State.Config.Seed, (int)other.RoomMessages.First(m => (string)m["event"] == "game_started")["payload"]["seed"]);
 
+        // The taunts opened, closed and opened again at once end fully shown.
+        game.Run("click TauntButton");
+        game.Player.Wait(0.1f);
+        game.Run("click TauntButton");
+        game.Player.Wait(0.1f);
+        game.Run("click TauntButton");
+        game.Player.Wait(1);
+        var taunts = GameHarness.Find<TauntHUD>();
+        foreach (var part in new[] { "_closeButton", "_bgDial" })
+            Assert.Equal(Vector3.one, GameHarness.Field<CanvasGroup>(taunts, part).transform.localScale);
+        game.Run("click TauntButton");
+
         // Moves pass both ways: this player's reach the other, the other's are played here.
         var sent = new List<UseCardAction>();
         IEnumerable<JObject> fromHere() => other.RoomMessages.Where(m => (string)m["event"] == "game_action" && (string)m["payload"]["senderId"] == PhotonNetwork.playerName);
@@ -318,6 +330,18 @@ public class OnlineTests : IClassFixture<OnlineFixture>
         Run(() => game.Run("screen").Contains("This game no longer exists."), 20, "the refusal");
         Assert.Equal(OnlineStatus.Offline, GameHarness.Resolve<INetService>().Status);
         Run(() => game.Run("screen").Contains("button CreateRoom"), 10, "the private game buttons again");
+
+        // Refused again while that refusal still shows: the new one is shown in its turn, then closes.
+        var bar = GameHarness.Field<Game.UI.Gameplay.HelpBar>(Lobby, "_errorDisplay");
+        game.Player.Wait(0.5f);
+        game.Run("click JoinRoom");
+        Run(() => game.Run("screen").Contains("input RoomKeyInput"), 20, "the room code entry again");
+        game.Run("type RoomKeyInput 999998");
+        Run(() => GameHarness.Resolve<INetService>().Status == OnlineStatus.Offline, 20, "the second refusal");
+        game.Player.Wait(1);
+        Assert.Contains("text _scrollText: This game no longer exists.\n", game.Run("screen"));
+        game.Player.Wait(3);
+        Assert.False(bar.bIsPlaying);
 
         // A new private room: hidden, named by the code shown to share.
         game.Run("click CreateRoom");
@@ -499,7 +523,7 @@ public class OnlineTests : IClassFixture<OnlineFixture>
     }
 
     [Fact]
-    public void J9_APlayerStartedWithAnInviteKeyJoinsThatRoom()
+    public void J9_APlayerStartedWithAnInviteKeyJoinsThatRoom_AndALinkOpenedLaterIsJoinedFromTheTitle()
     {
         using var host = new RelayClient(_servers.Relay, "Host");
         host.Send(new JObject { ["op"] = "join", ["mode"] = "create", ["room"] = "424242", ["nick"] = "Host",
@@ -521,6 +545,15 @@ public class OnlineTests : IClassFixture<OnlineFixture>
             Thread.Sleep(100);
         }
         Assert.Contains("Private game", guest.Output);
+
+        // A link opened while this player is in the lobby is joined once the title is back.
+        using var game = new GameHarness();
+        OpenLobby(game, false);
+        Run(() => game.Run("screen").Contains("button CreateRoom"), 10, "the private game buttons");
+        game.Player.Wait(1);
+        game.Run("call DeepLinkService.OnLinkOpened app://invite?" + LoveLetterGlobalSettings.InvitePrefix + "424242");
+        game.Run("click Back");
+        Run(() => InRoom && GameHarness.Resolve<INetService>().Room.Data.InviteKey == "424242", 30, "the invited room");
     }
 
     [Fact]
