@@ -347,6 +347,19 @@ public class AccountTests : IClassFixture<StubServerFixture>
             var achievements = GameHarness.Resolve<AchievementService>();
             Settle(() => ((LLAccolade)achievements.GetAchievement("guard_guess")?.currentState)?.RepeatableData.totalCount == 1, "the cloud load");
         }
+
+        // A launch that keeps the sign-in but has no achievement data saved (the last session ended
+        // before it could save them) reads the backend's in too.
+        var prefs = Path.Combine(device, "PlayerPrefs.json");
+        var kept = JsonNode.Parse(File.ReadAllText(prefs)).AsObject();
+        kept.Remove("achievement_data");
+        File.WriteAllText(prefs, kept.ToJsonString());
+        using (var game = new GameHarness(device))
+        {
+            game.RunToTitle();
+            var achievements = GameHarness.Resolve<AchievementService>();
+            Settle(() => ((LLAccolade)achievements.GetAchievement("guard_guess")?.currentState)?.RepeatableData.totalCount == 1, "the cloud load without local data");
+        }
     }
 
     // ---- the rules the jobs rest on ----

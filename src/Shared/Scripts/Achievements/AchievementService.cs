@@ -219,6 +219,7 @@ namespace Shared.Scripts.Achievements
 		{
 			if ( !PlayerPrefs.HasKey( AchievementDataKey ) )
 			{
+				CloudLoad(PostLoad);
 				return;
 			}
 
