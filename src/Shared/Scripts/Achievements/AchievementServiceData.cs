@@ -91,7 +91,7 @@ namespace Shared.Scripts.Achievements
 		{
 			foreach (var achievementStateData in _achievements)
 			{
-				var otherStateData = otherData.GetAchievement(achievementStateData.currentState.achievementID);
+				var otherStateData = otherData.GetAchievement(achievementStateData.currentStateData.achievementID);
 				
 				if ( otherStateData == null )
 				{

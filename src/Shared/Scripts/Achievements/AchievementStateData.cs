@@ -15,11 +15,11 @@ namespace Shared.Scripts.Achievements
 
 		public void Merge( AchievementStateData otherState )
 		{
-			currentState.Data.Merge( otherState.currentStateData );
+			currentStateData.Merge( otherState.currentStateData );
 			
 			if ( otherState.lastViewedStateData != null )
 			{
-				lastViewedState.Data.Merge( otherState.lastViewedStateData );
+				lastViewedStateData.Merge( otherState.lastViewedStateData );
 			}
 		}
 	}
