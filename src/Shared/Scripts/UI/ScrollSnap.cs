@@ -88,7 +88,8 @@ namespace Shared.Scripts.UI {
 
         void SnapPosition() {
             var childrenCnt = GetActualChildCount(_snapContainer);
-            var delta = 1f / (childrenCnt - 1);
+            // With one page the step is 1, not infinity, so the target is not 0 * infinity (NaN).
+            var delta = 1f / Mathf.Max(childrenCnt - 1, 1);
             var snapIndex = Mathf.RoundToInt(GetNormPos() / delta);                                                                              
             // Rounds to the nearest page, e.g. position 0.6 with a 0.25 step gives page 2 at 0.5.
             var snapTargetPos = Mathf.Clamp01(snapIndex * delta);
