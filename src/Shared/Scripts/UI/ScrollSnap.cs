@@ -93,8 +93,7 @@ namespace Shared.Scripts.UI {
             var snapIndex = Mathf.RoundToInt(GetNormPos() / delta);                                                                              
             // Rounds to the nearest page, e.g. position 0.6 with a 0.25 step gives page 2 at 0.5.
             var snapTargetPos = Mathf.Clamp01(snapIndex * delta);
-            // Always tweens the horizontal position, even when the direction is set to vertical.
-            _scrollRect.DOHorizontalNormalizedPos(snapTargetPos, _snapTime).SetEase(Ease.OutCirc).SetFrameRatePriority(_fpsService, FrameRatePriority.High);
+            DONormPos(snapTargetPos).SetEase(Ease.OutCirc).SetFrameRatePriority(_fpsService, FrameRatePriority.High);
         }
 
         float GetNormPos() {
@@ -103,6 +102,10 @@ namespace Shared.Scripts.UI {
 
         float GetVelocity() {
             return (_snapDirection == SnapDirection.Horizontal ? _scrollRect.velocity.x : _scrollRect.velocity.y);
+        }
+
+        Tweener DONormPos(float pos) {
+            return (_snapDirection == SnapDirection.Horizontal ? _scrollRect.DOHorizontalNormalizedPos(pos, _snapTime) : _scrollRect.DOVerticalNormalizedPos(pos, _snapTime));
         }
 
         /// <summary>
@@ -144,7 +147,7 @@ namespace Shared.Scripts.UI {
                     }
 
                     var snapTargetPos = Mathf.Clamp01(snapIndex * delta);
-                    _scrollRect.DOHorizontalNormalizedPos(snapTargetPos, _snapTime).SetEase(Ease.OutCirc).SetFrameRatePriority(_fpsService, FrameRatePriority.High);
+                    DONormPos(snapTargetPos).SetEase(Ease.OutCirc).SetFrameRatePriority(_fpsService, FrameRatePriority.High);
                 } else {
                     SnapPosition();
                 }
@@ -166,7 +169,7 @@ namespace Shared.Scripts.UI {
             var delta = 1f / (childrenCnt - 1);
             _currentChildIdx--;
             var snapTargetPos = Mathf.Clamp01(_currentChildIdx * delta);
-            _scrollRect.DOHorizontalNormalizedPos(snapTargetPos, _snapTime).SetEase(Ease.OutCirc).SetFrameRatePriority(_fpsService, FrameRatePriority.High);
+            DONormPos(snapTargetPos).SetEase(Ease.OutCirc).SetFrameRatePriority(_fpsService, FrameRatePriority.High);
         }
 
         public void MoveRight() {
@@ -181,7 +184,7 @@ namespace Shared.Scripts.UI {
             var delta = 1f / (childrenCnt - 1);
             _currentChildIdx++;
             var snapTargetPos = Mathf.Clamp01(_currentChildIdx * delta);
-            _scrollRect.DOHorizontalNormalizedPos(snapTargetPos, _snapTime).SetEase(Ease.OutCirc).SetFrameRatePriority(_fpsService, FrameRatePriority.High);
+            DONormPos(snapTargetPos).SetEase(Ease.OutCirc).SetFrameRatePriority(_fpsService, FrameRatePriority.High);
         }
 
         public void OnBeginDrag(PointerEventData eventData) {
