@@ -129,7 +129,9 @@ namespace Shared.Scripts.UI {
             _dragging = false;
             
             var dragPos = _startDragPos - (Vector2)(_snapContainer as RectTransform).GetWorldPosFromEvent(eventData);
-            var dragDist = Mathf.Abs(dragPos.x);
+            // Along the snap direction; positive means dragged left (or down), toward a higher position.
+            var dragAlong = _snapDirection == SnapDirection.Horizontal ? dragPos.x : dragPos.y;
+            var dragDist = Mathf.Abs(dragAlong);
             // A drag at least this far in world units counts as a flick, moving at least one page.
             if (dragDist >= _flickThresholdDistance) {
                 _doSnap = false;
@@ -137,10 +139,9 @@ namespace Shared.Scripts.UI {
                 var delta = 1f / (childrenCnt - 1);
                 var snapIndex = Mathf.RoundToInt(GetNormPos() / delta);
 
-                // A flick that did not cross a page midpoint moves one page in the drag direction;
-                // positive x means dragged left, moving right.
+                // A flick that did not cross a page midpoint moves one page in the drag direction.
                 if (snapIndex == _currentChildIdx) {
-                    if (dragPos.x > 0) {
+                    if (dragAlong > 0) {
                         snapIndex++;
                     } else {
                         snapIndex--;
