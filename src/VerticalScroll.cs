@@ -52,8 +52,10 @@ public class VerticalScroll : InfoScrollBase
         var rectTransform = transform as RectTransform;
         var oldWidth = rectTransform.sizeDelta.x;
         // Any running contract is killed so its completion fade cannot fire after the scroll has
-        // begun expanding.
+        // begun expanding; the group fades back in, over a fade-out already begun.
         rectTransform.DOKill();
+        _scrollCanvasGroup.DOKill();
+        _scrollCanvasGroup.DOFade(1f, duration).SetEase(Ease.OutSine).SetDelay(delay);
 
         rectTransform.DOSizeDelta(new Vector2(oldWidth, _scrollExpandedHeight), duration)
             .SetDelay(delay)
