@@ -123,7 +123,7 @@ namespace Shared.Scripts.UI
 		        // tween kills itself at the next step end.
 		        if (loops != -1 && currentLoop >= loops)
 		        {
-			        tween.ChangeEndValue(startRot, true);
+			        tween.ChangeEndValue(startRot.eulerAngles, true);
 			        tween.OnStepComplete(()=> {
 				        tween.Kill(false);
 			        });
