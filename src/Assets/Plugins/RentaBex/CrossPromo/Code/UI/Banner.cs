@@ -36,6 +36,8 @@ namespace Assets.Plugins.RentaBex.CrossPromo.Code.UI
         /// </summary>
         float _displayTime = float.MinValue;
 
+        private DeviceScaler _deviceScaler;
+
         /// <summary>
         /// Sizes once, then again on every orientation change. A DeviceScaler must exist on a
         /// parent, or the subscription throws.
@@ -43,8 +45,19 @@ namespace Assets.Plugins.RentaBex.CrossPromo.Code.UI
         void Start()
         {
             RefreshBanner();
-            DeviceScaler deviceScaler = GetComponentInParent<DeviceScaler>();
-            deviceScaler.DeviceOrientationChangedEvent += RefreshBanner;
+            _deviceScaler = GetComponentInParent<DeviceScaler>();
+            _deviceScaler.DeviceOrientationChangedEvent += RefreshBanner;
+        }
+
+        /// <summary>
+        /// Removes the handler Start added, so a scaler that outlives the banner stops calling it.
+        /// </summary>
+        void OnDestroy()
+        {
+            if (_deviceScaler != null)
+            {
+                _deviceScaler.DeviceOrientationChangedEvent -= RefreshBanner;
+            }
         }
 
         /// <summary>
