@@ -79,8 +79,10 @@ namespace Shared.Scripts.UI {
         /// </summary>
         float GetKeyboardPosY() {
 			if (Application.platform == RuntimePlatform.Android) {
-				using (AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer")) {
-					AndroidJavaObject view = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity").Get<AndroidJavaObject>("mUnityPlayer").Call<AndroidJavaObject>("getView");
+				using (AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+				using (AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
+				using (AndroidJavaObject player = activity.Get<AndroidJavaObject>("mUnityPlayer"))
+				using (AndroidJavaObject view = player.Call<AndroidJavaObject>("getView")) {
 					using (AndroidJavaObject r = new AndroidJavaObject("android.graphics.Rect")) {
 						view.Call("getWindowVisibleDisplayFrame", r);
 						return Screen.height - r.Call<int>("height");
