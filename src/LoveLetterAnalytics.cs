@@ -419,7 +419,7 @@ class LoveLetterAnalytics : IInitializable
             {"push_platform", _pushNotifyService.GetPushPlatform()},
             {"push_user_id", null},
             {"user_id_first_party", _userService.GetFirstPartyUserID()},
-            {"timezone_client", (int)(DateTime.Now - DateTime.UtcNow).TotalMinutes},
+            {"timezone_client", (int)TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).TotalMinutes},
             {"ab_test_group", null},
             {"karma", null},
             {"dlc_owned", null},
