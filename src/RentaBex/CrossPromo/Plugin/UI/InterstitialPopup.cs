@@ -72,8 +72,10 @@ namespace RentaBex.CrossPromo.Plugin.UI
                     },
                     () => {
                         // A failure closes directly, without the message popup the base class
-                        // shows.
-                        Close("Error Happened");
+                        // shows, and only while the popup is still active.
+                        if (gameObject.activeInHierarchy) {
+                            Close("Error Happened");
+                        }
                     },
                     null /*cacheState*/
                     );
