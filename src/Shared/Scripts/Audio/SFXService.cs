@@ -225,7 +225,8 @@ namespace Shared.Scripts.Audio
             const float maxValue = -2f;
             const float minValue = -80f;
             const float volumeDifference = maxValue - minValue;
-            float AudioMixerValue = Mathf.Log10(1 + value * 10f);
+            // Clamped to 1 so that values above 0.9 stay at the ceiling.
+            float AudioMixerValue = Mathf.Clamp01(Mathf.Log10(1 + value * 10f));
 
             float finalVolume = AudioMixerValue * volumeDifference + minValue;
             

@@ -207,10 +207,10 @@ namespace Shared.Scripts.Services
             const float maxValue = -5f;
             const float minValue = -80f;
             const float volumeDifference = maxValue - minValue;
-            // Maps 0..1 onto log10(1..11), roughly 0..1.04. For example, 0.5 gives log10(6) ≈
-            // 0.778, which becomes 0.778 * 75 - 80 ≈ -21.6 dB. A value of 1 gives about -1.9 dB,
-            // slightly above maxValue.
-            float AudioMixerValue = Mathf.Log10(1 + value * 10f);
+            // Maps 0..1 onto log10(1..11), roughly 0..1.04, clamped to 1 so that values above 0.9
+            // stay at maxValue. For example, 0.5 gives log10(6) ≈ 0.778, which becomes
+            // 0.778 * 75 - 80 ≈ -21.6 dB.
+            float AudioMixerValue = Mathf.Clamp01(Mathf.Log10(1 + value * 10f));
             float finalVolume = AudioMixerValue * volumeDifference + minValue;
 
             _mixer.SetFloat("masterVolume", finalVolume);
