@@ -63,8 +63,14 @@ namespace Shared.Scripts.Services
         /// </summary>
         public void OnSessionRegenerate()
         {
+            // The gameplay total, which only a running game timer saves, and a running game's time
+            // are kept, not read back from older prefs or zeroed.
+            var gameplayTimeLifetime = TotalGameplayTimeLifetime;
+            var gameTime = CurrentGameTime;
             PlayerQuitApplication();
             Initialize();
+            TotalGameplayTimeLifetime = gameplayTimeLifetime;
+            CurrentGameTime = gameTime;
             StartTimers();
         }
 
