@@ -31,8 +31,8 @@ namespace Assets.Plugins.RentaBex.CrossPromo.Code.UI
         private CrossPromoView _crossPromoView;
 
         /// <summary>
-        /// Set only when the downloaded picture loads; the default fallback leaves it at
-        /// float.MinValue.
+        /// Set when the downloaded picture or the default fallback is shown; float.MinValue
+        /// before.
         /// </summary>
         float _displayTime = float.MinValue;
 
@@ -79,9 +79,9 @@ namespace Assets.Plugins.RentaBex.CrossPromo.Code.UI
                  }
                  else
                  {
-                     // Load failed: show the DefaultBanner texture from Resources. The display
-                     // time is not recorded.
+                     // Load failed: show the DefaultBanner texture from Resources.
                      ui.Image.texture =  Resources.Load(string.Format("DefaultTextures/{0}", ("DefaultBanner"))) as Texture2D;
+                     _displayTime = Time.unscaledTime;
                  }
              }));
         }
