@@ -43,8 +43,11 @@ namespace Shared.Scripts.UI {
 			var keyboardTop = GetKeyboardPosY();
 
 			if (_selectedInput == null) {
-				// Nothing focused: return to the position stored in Awake.
-				if (_container.position != _originPos) {
+				// Nothing focused: return once to the position stored in Awake; the next focus
+				// lifts again from there.
+				if (_container.position != _originPos && _targetDiff != 0) {
+					_targetDiff = 0;
+					_container.DOKill();
 					_container.DOMove(_originPos, 0.2f);
 				}
 				return;
