@@ -55,7 +55,9 @@ namespace Shared.Scripts.UI {
 			
 			Vector3[] corners = new Vector3[4];
 			((RectTransform)_selectedInput.transform).GetWorldCorners(corners);
-			float inputMinY = Camera.main.WorldToScreenPoint(corners[0]).y;
+			// The input's bottom as it sits with the container at its origin, which the lift is
+			// added to.
+			float inputMinY = Camera.main.WorldToScreenPoint(corners[0] - _container.position + _originPos).y;
 			
 			var diff = keyboardTop - inputMinY;
 			
