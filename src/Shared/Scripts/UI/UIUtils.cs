@@ -480,10 +480,10 @@ namespace Shared.Scripts.UI
 			T result;
 			if (idx >= listContent.childCount)
 			{
-				// Without a template the previous child is cloned, so listContent needs at least
-				// one child. Entries are requested in index order, so each new one is appended at
-				// idx.
-				var template = specificTemplate != null ? specificTemplate.transform : listContent.GetChild(Mathf.Max(idx-1, 0));
+				// Without a template the last child is cloned, so listContent needs at least one
+				// child. Entries are requested in index order, so each new one is appended at idx,
+				// or after the last child when the first index asked for was past it.
+				var template = specificTemplate != null ? specificTemplate.transform : listContent.GetChild(listContent.childCount - 1);
 				GameObject entryObj = null;
 				if (diContainer == null)
 				{
