@@ -14,11 +14,11 @@ namespace Shared.Scripts.Achievements
 		{
 			foreach (AchievementStateData achievementState in _achievements)
 			{
-				UnityEngine.Object.DestroyImmediate(achievementState.currentState);
+				UnityEngine.Object.DestroyImmediate(achievementState.currentState.gameObject);
 				
 				if ( achievementState.lastViewedState != null )
 				{
-					UnityEngine.Object.DestroyImmediate(achievementState.lastViewedState);
+					UnityEngine.Object.DestroyImmediate(achievementState.lastViewedState.gameObject);
 				}
 			}
 		}
