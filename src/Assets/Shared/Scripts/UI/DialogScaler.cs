@@ -55,7 +55,7 @@ namespace Assets.Shared.Scripts.UI
             }
 
             // The minimum width applies only on standalone builds.
-            if (CalmeFenGlobalSettings.platformInfo.isStandalone && _minWidth != 1)
+            if (CalmeFenGlobalSettings.platformInfo.isStandalone && _minWidth != -1)
             {
                 if (_parentContainer.rect.width < _minWidth)
                 {
