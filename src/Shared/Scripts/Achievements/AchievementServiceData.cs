@@ -14,11 +14,11 @@ namespace Shared.Scripts.Achievements
 		{
 			foreach (AchievementStateData achievementState in _achievements)
 			{
-				UnityEngine.Object.DestroyImmediate(achievementState.currentState);
+				UnityEngine.Object.DestroyImmediate(achievementState.currentState.gameObject);
 				
 				if ( achievementState.lastViewedState != null )
 				{
-					UnityEngine.Object.DestroyImmediate(achievementState.lastViewedState);
+					UnityEngine.Object.DestroyImmediate(achievementState.lastViewedState.gameObject);
 				}
 			}
 		}
@@ -91,7 +91,7 @@ namespace Shared.Scripts.Achievements
 		{
 			foreach (var achievementStateData in _achievements)
 			{
-				var otherStateData = otherData.GetAchievement(achievementStateData.currentState.achievementID);
+				var otherStateData = otherData.GetAchievement(achievementStateData.currentStateData.achievementID);
 				
 				if ( otherStateData == null )
 				{

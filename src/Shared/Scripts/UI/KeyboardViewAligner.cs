@@ -43,8 +43,11 @@ namespace Shared.Scripts.UI {
 			var keyboardTop = GetKeyboardPosY();
 
 			if (_selectedInput == null) {
-				// Nothing focused: return to the position stored in Awake.
-				if (_container.position != _originPos) {
+				// Nothing focused: return once to the position stored in Awake; the next focus
+				// lifts again from there.
+				if (_container.position != _originPos && _targetDiff != 0) {
+					_targetDiff = 0;
+					_container.DOKill();
 					_container.DOMove(_originPos, 0.2f);
 				}
 				return;
@@ -52,7 +55,9 @@ namespace Shared.Scripts.UI {
 			
 			Vector3[] corners = new Vector3[4];
 			((RectTransform)_selectedInput.transform).GetWorldCorners(corners);
-			float inputMinY = Camera.main.WorldToScreenPoint(corners[0]).y;
+			// The input's bottom as it sits with the container at its origin, which the lift is
+			// added to.
+			float inputMinY = Camera.main.WorldToScreenPoint(corners[0] - _container.position + _originPos).y;
 			
 			var diff = keyboardTop - inputMinY;
 			
@@ -79,8 +84,10 @@ namespace Shared.Scripts.UI {
         /// </summary>
         float GetKeyboardPosY() {
 			if (Application.platform == RuntimePlatform.Android) {
-				using (AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer")) {
-					AndroidJavaObject view = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity").Get<AndroidJavaObject>("mUnityPlayer").Call<AndroidJavaObject>("getView");
+				using (AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+				using (AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
+				using (AndroidJavaObject player = activity.Get<AndroidJavaObject>("mUnityPlayer"))
+				using (AndroidJavaObject view = player.Call<AndroidJavaObject>("getView")) {
 					using (AndroidJavaObject r = new AndroidJavaObject("android.graphics.Rect")) {
 						view.Call("getWindowVisibleDisplayFrame", r);
 						return Screen.height - r.Call<int>("height");

@@ -88,12 +88,12 @@ namespace Shared.Scripts.UI {
 
         void SnapPosition() {
             var childrenCnt = GetActualChildCount(_snapContainer);
-            var delta = 1f / (childrenCnt - 1);
+            // With one page the step is 1, not infinity, so the target is not 0 * infinity (NaN).
+            var delta = 1f / Mathf.Max(childrenCnt - 1, 1);
             var snapIndex = Mathf.RoundToInt(GetNormPos() / delta);                                                                              
             // Rounds to the nearest page, e.g. position 0.6 with a 0.25 step gives page 2 at 0.5.
             var snapTargetPos = Mathf.Clamp01(snapIndex * delta);
-            // Always tweens the horizontal position, even when the direction is set to vertical.
-            _scrollRect.DOHorizontalNormalizedPos(snapTargetPos, _snapTime).SetEase(Ease.OutCirc).SetFrameRatePriority(_fpsService, FrameRatePriority.High);
+            DONormPos(snapTargetPos).SetEase(Ease.OutCirc).SetFrameRatePriority(_fpsService, FrameRatePriority.High);
         }
 
         float GetNormPos() {
@@ -102,6 +102,10 @@ namespace Shared.Scripts.UI {
 
         float GetVelocity() {
             return (_snapDirection == SnapDirection.Horizontal ? _scrollRect.velocity.x : _scrollRect.velocity.y);
+        }
+
+        Tweener DONormPos(float pos) {
+            return (_snapDirection == SnapDirection.Horizontal ? _scrollRect.DOHorizontalNormalizedPos(pos, _snapTime) : _scrollRect.DOVerticalNormalizedPos(pos, _snapTime));
         }
 
         /// <summary>
@@ -125,7 +129,9 @@ namespace Shared.Scripts.UI {
             _dragging = false;
             
             var dragPos = _startDragPos - (Vector2)(_snapContainer as RectTransform).GetWorldPosFromEvent(eventData);
-            var dragDist = Mathf.Abs(dragPos.x);
+            // Along the snap direction; positive means dragged left (or down), toward a higher position.
+            var dragAlong = _snapDirection == SnapDirection.Horizontal ? dragPos.x : dragPos.y;
+            var dragDist = Mathf.Abs(dragAlong);
             // A drag at least this far in world units counts as a flick, moving at least one page.
             if (dragDist >= _flickThresholdDistance) {
                 _doSnap = false;
@@ -133,17 +139,16 @@ namespace Shared.Scripts.UI {
                 var delta = 1f / (childrenCnt - 1);
                 var snapIndex = Mathf.RoundToInt(GetNormPos() / delta);
 
-                // A flick that did not cross a page midpoint moves one page in the drag direction;
-                // positive x means dragged left, moving right.
+                // A flick that did not cross a page midpoint moves one page in the drag direction.
                 if (snapIndex == _currentChildIdx) {
-                    if (dragPos.x > 0) {
+                    if (dragAlong > 0) {
                         snapIndex++;
                     } else {
                         snapIndex--;
                     }
 
                     var snapTargetPos = Mathf.Clamp01(snapIndex * delta);
-                    _scrollRect.DOHorizontalNormalizedPos(snapTargetPos, _snapTime).SetEase(Ease.OutCirc).SetFrameRatePriority(_fpsService, FrameRatePriority.High);
+                    DONormPos(snapTargetPos).SetEase(Ease.OutCirc).SetFrameRatePriority(_fpsService, FrameRatePriority.High);
                 } else {
                     SnapPosition();
                 }
@@ -165,7 +170,7 @@ namespace Shared.Scripts.UI {
             var delta = 1f / (childrenCnt - 1);
             _currentChildIdx--;
             var snapTargetPos = Mathf.Clamp01(_currentChildIdx * delta);
-            _scrollRect.DOHorizontalNormalizedPos(snapTargetPos, _snapTime).SetEase(Ease.OutCirc).SetFrameRatePriority(_fpsService, FrameRatePriority.High);
+            DONormPos(snapTargetPos).SetEase(Ease.OutCirc).SetFrameRatePriority(_fpsService, FrameRatePriority.High);
         }
 
         public void MoveRight() {
@@ -180,7 +185,7 @@ namespace Shared.Scripts.UI {
             var delta = 1f / (childrenCnt - 1);
             _currentChildIdx++;
             var snapTargetPos = Mathf.Clamp01(_currentChildIdx * delta);
-            _scrollRect.DOHorizontalNormalizedPos(snapTargetPos, _snapTime).SetEase(Ease.OutCirc).SetFrameRatePriority(_fpsService, FrameRatePriority.High);
+            DONormPos(snapTargetPos).SetEase(Ease.OutCirc).SetFrameRatePriority(_fpsService, FrameRatePriority.High);
         }
 
         public void OnBeginDrag(PointerEventData eventData) {

@@ -31,10 +31,12 @@ namespace Assets.Plugins.RentaBex.CrossPromo.Code.UI
         private CrossPromoView _crossPromoView;
 
         /// <summary>
-        /// Set only when the downloaded picture loads; the default fallback leaves it at
-        /// float.MinValue.
+        /// Set when the downloaded picture or the default fallback is shown; float.MinValue
+        /// before.
         /// </summary>
         float _displayTime = float.MinValue;
+
+        private DeviceScaler _deviceScaler;
 
         /// <summary>
         /// Sizes once, then again on every orientation change. A DeviceScaler must exist on a
@@ -43,8 +45,19 @@ namespace Assets.Plugins.RentaBex.CrossPromo.Code.UI
         void Start()
         {
             RefreshBanner();
-            DeviceScaler deviceScaler = GetComponentInParent<DeviceScaler>();
-            deviceScaler.DeviceOrientationChangedEvent += RefreshBanner;
+            _deviceScaler = GetComponentInParent<DeviceScaler>();
+            _deviceScaler.DeviceOrientationChangedEvent += RefreshBanner;
+        }
+
+        /// <summary>
+        /// Removes the handler Start added, so a scaler that outlives the banner stops calling it.
+        /// </summary>
+        void OnDestroy()
+        {
+            if (_deviceScaler != null)
+            {
+                _deviceScaler.DeviceOrientationChangedEvent -= RefreshBanner;
+            }
         }
 
         /// <summary>
@@ -66,9 +79,9 @@ namespace Assets.Plugins.RentaBex.CrossPromo.Code.UI
                  }
                  else
                  {
-                     // Load failed: show the DefaultBanner texture from Resources. The display
-                     // time is not recorded.
+                     // Load failed: show the DefaultBanner texture from Resources.
                      ui.Image.texture =  Resources.Load(string.Format("DefaultTextures/{0}", ("DefaultBanner"))) as Texture2D;
+                     _displayTime = Time.unscaledTime;
                  }
              }));
         }
