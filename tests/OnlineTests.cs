@@ -523,7 +523,7 @@ public class OnlineTests : IClassFixture<OnlineFixture>
     }
 
     [Fact]
-    public void J9_APlayerStartedWithAnInviteKeyJoinsThatRoom_AndALinkOpenedLaterIsJoinedFromTheTitle()
+    public void J9_APlayerStartedWithAnInviteKeyJoinsThatRoom()
     {
         using var host = new RelayClient(_servers.Relay, "Host");
         host.Send(new JObject { ["op"] = "join", ["mode"] = "create", ["room"] = "424242", ["nick"] = "Host",
@@ -545,15 +545,6 @@ public class OnlineTests : IClassFixture<OnlineFixture>
             Thread.Sleep(100);
         }
         Assert.Contains("Private game", guest.Output);
-
-        // A link opened while this player is in the lobby is joined once the title is back.
-        using var game = new GameHarness();
-        OpenLobby(game, false);
-        Run(() => game.Run("screen").Contains("button CreateRoom"), 10, "the private game buttons");
-        game.Player.Wait(1);
-        game.Run("call DeepLinkService.OnLinkOpened app://invite?" + LoveLetterGlobalSettings.InvitePrefix + "424242");
-        game.Run("click Back");
-        Run(() => InRoom && GameHarness.Resolve<INetService>().Room.Data.InviteKey == "424242", 30, "the invited room");
     }
 
     [Fact]

@@ -108,8 +108,9 @@ namespace Game.Scenes
 
       _music.PlayTrack(MusicService.Track.Title);
 
-      // An invite pending on entry is left for RunUpdate, which joins it once the transition ends.
-
+      if (_inviteService.InviteAvailable)
+        _inviteService.ClaimInvite();
+        
       _gameTimerService.StartTimers();
 
       // The intro never plays in the editor, even when PlayIntro is requested.
