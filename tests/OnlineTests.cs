@@ -281,6 +281,7 @@ public class OnlineTests : IClassFixture<OnlineFixture>
         other.Join("random");
         Run(() => room.Data.PlayerCount == 2 && other.Got("joined"), 10, "the second player");
         Assert.Equal(room.Data.Name, (string)other.Received.First(m => (string)m["type"] == "joined")["room"]["name"]);
+        Assert.Equal(new[] { PhotonNetwork.playerName, "Opponent" }, room.RoomUsers);
         game.Player.Wait(0.5f);
         var screen = game.Run("screen");
         Assert.Contains("Starting in", screen);
@@ -396,8 +397,11 @@ public class OnlineTests : IClassFixture<OnlineFixture>
         using var other = new RelayClient(_servers.Relay, "Quitter");
         StartPrivateMatch(game, other);
         var state = State;
+        var room = GameHarness.Resolve<INetService>().Room;
+        Assert.Contains("Quitter", room.RoomUsers);
         other.Send(new JObject { ["op"] = "leave", ["inactive"] = false });
         Run(() => GameHarness.Find<GameController>().HasDisconnected(1), 10, "the leave seen");
+        Assert.DoesNotContain("Quitter", room.RoomUsers);
 
         // Only this player moves now; the other seat's moves come from the computer.
         Run(() =>
@@ -496,6 +500,7 @@ public class OnlineTests : IClassFixture<OnlineFixture>
 
         using var friend = new ChildPlayer(connect);
         Run(() => GameHarness.Resolve<INetService>().Room.Data.PlayerCount == 2, 60, "the friend in the room: " + friend.Log);
+
     }
 
     [Fact]

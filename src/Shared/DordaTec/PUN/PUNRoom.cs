@@ -229,6 +229,7 @@ namespace Shared.DordaTec.PUN
             logger.Warn(System.Reflection.MethodBase.GetCurrentMethod().Name);
 
             var newPlayer = new Player(new NetRoomPlayerDao { id = player.NickName, number = player.ID });
+            RoomUsers.Add(player.NickName);
             _data.PlayerJoined(newPlayer);
 
             UpdateTTL();
@@ -243,6 +244,7 @@ namespace Shared.DordaTec.PUN
         {
             logger.Warn(System.Reflection.MethodBase.GetCurrentMethod().Name);
 
+            RoomUsers.RemoveAll(id => id == player.NickName);
             _data.PlayerLeft(player.NickName);
 
             UpdateTTL();
