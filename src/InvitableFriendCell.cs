@@ -57,7 +57,9 @@ public class InvitableFriendCell : MonoBehaviour {
     public IEnumerator Init(FriendEntry player) {
         PreInit();
         // The toggle is cleared on every Init, even when the friend is unchanged, so a reused cell
-        // never shows a stale selection.
+        // never shows a stale selection; its listener is dropped first, as clearing is no
+        // selection.
+        _toggle.onValueChanged.RemoveAllListeners();
         _toggle.isOn = false;
 
         // Same friend as before: skip reloading the name and avatar.
@@ -85,11 +87,10 @@ public class InvitableFriendCell : MonoBehaviour {
             yield return avatar;
 
             _avatar.texture = avatar.texture;
+            avatar.Dispose();
         } else {
             _steamAvatar.Fetch(player.uId);
-            if (!player.Online) {
-                _avatar.color = offlineColour;
-            }
+            _avatar.color = player.Online ? Color.white : offlineColour;
         }
         
         _enabledItems.DOFade(1f, 0.3f).SetEase(Ease.OutCirc);

@@ -34,8 +34,9 @@ public class InvitableFriendsList : MonoBehaviour {
     }
 
     public void Refresh() {
-        // With no friends the coroutine never runs, so StopLoading is never sent to the root.
+        // With no friends the coroutine never runs, so loading is stopped here.
         if (_friendsService.Friends.Count == 0) {
+            _root.StopLoading();
             return;
         }
         StartCoroutine(RefreshRoutine());

@@ -501,6 +501,36 @@ public class OnlineTests : IClassFixture<OnlineFixture>
         using var friend = new ChildPlayer(connect);
         Run(() => GameHarness.Resolve<INetService>().Room.Data.PlayerCount == 2, 60, "the friend in the room: " + friend.Log);
 
+        // Each opening starts with nobody picked: Bob is not invited again with Cid, nor Cid with Bob
+        // when the list no longer holds Cid.
+        int Invites(string whom) => Log(game).Split('\n').Count(l => l.Contains("Steam invite to " + whom));
+        void Invite(string friends, string cell, string whom)
+        {
+            int before = Invites(whom);
+            Environment.SetEnvironmentVariable("STUBS_STEAM_FRIENDS", friends);
+            game.Run("click InviteFriends");
+            Run(() => !GameHarness.Find<LLInviteFriendsRoot>().IsLoading(), 10, "the friends list loaded");
+            game.Run("click " + cell);
+            Shows(game, "button Invite\n", 2);
+            game.Run("click Invite");
+            Run(() => Invites(whom) > before, 5, "the invite to " + whom);
+        }
+        Invite("Bob:76561190000000002:online,Cid:76561190000000003:offline", "FriendCell(Clone)", "Cid");
+        Invite("Bob:76561190000000002:online", "FriendCell", "Bob");
+        Assert.Equal(2, Invites("Bob"));
+        Assert.Equal(1, Invites("Cid"));
+
+        // Cid's greyed row, given to a friend who is online, is no longer grey; with no friends the
+        // list still loads.
+        Environment.SetEnvironmentVariable("STUBS_STEAM_FRIENDS", "Bob:76561190000000002:online,Dee:76561190000000004:online");
+        game.Run("click InviteFriends");
+        Shows(game, "text FriendName: Bob\ntext FriendName: Dee");
+        var dee = UnityEngine.Object.FindObjectsOfType<InvitableFriendCell>().Single(c => GameHarness.Field<Shared.Scripts.FriendEntry>(c, "_playerData")?.Name == "Dee");
+        Assert.Equal(Color.white, GameHarness.Field<UnityEngine.UI.RawImage>(dee, "_avatar").color);
+        game.Run("click Close");
+        Environment.SetEnvironmentVariable("STUBS_STEAM_FRIENDS", "");
+        game.Run("click InviteFriends");
+        Run(() => !GameHarness.Find<LLInviteFriendsRoot>().IsLoading(), 10, "the empty friends list loaded");
     }
 
     [Fact]

@@ -42,8 +42,8 @@ namespace Game.Scenes
         private Action<string> LogScroll;
 
         /// <summary>
-        /// Toggled by cell selection, so each entry appears at most once. The list is kept across
-        /// Show calls.
+        /// Toggled by cell selection, so each entry appears at most once. Each Show starts it empty,
+        /// as the cells' toggles are cleared.
         /// </summary>
         private readonly List<FriendEntry> _friendsToInvite = new List<FriendEntry>();
 
@@ -60,6 +60,7 @@ namespace Game.Scenes
         public void StartLoading()
         {
             bLoading = true;
+            _loadingSpinner.gameObject.SetActive(true);
             StartCoroutine(Spin());
         }
 
@@ -74,14 +75,17 @@ namespace Game.Scenes
         }
 
         /// <summary>
-        /// Reopening with a new room key keeps earlier selections, and the invite button stays
+        /// Reopening with a new room key drops earlier selections, and the invite button stays
         /// disabled until the next selection changes it.
         /// </summary>
         public void Show(string roomKey)
         {
             RoomKey = roomKey;
+            _friendsToInvite.Clear();
             _inviteBtn.interactable = false;
             _backButtonManager.Push(Hide);
+            // A fade-out still running from Hide would deactivate the reopened panel.
+            _background.DOKill();
             _background.alpha = 0;
             gameObject.SetActive(true);
             _background.DOFade(1.0f, 0.4f);

@@ -55,6 +55,9 @@ namespace Game.UI.Dialogs
             Init();
             isOpen = true;
             
+            // Tweens still running from Hide would close the reopened panel again.
+            _panel.DOKill();
+            _panelFade.DOKill();
             _panelFade.DOFade(1, duration * .6f);
             
             _panel.localScale = Vector3.zero;
