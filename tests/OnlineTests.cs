@@ -533,6 +533,19 @@ public class OnlineTests : IClassFixture<OnlineFixture>
         Run(() => !GameHarness.Find<LLInviteFriendsRoot>().IsLoading(), 10, "the empty friends list loaded");
     }
 
+    /// <summary>A lobby opened with no parameters is a public game's, which joins a public room.</summary>
+    [Fact]
+    public void ALobbyOpenedWithoutParametersJoinsAPublicRoom()
+    {
+        using var game = new GameHarness();
+        game.RunToTitle();
+        game.Player.Wait(2);
+        Assert.NotNull(GameHarness.Resolve<Shared.Scripts.ICurtains>().ChangeScene<NMGameConnectRoot>());
+        Run(() => InRoom, 20, "the public room");
+        Assert.Equal(Shared.DordaTec.NetRoutines.GetRoomState.Dao.eType.public_room, GameHarness.Resolve<INetService>().Room.Data.RoomType);
+        Assert.Contains("text _titleLabel: Public game", game.Run("screen"));
+    }
+
     [Fact]
     public void J9_APlayerStartedWithAnInviteKeyJoinsThatRoom()
     {

@@ -218,6 +218,8 @@ namespace Shared.DordaTec.Scenes
 
         private bool _retryingPrivate;
 
+        private Coroutine _decrementTimer;
+
         protected override void Go()
         {
             // The settings buttons' authored scales are captured before the hide button is shrunk
@@ -227,12 +229,11 @@ namespace Shared.DordaTec.Scenes
             _hideGameSettingsButton.transform.localScale = Vector3.zero;
             _hideGameSettingsButton.gameObject.SetActive(false);
 
+            // Parameter is defaulted first, as SetInitialUIState reads GameType through it.
+            Parameter = Parameter ?? DefaultPublic;
+
             HideAllUI();
             SetInitialUIState();
-
-            // Parameter is defaulted here, after SetInitialUIState, which already reads GameType
-            // through it.
-            Parameter = Parameter ?? DefaultPublic;
 
             _online.AddDelegate(this);
 
@@ -364,9 +365,11 @@ namespace Shared.DordaTec.Scenes
             if (Parameter.GameType == Params.eGameType.Public)
             {
                 Disconnect();
-                // StopCoroutine is given a new iterator from DecrementTimer here, not the one
-                // passed to StartCoroutine in RoomJoined.
-                StopCoroutine(DecrementTimer());
+                // Stops the countdown that RoomJoined started, if a room was joined.
+                if (_decrementTimer != null)
+                {
+                    StopCoroutine(_decrementTimer);
+                }
                 ChangeScene();
             }
             else if (_roomStatus == RoomStatus.eIn || _roomStatus == RoomStatus.eJoining)
@@ -545,9 +548,9 @@ namespace Shared.DordaTec.Scenes
             _startButton.interactable = _room.Data.PlayerCount > 1;
             _viewGameSettingsButton.gameObject.SetActive(isLocalLeader);
 
-            // Token count is reset to the default when any leader control's current visibility
-            // already equals the new leader state, before the controls are switched.
-            if (_leaderControls.Any(element => element.activeInHierarchy == isLocalLeader))
+            // Token count is reset to the default while any leader control is still hidden, before
+            // the controls are switched, so a new leader starts from it and keeps its own choice.
+            if (_leaderControls.Any(element => !element.activeInHierarchy))
             {
                 ResetTokensToWin();
             }
@@ -612,9 +615,9 @@ namespace Shared.DordaTec.Scenes
                     _publicGameTimer = _publicGameTimerTotal;
                 }
 
-                // Exact equality with zero ends the loop, so the game starts once and the
-                // coroutine stops rather than counting into negatives.
-                if (_publicGameTimer == 0)
+                // Reaching zero or below (a time sync may lower it past zero) ends the loop, so
+                // the game starts once and the coroutine stops rather than counting into negatives.
+                if (_publicGameTimer <= 0)
                 {
                     _room.StartGame();
                     break;
@@ -811,7 +814,7 @@ namespace Shared.DordaTec.Scenes
                 this._waitingForPlayersDisplay.gameObject.SetActive(true);
                 this._startButton.gameObject.SetActive(false);
                 this.SetLeaderControlsEnabled(false);
-                StartCoroutine(DecrementTimer());
+                _decrementTimer = StartCoroutine(DecrementTimer());
             }
             this._roomStatus = RoomStatus.eIn;
             // Clearing the join type keeps a later Online status from starting another join while
