@@ -89,10 +89,12 @@ namespace Shared.DordaTec
 
         private void OnLog(string condition, string stackTrace, LogType type)
         {
-            if (_roomChannel != null)
+            // Read once, as the main thread may clear the field while this runs on another thread.
+            var roomChannel = _roomChannel;
+            if (roomChannel != null)
             {
                 // The stack trace is not sent, only the condition and log type.
-                _roomChannel.Push("room_log", new Dictionary<string, object> { { "condition", condition }, { "type", type.ToString() } });
+                roomChannel.Push("room_log", new Dictionary<string, object> { { "condition", condition }, { "type", type.ToString() } });
             }
         }
 
@@ -130,10 +132,12 @@ namespace Shared.DordaTec
                 _webSocket.Disconnect();
             }
 
+            // The socket is dropped only when no connect routine is still running with it.
+            if (Status != OnlineStatus.Connecting)
+            {
+                _webSocket = null;
+            }
             Status = OnlineStatus.Offline;
-            // The socket is dropped even when a connect routine is still running with its own
-            // token.
-            _webSocket = null;
         }
 
 
@@ -183,11 +187,20 @@ namespace Shared.DordaTec
 
             _masterChannel = _webSocket.MakeChannel("master");
             _masterChannel.Join(null);
-            // No timeout or error check: if the master channel never joins, status stays
-            // Connecting.
-            while (_masterChannel.state != Channel.State.Joined)
+            // No timeout: while the master channel is joining, status stays Connecting; an error,
+            // a dropped socket or a cancellation gives up as above.
+            while (_masterChannel.state == Channel.State.Joining && !cancellationToken.Cancelled)
             {
                 yield return null;
+            }
+
+            if (_masterChannel.state != Channel.State.Joined || cancellationToken.Cancelled)
+            {
+                _webSocket.Disconnect();
+
+                Status = OnlineStatus.Offline;
+                yield return false;
+                yield break;
             }
 
             Status = OnlineStatus.Online;
@@ -362,8 +375,10 @@ namespace Shared.DordaTec
 
             if (result != JoinGameEvent.eResult.success)
             {
+                // On refusal the channel is left and cleared too, and Room is not set.
+                _roomChannel.Leave();
+                _roomChannel = null;
                 NotifyJoinRoomFailed(result);
-                // On refusal the channel stays assigned but Room is not set.
                 yield break;
             }
 

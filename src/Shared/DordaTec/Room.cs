@@ -144,13 +144,13 @@ namespace Shared.DordaTec
                         RoomUsers.RemoveAt(i);
                         i--;
                     }
+                }
 
-                    Data.PlayerExited(leave);
+                Data.PlayerExited(leave);
 
-                    foreach (IRoomDelegate roomDelegate in _delegates)
-                    {
-                        roomDelegate.OnPlayerExit(leave);
-                    }
+                foreach (IRoomDelegate roomDelegate in _delegates)
+                {
+                    roomDelegate.OnPlayerExit(leave);
                 }
             }
         }
