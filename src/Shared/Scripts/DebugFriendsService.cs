@@ -10,7 +10,8 @@ namespace Shared.Scripts
     {
         public override void GetFriends(Action OnComplete)
         {
-            // Appends without clearing, so calling this again duplicates every entry.
+            // Cleared first, so calling this again does not duplicate the entries.
+            Friends.Clear();
             Friends.AddRange(new List<FriendEntry>()
             {
                 new FriendEntry(new LeaderboardEntry(1, 77, 3333360, "debug", "Billy_Mitchell", "https://pbs.twimg.com/media/DljbJ5BX4AE3r_L.jpg:large", null)),

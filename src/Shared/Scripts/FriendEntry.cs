@@ -97,20 +97,16 @@ namespace Shared.Scripts
         }
 
         /// <summary>
-        /// Mixes in name, avatar and online state, which == ignores, so equal entries can hash
-        /// differently.
+        /// Mixes in only the identifiers, as == compares nothing else, so equal entries hash
+        /// alike.
         /// </summary>
         public override int GetHashCode()
         {
             var hashCode = -629904259;
             hashCode = hashCode * -1521134295 + _id.GetHashCode();
             hashCode = hashCode * -1521134295 + _uid.GetHashCode();
-            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(_name);
-            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Avatar);
-            hashCode = hashCode * -1521134295 + Online.GetHashCode();
             hashCode = hashCode * -1521134295 + Id.GetHashCode();
             hashCode = hashCode * -1521134295 + uId.GetHashCode();
-            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Name);
             return hashCode;
         }
     }
