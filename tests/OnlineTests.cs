@@ -281,6 +281,7 @@ public class OnlineTests : IClassFixture<OnlineFixture>
         other.Join("random");
         Run(() => room.Data.PlayerCount == 2 && other.Got("joined"), 10, "the second player");
         Assert.Equal(room.Data.Name, (string)other.Received.First(m => (string)m["type"] == "joined")["room"]["name"]);
+        Assert.Equal(new[] { PhotonNetwork.playerName, "Opponent" }, room.RoomUsers);
         game.Player.Wait(0.5f);
         var screen = game.Run("screen");
         Assert.Contains("Starting in", screen);
@@ -420,8 +421,11 @@ public class OnlineTests : IClassFixture<OnlineFixture>
         using var other = new RelayClient(_servers.Relay, "Quitter");
         StartPrivateMatch(game, other);
         var state = State;
+        var room = GameHarness.Resolve<INetService>().Room;
+        Assert.Contains("Quitter", room.RoomUsers);
         other.Send(new JObject { ["op"] = "leave", ["inactive"] = false });
         Run(() => GameHarness.Find<GameController>().HasDisconnected(1), 10, "the leave seen");
+        Assert.DoesNotContain("Quitter", room.RoomUsers);
 
         // Only this player moves now; the other seat's moves come from the computer.
         Run(() =>
@@ -520,6 +524,50 @@ public class OnlineTests : IClassFixture<OnlineFixture>
 
         using var friend = new ChildPlayer(connect);
         Run(() => GameHarness.Resolve<INetService>().Room.Data.PlayerCount == 2, 60, "the friend in the room: " + friend.Log);
+
+        // Each opening starts with nobody picked: Bob is not invited again with Cid, nor Cid with Bob
+        // when the list no longer holds Cid.
+        int Invites(string whom) => Log(game).Split('\n').Count(l => l.Contains("Steam invite to " + whom));
+        void Invite(string friends, string cell, string whom)
+        {
+            int before = Invites(whom);
+            Environment.SetEnvironmentVariable("STUBS_STEAM_FRIENDS", friends);
+            game.Run("click InviteFriends");
+            Run(() => !GameHarness.Find<LLInviteFriendsRoot>().IsLoading(), 10, "the friends list loaded");
+            game.Run("click " + cell);
+            Shows(game, "button Invite\n", 2);
+            game.Run("click Invite");
+            Run(() => Invites(whom) > before, 5, "the invite to " + whom);
+        }
+        Invite("Bob:76561190000000002:online,Cid:76561190000000003:offline", "FriendCell(Clone)", "Cid");
+        Invite("Bob:76561190000000002:online", "FriendCell", "Bob");
+        Assert.Equal(2, Invites("Bob"));
+        Assert.Equal(1, Invites("Cid"));
+
+        // Cid's greyed row, given to a friend who is online, is no longer grey; with no friends the
+        // list still loads.
+        Environment.SetEnvironmentVariable("STUBS_STEAM_FRIENDS", "Bob:76561190000000002:online,Dee:76561190000000004:online");
+        game.Run("click InviteFriends");
+        Shows(game, "text FriendName: Bob\ntext FriendName: Dee");
+        var dee = UnityEngine.Object.FindObjectsOfType<InvitableFriendCell>().Single(c => GameHarness.Field<Shared.Scripts.FriendEntry>(c, "_playerData")?.Name == "Dee");
+        Assert.Equal(Color.white, GameHarness.Field<UnityEngine.UI.RawImage>(dee, "_avatar").color);
+        game.Run("click Close");
+        Environment.SetEnvironmentVariable("STUBS_STEAM_FRIENDS", "");
+        game.Run("click InviteFriends");
+        Run(() => !GameHarness.Find<LLInviteFriendsRoot>().IsLoading(), 10, "the empty friends list loaded");
+    }
+
+    /// <summary>A lobby opened with no parameters is a public game's, which joins a public room.</summary>
+    [Fact]
+    public void ALobbyOpenedWithoutParametersJoinsAPublicRoom()
+    {
+        using var game = new GameHarness();
+        game.RunToTitle();
+        game.Player.Wait(2);
+        Assert.NotNull(GameHarness.Resolve<Shared.Scripts.ICurtains>().ChangeScene<NMGameConnectRoot>());
+        Run(() => InRoom, 20, "the public room");
+        Assert.Equal(Shared.DordaTec.NetRoutines.GetRoomState.Dao.eType.public_room, GameHarness.Resolve<INetService>().Room.Data.RoomType);
+        Assert.Contains("text _titleLabel: Public game", game.Run("screen"));
     }
 
     [Fact]
