@@ -56,10 +56,9 @@ namespace Game
             // the splash.
             Container.Bind<AssetBundleService, IInitializable, AsyncService>().To<AssetBundleService>().AsSingle().NonLazy();
 
-            PlatformInfo pi = LoveLetterGlobalSettings.Platform;
             // The provider is picked once from the platform at install time. It does not change if
             // the platform reports differently later.
-            var provider = LoveLetterSceneProvider.GetProviderForPlatform(pi.GetPlatform());
+            var provider = LoveLetterSceneProvider.GetProviderForPlatform(LoveLetterGlobalSettings.Platform.GetPlatform());
             var sceneDirector = new SceneDirector(provider);
             // The director is built by hand, so it is queued for injection to get its [Inject]
             // members filled before use.

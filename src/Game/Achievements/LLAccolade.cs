@@ -73,7 +73,7 @@ namespace Game.Achievements
             var points = GetPoints(gameState, gameController);
             //double if online
             if (gameState.Config.GameType == GameConfig.eGameType.Network)
-                points *= 2;
+                points *= Scoring.OnlineMultiplier;
 
             gameState.Players[targetPlayerIdx].AddAccolade(achievementID, points);
 

@@ -27,15 +27,15 @@ namespace Game.Achievements
                 return false;
 
             //a targetCard of 8(Princess) implies a succesful trade, else target user was handmaid
-            var achievement = kingUsedEvent.targetCard == 8;
-            if (achievement)
+            var tookPrincess = kingUsedEvent.targetCard == 8;
+            if (tookPrincess)
             {
                 // Credited to the King's player whether or not they are human.
                 ProcessUnlock(kingUsedEvent.sourcePlayerIdx, gameState, gameController);
             }
                 
             // Completion, and with it the notification, only for the local human.
-            return gameController.IsLocalHuman(kingUsedEvent.sourcePlayerIdx) && achievement;
+            return gameController.IsLocalHuman(kingUsedEvent.sourcePlayerIdx) && tookPrincess;
         }
 
         /// <summary>

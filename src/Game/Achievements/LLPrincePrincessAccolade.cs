@@ -30,15 +30,15 @@ namespace Game.Achievements
             if (princeUsedEvent.sourcePlayerIdx == princeUsedEvent.targetPlayerIdx) return false;
 
             //targetCard of 8(princess) implies a successful knockout, else target user was countess or discard
-            var achievement = princeUsedEvent.targetCard == 8;
-            if (achievement)
+            var discardedPrincess = princeUsedEvent.targetCard == 8;
+            if (discardedPrincess)
             {
                 // Credited to the Prince's player whether or not they are human.
                 ProcessUnlock(princeUsedEvent.sourcePlayerIdx, gameState, gameController);
             }
 
             // Completion only for the local human.
-            return gameController.IsLocalHuman(princeUsedEvent.sourcePlayerIdx) && achievement;
+            return gameController.IsLocalHuman(princeUsedEvent.sourcePlayerIdx) && discardedPrincess;
         }
 
         /// <summary>

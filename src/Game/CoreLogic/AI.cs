@@ -179,7 +179,7 @@ namespace Game.CoreLogic
                                 if (tries < 80)
                                 {
                                     var knownOthers = aiPlayer.KnownCardsAndOwners.Where(kvp => kvp.Value == targetPlayerIdx);
-                                    if (knownOthers.Count() > 0 && knownOthers.All(kvp => (int)kvp.Key.Data.Type > (int)otherCardInHand))
+                                    if (knownOthers.Count() > 0 && knownOthers.All(kvp => kvp.Key.Data.Type > otherCardInHand))
                                     {
                                         continue;
                                     }

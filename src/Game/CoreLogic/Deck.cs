@@ -14,25 +14,25 @@ namespace Game.CoreLogic
         private List<Card> _cards = null;
         private CowQueue<Card> _currentDeck;
         private UnityRandom _urand;
-        private List<List<Card>> _riggedCards;  //if this is set, we will use this deck before resuming normal play.
+        private List<List<Card>> _riggedDecks;  //if this is set, we will use this deck before resuming normal play.
         private int _round = 0;
 
         public Deck(IEnumerable<Card> cards, UnityRandom urand, List<List<Card>> riggedDecks = null)
         {
             _cards = cards.ToList();
             _urand = urand;
-            _riggedCards = riggedDecks;
+            _riggedDecks = riggedDecks;
         }
         
         public void PrepareDeck()
         {
             // Preset decks are used by round index, so once _round passes their count every later
             // round falls back to shuffling.
-            if (_riggedCards != null && _round < _riggedCards.Count)
+            if (_riggedDecks != null && _round < _riggedDecks.Count)
             {
                 // Copying the preset list keeps the stored one unchanged, so the same preset can
                 // be read again.
-                var riggedDeck = new List<Card>(_riggedCards[_round]);
+                var riggedDeck = new List<Card>(_riggedDecks[_round]);
                 _currentDeck = new CowQueue<Card>(riggedDeck);
             }
             else
@@ -85,17 +85,17 @@ namespace Game.CoreLogic
         
         public override string ToString()
         {
-            var d = _currentDeck.ToList();
-            if (d.Count == 0)
+            var deckCards = _currentDeck.ToList();
+            if (deckCards.Count == 0)
             {
                 return string.Empty;
             }
-            string s = string.Empty + d[0].CardId;
-            for( int i = 1; i < d.Count; ++i )
+            string text = string.Empty + deckCards[0].CardId;
+            for( int i = 1; i < deckCards.Count; ++i )
             {
-                s += " " + d[i].CardId;
+                text += " " + deckCards[i].CardId;
             }
-            return s;
+            return text;
         }
     }
 }

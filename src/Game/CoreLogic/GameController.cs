@@ -137,7 +137,7 @@ namespace Game.CoreLogic
             ,LLSFXService sfx
             ,LLLocalisationService localisation
             ,PubSubService pubSub
-            ,GameTimerService gameSession
+            ,GameTimerService gameTimer
         )
         {
             _sfx = sfx;
@@ -148,7 +148,7 @@ namespace Game.CoreLogic
             _gameState = gameState;
             _cardRepository = cardRepository;
             _pubSub = pubSub;
-            _gameTimer = gameSession;
+            _gameTimer = gameTimer;
 
             PlayerPrefs.SetInt("hide_seen_stars",_gameState.Config.HideCardStars ? 1 : 0);
             PlayerPrefs.Save();
@@ -350,15 +350,15 @@ namespace Game.CoreLogic
                                     yield return AI.EnqueueAIMove(playerIdx, _gameState, this, _localisation, _delegate, _cardRepository, _delegate.shouldSkipToEndOfRound || LoveLetterGlobalSettings.FastModeInEffect);
                                 }
 
-                                Queue<GameEvent> net = _network.Room.Data.Messages;
-                                while (net.Count != 0)
+                                Queue<GameEvent> messages = _network.Room.Data.Messages;
+                                while (messages.Count != 0)
                                 {
-                                    GameEvent go = net.Dequeue();
-                                    if (_network.Room.IsPlayerLocal(go.senderId))
+                                    GameEvent message = messages.Dequeue();
+                                    if (_network.Room.IsPlayerLocal(message.senderId))
                                     {
                                         continue;//ignore local messages
                                     }
-                                    var useCard = go.eventData as UseCardAction;
+                                    var useCard = message.eventData as UseCardAction;
                                     // A UseCardAction already in the game history is dropped by
                                     // UID, so a resent message is not played twice.
                                     if (useCard != null && _gameState.GameActions.Where(a => a is UseCardAction).Any(a => ((UseCardAction)a).UID == useCard.UID))
@@ -366,12 +366,12 @@ namespace Game.CoreLogic
                                         continue;
                                     }
                                     if (useCard != null &&
-                                        (!object.Equals(go.senderId, _gameState.Config.Players[playerIdx].playerName) ||
+                                        (!object.Equals(message.senderId, _gameState.Config.Players[playerIdx].playerName) ||
                                          useCard.PlayerId < 0 || useCard.PlayerId >= _gameState.Players.Length))
                                     {
                                         continue;//only the current player may play a card, and only on a seated player
                                     }
-                                    _events.Enqueue(go.eventData);//queue regular play
+                                    _events.Enqueue(message.eventData);//queue regular play
                                 }
                             }
 
@@ -553,14 +553,14 @@ namespace Game.CoreLogic
         
         public bool CanQueueAction(IGameAction action)
         {
-            foreach (var key in _actionHandlers)
+            foreach (var handler in _actionHandlers)
             {
                 // Skips itself so the check goes only to the other handlers.
-                if (key.Equals(this))
+                if (handler.Equals(this))
                 {
                     continue;
                 }
-                if (!key.CanQueueAction(action))
+                if (!handler.CanQueueAction(action))
                 {
                     return false;
                 }

@@ -58,8 +58,7 @@ namespace Game.CoreLogic
             // one config seed reproduces the whole match.
             var deck = new Deck(cards, rand, riggedDecks);
 
-            GameState gameState = new GameState(players, deck, _index, _config, rand);
-            return gameState;
+            return new GameState(players, deck, _index, _config, rand);
         }
 
         /// <summary>
@@ -80,8 +79,7 @@ namespace Game.CoreLogic
             var riggedDecks = _cardFactory.CreateRiggedDecks();
             var deck = new Deck(cards, rand, riggedDecks);
 
-            GameState gameState = new GameState(players, deck, _index, _config, rand);
-            return gameState;
+            return new GameState(players, deck, _index, _config, rand);
         }
     }
 }

@@ -27,8 +27,7 @@ namespace Game.Data
         /// </summary>
         public CardData GetCardForType(CardData.eType type)
         {
-            CardData card = Cards[(int)type];
-            return card;
+            return Cards[(int)type];
         }
 
 

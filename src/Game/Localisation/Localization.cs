@@ -34,8 +34,7 @@ namespace Game.Localisation
 		protected override void OnEnable () {
 			// Static, so the fallback styles load once and are shared by every instance.
 			if ( UnicodeStyles == null ) {
-				string getPrefab = "jpLangPrefab";
-				GameObject prefab = _assetBundles.LoadAsset<GameObject>( "locale", getPrefab );
+				GameObject prefab = _assetBundles.LoadAsset<GameObject>( "locale", "jpLangPrefab" );
 				UnicodeStyles = prefab.GetComponent<LanguageData<LLLanguageData.LLFontStyle>>().fontStyles;			
 			}
 			base.OnEnable();

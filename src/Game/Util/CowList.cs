@@ -12,12 +12,12 @@ namespace Game.Util
         /// True while the list may still be shared with a clone or the instance it was cloned
         /// from; the first mutation takes a private copy.
         /// </summary>
-        private bool isCopy;
+        private bool isShared;
         private List<T> list = new List<T>();
 
         public CowList()
         {
-            isCopy = false;
+            isShared = false;
             list = new List<T>();
         }
 
@@ -27,27 +27,27 @@ namespace Game.Util
         /// </summary>
         private CowList(CowList<T> other)
         {
-            isCopy = true;
-            other.isCopy = true;
+            isShared = true;
+            other.isShared = true;
             list = other.list;
         }
 
         public void Add(T item)
         {
-            if(isCopy)
+            if(isShared)
             {
                 list = new List<T>(list);
-                isCopy = false;
+                isShared = false;
             }
             list.Add(item);
         }
 
         public void Remove(T item)
         {
-            if(isCopy)
+            if(isShared)
             {
                 list = new List<T>(list);
-                isCopy = false;
+                isShared = false;
             }
             list.Remove(item);
         }

@@ -9,18 +9,18 @@ namespace Game.Util
     /// </summary>
     public class CowQueue<T>
     {
-        private bool isCopy;
+        private bool isShared;
         private Queue<T> queue = new Queue<T>();
 
         public CowQueue()
         {
-            isCopy = false;
+            isShared = false;
             queue = new Queue<T>();
         }
 
         public CowQueue(IEnumerable<T> items)
         {
-            isCopy = false;
+            isShared = false;
             queue = new Queue<T>(items);
         }
 
@@ -30,8 +30,8 @@ namespace Game.Util
         /// </summary>
         private CowQueue(CowQueue<T> other)
         {
-            isCopy = true;
-            other.isCopy = true;
+            isShared = true;
+            other.isShared = true;
             queue = other.queue;
         }
 
@@ -46,20 +46,20 @@ namespace Game.Util
         /// </summary>
         public T Dequeue()
         {
-            if(isCopy) 
+            if(isShared) 
             {
                 queue = new Queue<T>(queue);
-                isCopy = false;
+                isShared = false;
             }
             return queue.Dequeue();
         }
 
         public void Enqueue(T item)
         {
-            if(isCopy) 
+            if(isShared) 
             {
                 queue = new Queue<T>(queue);
-                isCopy = false;
+                isShared = false;
             }
             queue.Enqueue(item);
         }

@@ -234,7 +234,7 @@ namespace Game.CoreLogic.Cards
             Card sourceCard = gameState.Players[sourcePlayerIdx].Hand.First(c => c != null && c.CardId != action.CardId);
             Card targetCard = gameState.Players[action.PlayerId].GetRemainingCard();
 
-            LoveLetter.Scenes.MoveInfoEffectEntryConfig framework = new LoveLetter.Scenes.MoveInfoEffectEntryConfig(sourcePlayerIdx, action.PlayerId, eEffect.Compare, GetComponent<Game.Data.CardData>(), eEffectResult.None);
+            LoveLetter.Scenes.MoveInfoEffectEntryConfig effectEntry = new LoveLetter.Scenes.MoveInfoEffectEntryConfig(sourcePlayerIdx, action.PlayerId, eEffect.Compare, GetComponent<Game.Data.CardData>(), eEffectResult.None);
 
             LoveLetter.Scenes.MoveInfoPlayerEntryConfig sourceEntry = new LoveLetter.Scenes.MoveInfoPlayerEntryConfig(sourcePlayerIdx, action.PlayerId, sourcePlayerIdx, gameState.Config.Players[sourcePlayerIdx], eEffectResult.None, sourceName);
             LoveLetter.Scenes.MoveInfoPlayerEntryConfig targetEntry = new LoveLetter.Scenes.MoveInfoPlayerEntryConfig(sourcePlayerIdx, action.PlayerId, action.PlayerId, gameState.Config.Players[action.PlayerId], eEffectResult.None, targetName);
@@ -248,29 +248,29 @@ namespace Game.CoreLogic.Cards
                     targetEntry.result = eEffectResult.OutOfRound;
                     primaryDescription = localisation.GetText("move_description_compare_win").Replace("{player1}", sourceName).Replace("{pronoun}", sourcePronoun).Replace("{player2}", targetName);
                     // The entry shows the winner's card; on a win that is the source card.
-                    framework.cardData = sourceCard.Data;
-                    framework.result = eEffectResult.Neutral;
+                    effectEntry.cardData = sourceCard.Data;
+                    effectEntry.result = eEffectResult.Neutral;
                     break;
                 case eEffectResult.OutOfRound:
                     sourceEntry.result = eEffectResult.OutOfRound;
                     targetEntry.result = eEffectResult.Succeeded;
                     primaryDescription = localisation.GetText("move_description_compare_lose").Replace("{player1}", sourceName).Replace("{pronoun}", sourcePronoun).Replace("{player2}", targetName);
                     // On a loss the target card is shown, since it is the winning card.
-                    framework.cardData = targetCard.Data;
-                    framework.result = eEffectResult.Neutral;
+                    effectEntry.cardData = targetCard.Data;
+                    effectEntry.result = eEffectResult.Neutral;
                     break;
                 // Neutral comes only from self-targeting; the text is overwritten below by the
                 // discard text.
                 case eEffectResult.Neutral:
                     sourceEntry.result = eEffectResult.Neutral;
                     targetEntry.result = eEffectResult.Neutral;
-                    framework.result = eEffectResult.Neutral;
+                    effectEntry.result = eEffectResult.Neutral;
                     primaryDescription = localisation.GetText("move_description_compare_draw").Replace("{player1}", sourceName).Replace("{pronoun}", sourcePronoun).Replace("{player2}", targetName);
                     break;
                 case eEffectResult.Draw:
                     sourceEntry.result = eEffectResult.Draw;
                     targetEntry.result = eEffectResult.Draw;
-                    framework.result = eEffectResult.Draw;
+                    effectEntry.result = eEffectResult.Draw;
                     primaryDescription = localisation.GetText("move_description_compare_draw").Replace("{player1}", sourceName).Replace("{pronoun}", sourcePronoun).Replace("{player2}", targetName);
                     break;
             }
@@ -279,13 +279,13 @@ namespace Game.CoreLogic.Cards
             // Compare to Discard.
             if (sourcePlayerIdx == action.PlayerId)
             {
-                framework.effect = eEffect.Discard;
+                effectEntry.effect = eEffect.Discard;
                 primaryDescription = localisation.GetText("move_description_discard").Replace("{n}", sourceName);
-                return new LoveLetter.Scenes.MoveInfoConfig(false, false, primaryDescription, framework);
+                return new LoveLetter.Scenes.MoveInfoConfig(false, false, primaryDescription, effectEntry);
             }
             else
             {
-                return new LoveLetter.Scenes.MoveInfoConfig(true, false, primaryDescription, sourceEntry, framework, targetEntry);
+                return new LoveLetter.Scenes.MoveInfoConfig(true, false, primaryDescription, sourceEntry, effectEntry, targetEntry);
             }
         }
     }

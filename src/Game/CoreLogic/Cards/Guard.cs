@@ -150,7 +150,6 @@ namespace Game.CoreLogic.Cards
             string sourceName = string.Empty;
             string targetName = string.Empty;
 
-            string namedPlayerName = string.Empty;
             string namedPlayerPronoun = string.Empty;
 
             if (gameController.IsLocalHuman(sourcePlayerIdx))
@@ -161,8 +160,6 @@ namespace Game.CoreLogic.Cards
             {
                 sourceName = gameState.Config.Players[sourcePlayerIdx].playerName;
             }
-
-            namedPlayerName = sourceName;
 
             if (gameController.IsLocalHuman(action.PlayerId))
             {
@@ -187,22 +184,22 @@ namespace Game.CoreLogic.Cards
                 {
                     if(gameController.IsLocalHuman(action.PlayerId))
                     {
-                        primaryDescription = localisation.GetText("move_description_guess_correct_localplayer").Replace("{player1}", namedPlayerName).Replace("{pronoun}", namedPlayerPronoun).Replace("{card}", localisation.GetText("card_name_" + targetCardData.CardName));
+                        primaryDescription = localisation.GetText("move_description_guess_correct_localplayer").Replace("{player1}", sourceName).Replace("{pronoun}", namedPlayerPronoun).Replace("{card}", localisation.GetText("card_name_" + targetCardData.CardName));
                     }
                     else
                     {
-                        primaryDescription = localisation.GetText("move_description_guess_correct").Replace("{player1}", namedPlayerName).Replace("{player2}", namedPlayerPronoun).Replace("{card}", localisation.GetText("card_name_" + targetCardData.CardName));
+                        primaryDescription = localisation.GetText("move_description_guess_correct").Replace("{player1}", sourceName).Replace("{player2}", namedPlayerPronoun).Replace("{card}", localisation.GetText("card_name_" + targetCardData.CardName));
                     }
                 }
                 else
                 {
                     if (gameController.IsLocalHuman(action.PlayerId))
                     {
-                        primaryDescription = localisation.GetText("move_description_guess_incorrect_localplayer").Replace("{player1}", namedPlayerName).Replace("{pronoun}", namedPlayerPronoun).Replace("{card}", localisation.GetText("card_name_" + targetCardData.CardName));
+                        primaryDescription = localisation.GetText("move_description_guess_incorrect_localplayer").Replace("{player1}", sourceName).Replace("{pronoun}", namedPlayerPronoun).Replace("{card}", localisation.GetText("card_name_" + targetCardData.CardName));
                     }
                     else
                     {
-                        primaryDescription = localisation.GetText("move_description_guess_incorrect").Replace("{player1}", namedPlayerName).Replace("{player2}", namedPlayerPronoun).Replace("{card}", localisation.GetText("card_name_" + targetCardData.CardName));
+                        primaryDescription = localisation.GetText("move_description_guess_incorrect").Replace("{player1}", sourceName).Replace("{player2}", namedPlayerPronoun).Replace("{card}", localisation.GetText("card_name_" + targetCardData.CardName));
                     }
                 }
 

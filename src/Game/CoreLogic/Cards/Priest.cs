@@ -104,7 +104,6 @@ namespace Game.CoreLogic.Cards
             var sourcePlayerName = string.Empty;
             var targetPlayerName = string.Empty;
 
-            var pronounSource = string.Empty;
             var pronounTarget = string.Empty;
 
             if (gameController.IsLocalHuman(sourcePlayerIdx))
@@ -115,8 +114,6 @@ namespace Game.CoreLogic.Cards
             {
                 sourcePlayerName = gameState.Config.Players[sourcePlayerIdx].playerName;
             }
-
-            pronounSource = sourcePlayerName;
 
             // When the local human is the target, a separate text with a possessive pronoun is
             // used instead of their name.
@@ -136,20 +133,20 @@ namespace Game.CoreLogic.Cards
                 if (gameController.IsLocalHuman(action.PlayerId))
                 {
                     moveDescription = localisation.GetText("move_description_look_localplayer")
-                        .Replace("{player1}", pronounSource)
+                        .Replace("{player1}", sourcePlayerName)
                         .Replace("{localplayer}", pronounTarget);
                 }
                 else
                 {
                     moveDescription = localisation.GetText("move_description_look")
-                        .Replace("{player1}", pronounSource)
+                        .Replace("{player1}", sourcePlayerName)
                         .Replace("{player2}", pronounTarget);
                 }
             }
             else
             {
                 moveDescription = localisation.GetText("move_description_discard")
-                    .Replace("{n}", pronounSource);
+                    .Replace("{n}", sourcePlayerName);
 
                 return new MoveInfoConfig(
                     showForLocalPlayer: false,
