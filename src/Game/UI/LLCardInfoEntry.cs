@@ -54,7 +54,7 @@ namespace Game.UI
         /// Every card type needs an entry in _animations, or the lookup below throws for that type.
         /// The view is left inactive until Show.
         /// </summary>
-        public void Init(LoveLetter.Scenes.CardInfoConfig cardConfig, CoreLogic.KnownCardCountsLookup knownCards, int sourcePlayerIdx)
+        public void Init(LoveLetter.Scenes.CardInfoConfig cardConfig, CoreLogic.KnownCardCountsLookup knownCards, int currentPlayerIdx)
         {
             _cardConfig = cardConfig;
 
@@ -76,7 +76,7 @@ namespace Game.UI
 
             _starIndicator.SetCard(_cardConfig.card.Data, knownCards, false);
             
-            _infoPanel.Init(cardConfig.card, cardConfig.moveInfoConfig, sourcePlayerIdx);
+            _infoPanel.Init(cardConfig.card, cardConfig.moveInfoConfig, currentPlayerIdx);
             gameObject.SetActive(false);
         }
         
@@ -88,10 +88,10 @@ namespace Game.UI
         {
             var container = _cardConfig.ParentContainer;
             // Find scale
-            var rectSelf = _cardConfig.targetCardTransform.rect.size * container.localScale;
+            var targetSize = _cardConfig.targetCardTransform.rect.size * container.localScale;
             // Scale that makes this view match the table card's on-screen size, e.g. a 100x140
             // slot in a container scaled 0.5 over a 200x280 view gives 0.25.
-            _cardTargetScale = (rectSelf / _cardTransform.rect.size);
+            _cardTargetScale = (targetSize / _cardTransform.rect.size);
             _cardTargetScale = new Vector3(_cardTargetScale.x, _cardTargetScale.y, 1);
             // Final positions
             _cardTargetPos = _cardConfig.targetCardTransform.transform.position;

@@ -43,13 +43,13 @@ namespace Game.UI
         /// Order matters: the description text is set first, then the entries, and SetupDataItems
         /// runs last because it hides the containers and shows only the first item.
         /// </summary>
-        public void Init(Card card, MoveInfoConfig moveConfig, int sourcePlayerIdx, bool startHidden = true)
+        public void Init(Card card, MoveInfoConfig moveConfig, int currentPlayerIdx, bool startHidden = true)
         {
             _moveInfoConfig = moveConfig;
             _currentCard = card;
             _moveInfoEntries = new List<MoveInfoEntry>();
             OnLanguageChanged();
-            InitMoveInfo(moveConfig, startHidden, sourcePlayerIdx);
+            InitMoveInfo(moveConfig, startHidden, currentPlayerIdx);
             SetupDataItems(moveConfig, card);
         }
 

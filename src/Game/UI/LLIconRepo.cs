@@ -17,11 +17,11 @@ namespace Game.UI
         /// <summary>
         /// Callers hide the icon image when this returns null.
         /// </summary>
-        public Sprite GetEffectIcon(eEffect card)
+        public Sprite GetEffectIcon(eEffect effect)
         {
-            if (_cardEffectIcons.ContainsKey(card))
+            if (_cardEffectIcons.ContainsKey(effect))
             {
-                return _cardEffectIcons[card];
+                return _cardEffectIcons[effect];
             }
 
             return null;

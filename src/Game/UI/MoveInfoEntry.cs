@@ -170,24 +170,24 @@ namespace Game.UI
                     break;
 
                 case eEffectResult.Failed:
-                    PlayerLoserAnim();
+                    PlayLoserAnim();
                     break;
 
                 case eEffectResult.OutOfRound:
-                    PlayerLoserAnim();
+                    PlayLoserAnim();
                     break;
 
                 case eEffectResult.Draw:
-                    PlayerNeutralAnim(true);
+                    PlayNeutralAnim(true);
                     break;
 
                 case eEffectResult.Neutral:
-                    PlayerNeutralAnim(false);
+                    PlayNeutralAnim(false);
                     break;
             }
         }
 
-        private void PlayerNeutralAnim(bool wasDraw)
+        private void PlayNeutralAnim(bool wasDraw)
         {
             if (wasDraw)
             {
@@ -217,7 +217,7 @@ namespace Game.UI
             UIUtils.DOTweenPunch(_playerIcon.transform, 0.4f, 1.15f).SetFrameRatePriority(_fpsService, FrameRatePriority.Medium);
         }
 
-        private void PlayerLoserAnim()
+        private void PlayLoserAnim()
         {
             // Losing replaces the player icon with the result icon.
             _playerIcon.gameObject.SetActive(false);

@@ -163,10 +163,10 @@ namespace Game.UI
 			{
 				// A drag begun before the card was disabled still pops its priority and ends its hover.
 				_fpsService.PopObject(this);
-				if (_owner != null)
+				if (_hoveredPlayer != null)
 				{
-					_owner.EndHoverOver();
-					_owner = null;
+					_hoveredPlayer.EndHoverOver();
+					_hoveredPlayer = null;
 				}
 				return;
 			}
@@ -188,9 +188,9 @@ namespace Game.UI
 				}
 			});
 
-			if (_owner != null)
+			if (_hoveredPlayer != null)
 			{
-				gameObject.SendMsgUp(new UseCard(_card, _owner.PlayerIdx, this));
+				gameObject.SendMsgUp(new UseCard(_card, _hoveredPlayer.PlayerIdx, this));
 				// The UseCard handler can reset the state to None when it returns the card to the
 				// hand, and in that case the card must not become Selected.
 				if (_currentState != State.None)
@@ -199,8 +199,8 @@ namespace Game.UI
 					_currentState = State.Selected;
 				}
 
-				_owner.EndHoverOver();
-				_owner = null;
+				_hoveredPlayer.EndHoverOver();
+				_hoveredPlayer = null;
 			}
 			else
 			{
@@ -349,11 +349,11 @@ namespace Game.UI
 
 			// Hover calls are made only when the player under the card changes, so StartHoverOver
 			// is not repeated every frame.
-			if (overPlayer == _owner) return;
+			if (overPlayer == _hoveredPlayer) return;
 			
-			if (_owner != null)
+			if (_hoveredPlayer != null)
 			{
-				_owner.EndHoverOver();
+				_hoveredPlayer.EndHoverOver();
 			}
 
 			if (overPlayer != null)
@@ -361,10 +361,10 @@ namespace Game.UI
 				overPlayer.StartHoverOver(_card);
 			}
 
-			_owner = overPlayer;
+			_hoveredPlayer = overPlayer;
 		}
 
-		private PlayerHUD _owner;
+		private PlayerHUD _hoveredPlayer;
 
 		public void OnPointerClick(PointerEventData eventData)
 		{

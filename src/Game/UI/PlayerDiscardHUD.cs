@@ -189,9 +189,9 @@ namespace Game.UI
         public Vector2 GetCardLocalPosition(int idx)
         {
             // gridify
-            float xIdx = (idx % _maxHorizontalCards) * _horizontalSpacing + _horizontalOffset;
-            float yIdx = (idx / _maxHorizontalCards) * _verticalSpacing + _verticalOffset;
-            return new Vector2(xIdx, yIdx);
+            float x = (idx % _maxHorizontalCards) * _horizontalSpacing + _horizontalOffset;
+            float y = (idx / _maxHorizontalCards) * _verticalSpacing + _verticalOffset;
+            return new Vector2(x, y);
         }
 
         public Vector2 GetCardWorldPosition(int idx)
@@ -214,11 +214,11 @@ namespace Game.UI
             return _template.GetParentContainer();
         }
 
-        public void UpdateStars(KnownCardCountsLookup known, Card oldCard)
+        public void UpdateStars(KnownCardCountsLookup known, Card seenCard)
         {
             foreach (DiscardCard discardCard in Cards)
             {
-                discardCard.Stars.UpdateStars(known, oldCard);
+                discardCard.Stars.UpdateStars(known, seenCard);
             }
         }
 

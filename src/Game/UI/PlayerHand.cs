@@ -204,11 +204,11 @@ namespace Game.UI
             }
         }
 
-        public void UpdateStars(KnownCardCountsLookup known, Card oldCard)
+        public void UpdateStars(KnownCardCountsLookup known, Card seenCard)
         {
             foreach (PlayerCard playerCard in _cards)
             {
-                playerCard.Stars.UpdateStars(known, oldCard);
+                playerCard.Stars.UpdateStars(known, seenCard);
             }
         }
 

@@ -91,8 +91,8 @@ namespace Game.UI
                 _cardTransform.rotation = lastCard.rotation;
                 // Scale ratio makes this card cover the HUD card exactly, e.g. a 50x70 HUD card
                 // over a 100x140 panel card gives a scale of 0.5.
-                Vector3 sizeDelta = lastCard.rect.size / _cardTransform.rect.size;
-                _cardTransform.localScale = new Vector3(sizeDelta.x, sizeDelta.y, 1);
+                Vector3 scale = lastCard.rect.size / _cardTransform.rect.size;
+                _cardTransform.localScale = new Vector3(scale.x, scale.y, 1);
 
                 _cardTransform.DOLocalMove(localPos, 0.5f).SetEase(Ease.OutSine);
                 _cardTransform.DOScale(localScale, 0.5f).SetEase(Ease.OutSine).SetFrameRatePriority(_fpsService, FrameRatePriority.High);
@@ -131,16 +131,16 @@ namespace Game.UI
 
                 // The cast gives null if the card is not under a RectTransform, and the next line
                 // would then throw.
-                RectTransform lastCard = playerHand.GetCardForId(card.CardId).transform as RectTransform;
-                lastCard.gameObject.SetActive(false);
+                RectTransform handCard = playerHand.GetCardForId(card.CardId).transform as RectTransform;
+                handCard.gameObject.SetActive(false);
                 Vector3 localPos = _cardTransform.localPosition;
                 Vector3 localScale = _cardTransform.localScale;
                 Vector3 rotation = _cardTransform.eulerAngles;
                 
-                _cardTransform.position = lastCard.position;
-                _cardTransform.rotation = lastCard.rotation;
-                Vector3 sizeDelta = lastCard.rect.size / _cardTransform.rect.size;
-                _cardTransform.localScale = new Vector3(sizeDelta.x, sizeDelta.y, 1);
+                _cardTransform.position = handCard.position;
+                _cardTransform.rotation = handCard.rotation;
+                Vector3 scale = handCard.rect.size / _cardTransform.rect.size;
+                _cardTransform.localScale = new Vector3(scale.x, scale.y, 1);
 
                 _cardTransform.DOLocalMove(localPos, 0.4f).SetEase(Ease.OutSine);
                 _cardTransform.DORotate(rotation, 0.4f).SetEase(Ease.OutSine);

@@ -135,7 +135,7 @@ namespace Game.UI
         /// <summary>
         /// The time since this count down started
         /// </summary>
-        public float GetRemainingTime()
+        public float GetElapsedTime()
         {
             return _totalTime - _currentTime;
         }

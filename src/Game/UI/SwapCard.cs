@@ -150,7 +150,7 @@ namespace Game.UI
                     .WaitForCompletion();
             }
             //local scale to fit player hand zone
-            Vector3 cardScale = (targetCardDisplay.transform as RectTransform).rect.size / _cardTransform.rect.size;
+            Vector3 cardScale = targetCardDisplay.rect.size / _cardTransform.rect.size;
             cardScale = new Vector3(cardScale.x, cardScale.y, 1);
             UIUtils.EnableFastMode(transform.DOScale(cardScale, 1f));
             //match rotation to player hand

@@ -68,13 +68,13 @@ namespace Game.UI
             _entryTransform.localScale = Vector2.zero;
         }
 
-        public void Init(TauntRepo tauntRepo, int i, int localPlayerIdx)
+        public void Init(TauntRepo tauntRepo, int tauntIndex, int localPlayerIdx)
         {
             _playerIdx = localPlayerIdx;
 
-            // i must be a valid index into tauntRepo.taunts.
-            var taunt = tauntRepo.taunts[i];
-            _tauntIndex = i;
+            // tauntIndex must be a valid index into tauntRepo.taunts.
+            var taunt = tauntRepo.taunts[tauntIndex];
+            _tauntIndex = tauntIndex;
 
             _icon.gameObject.SetActive(taunt.icon != null);
             _label.gameObject.SetActive(!string.IsNullOrEmpty(taunt.textID));

@@ -158,12 +158,12 @@ namespace Game.UI
 
             // Stays -1 if no seat is a local human. The loop keeps the last local human, so with
             // several local humans the highest index wins.
-            int firstPlayerIdx = -1;
+            int anchorPlayerIdx = -1;
             for (int i = 0; i < gameState.Players.Length; ++i)
             {
                 if (gameController.IsLocalHuman(i))
                 { 
-                    firstPlayerIdx = i;
+                    anchorPlayerIdx = i;
                 }
             }
 
@@ -171,16 +171,16 @@ namespace Game.UI
             // local human to anchor it on.
             if (gameState.Config.Soak && gameState.Config.GameType != GameConfig.eGameType.Network)
             {
-                firstPlayerIdx = 0;
+                anchorPlayerIdx = 0;
             }
 
             // Maps a game player index to the HUD slot that shows it. The anchor player always
             // gets HUD 0 and the others follow in seat order, wrapping round. With 4 players and
             // anchor 2, the table is 2→0, 3→1, 0→2, 1→3. Every later lookup goes through this
-            // table, so it must be built before anything uses a player index. If firstPlayerIdx is
+            // table, so it must be built before anything uses a player index. If anchorPlayerIdx is
             // still -1, the keys start at -1 and the table is off by one.
             _playerHUDLookupTable = new Dictionary<int, int>();
-            int currentPlayerIdx = firstPlayerIdx;
+            int currentPlayerIdx = anchorPlayerIdx;
             for (int i = 0; i < gameState.Players.Length; ++i)
             {
                 _playerHUDs[i].Mount(currentPlayerIdx, gameController, gameState, _localisation);
@@ -196,7 +196,7 @@ namespace Game.UI
             {
                 _tauntButton.SetActive(true);
                 _tauntHUD.gameObject.SetActive(true);
-                _tauntHUD.Init(firstPlayerIdx);
+                _tauntHUD.Init(anchorPlayerIdx);
 
                 // The notice queue is only drained in network games. Offline, NotifyUser still
                 // enqueues notices, but nothing ever shows them.
@@ -228,8 +228,8 @@ namespace Game.UI
             EndGameMarker endMarker = new EndGameMarker(playerIdx);
             _gameState.GameActions.Add(endMarker);
             _gameLog.LogEvent(_gameController, _gameState, endMarker);
-            int actualID = _playerHUDLookupTable[playerIdx];
-            _playerHUDs[actualID].UpdateScore();
+            int hudIdx = _playerHUDLookupTable[playerIdx];
+            _playerHUDs[hudIdx].UpdateScore();
 
             yield return null;
         }
@@ -260,7 +260,7 @@ namespace Game.UI
             yield return null;
         }
 
-        public IEnumerator EndRound(int _winningPlayerIdx)
+        public IEnumerator EndRound(int winningPlayerIdx)
         {
             bTurnComplete = true;
 
@@ -268,7 +268,7 @@ namespace Game.UI
             _turnCountdown.AbortNetCountdown();
 
             _sfx.PlayEffect(LLSFXRepo.EventSoundEffect.RoundComplete);
-            yield return _roundCompleteDialog.ShowDialog(_winningPlayerIdx);
+            yield return _roundCompleteDialog.ShowDialog(winningPlayerIdx);
             yield return new WaitForSeconds(.5f);
         }
 
@@ -437,9 +437,9 @@ namespace Game.UI
                     {
                         useMsg.SourceCard.ResetState();
 
-                        int targetIdx = _playerHUDLookupTable[targetPlayerIdx];
-                        RectTransform isPlayerRect = _playerHUDs[targetIdx].HelpBarAnchor;
-                        _helpBar.Show(_localisation.GetText("use_result_reason_wait"), isPlayerRect);
+                        int targetHudIdx = _playerHUDLookupTable[targetPlayerIdx];
+                        RectTransform helpBarAnchor = _playerHUDs[targetHudIdx].HelpBarAnchor;
+                        _helpBar.Show(_localisation.GetText("use_result_reason_wait"), helpBarAnchor);
                         return true;
                     }
 
@@ -448,9 +448,9 @@ namespace Game.UI
                     {
                         useMsg.SourceCard.ResetState();
                         // Error message display for cards that cant be played (eg: countess)
-                        int targetIdx = _playerHUDLookupTable[targetPlayerIdx];
-                        RectTransform isPlayerRect = _playerHUDs[targetIdx].HelpBarAnchor;
-                        _helpBar.Show(canUse.reason, isPlayerRect);
+                        int targetHudIdx = _playerHUDLookupTable[targetPlayerIdx];
+                        RectTransform helpBarAnchor = _playerHUDs[targetHudIdx].HelpBarAnchor;
+                        _helpBar.Show(canUse.reason, helpBarAnchor);
                         return true;
                     }
 
@@ -476,22 +476,21 @@ namespace Game.UI
 
                     // CanUse gets the current player and each seat in turn, to decide which HUDs
                     // to highlight as valid targets while a card is dragged or hovered.
-                    int targetIdx0 = _gameState.Round.CurrentPlayer;
+                    int dragSourcePlayerIdx = _gameState.Round.CurrentPlayer;
                     for (int i = 0; i < _gameState.Players.Length; ++i)
                     {
-                        int sourceIdx = i;
-                        int currPlayerIdx = _playerHUDLookupTable[i];
-                        bool canBeUsedOnActivePlayer = dragStartMsg.Card.Data.Behaviour.CanUse(
-                            _localisation, targetIdx0, sourceIdx, _gameState).canUse;
-                        _playerHUDs[currPlayerIdx].SetHighlight(canBeUsedOnActivePlayer);
+                        int hudIdx = _playerHUDLookupTable[i];
+                        bool canBeUsedOnPlayer = dragStartMsg.Card.Data.Behaviour.CanUse(
+                            _localisation, dragSourcePlayerIdx, i, _gameState).canUse;
+                        _playerHUDs[hudIdx].SetHighlight(canBeUsedOnPlayer);
                     }
                     return true;
 
                 case CardDragEnd dragEndMsg:
                     for (int i = 0; i < _gameState.Players.Length; ++i)
                     {
-                        int currPlayerIdx = _playerHUDLookupTable[i];
-                        _playerHUDs[currPlayerIdx].SetHighlight(false);
+                        int hudIdx = _playerHUDLookupTable[i];
+                        _playerHUDs[hudIdx].SetHighlight(false);
                     }
                     return true;
 
@@ -503,14 +502,13 @@ namespace Game.UI
                         return false;
                     }
 
-                    int targetIdx1 = _gameState.Round.CurrentPlayer;
+                    int hoverSourcePlayerIdx = _gameState.Round.CurrentPlayer;
                     for (int i = 0; i < _gameState.Players.Length; ++i)
                     {
-                        int sourceIdx = i;
-                        int currPlayerIdx = _playerHUDLookupTable[i];
-                        bool canBeUsedOnActivePlayer = mouseOverMsg.Card.Data.Behaviour.CanUse(
-                            _localisation, targetIdx1, sourceIdx, _gameState).canUse;
-                        _playerHUDs[currPlayerIdx].SetHighlight(canBeUsedOnActivePlayer);
+                        int hudIdx = _playerHUDLookupTable[i];
+                        bool canBeUsedOnPlayer = mouseOverMsg.Card.Data.Behaviour.CanUse(
+                            _localisation, hoverSourcePlayerIdx, i, _gameState).canUse;
+                        _playerHUDs[hudIdx].SetHighlight(canBeUsedOnPlayer);
                     }
                     return true;
 
@@ -523,8 +521,8 @@ namespace Game.UI
 
                     for (int i = 0; i < _gameState.Players.Length; ++i)
                     {
-                        int currPlayerIdx = _playerHUDLookupTable[i];
-                        _playerHUDs[currPlayerIdx].SetHighlight(false);
+                        int hudIdx = _playerHUDLookupTable[i];
+                        _playerHUDs[hudIdx].SetHighlight(false);
                     }
                     return true;
 
@@ -561,12 +559,12 @@ namespace Game.UI
                     return true;
 
                 case UseTaunt tauntMsg:
-                    TauntConfig[] _taunts = _tauntHUD.TauntRepo.taunts;
-                    int tautID = tauntMsg.taunt;
+                    TauntConfig[] taunts = _tauntHUD.TauntRepo.taunts;
+                    int tauntIdx = tauntMsg.taunt;
                     // Taunt indexes past the end of the repository are swallowed quietly, so a bad
                     // index coming over the network cannot throw here. Negative indexes are not
                     // checked.
-                    if (tautID >= _taunts.Length)
+                    if (tauntIdx >= taunts.Length)
                     {
                         return true;
                     }
@@ -574,8 +572,8 @@ namespace Game.UI
                     // DANGER, we might want to capture this taunt in an object and use it later to save and check if we even call this method. You don't get any information other than the index of the taunt message that sent to you.
                     if (_gameController.IsLocalHuman(tauntMsg.sender))
                     {
-                        NetTaunt _nt = new NetTaunt(tauntMsg);
-                        _gameController.PushTaunt(_nt);
+                        NetTaunt netTaunt = new NetTaunt(tauntMsg);
+                        _gameController.PushTaunt(netTaunt);
 
                         _tauntHUD.Hide();
 
@@ -583,8 +581,8 @@ namespace Game.UI
                         StartCoroutine(TauntTimeout());
                     }
 
-                    int actualID = _playerHUDLookupTable[tauntMsg.sender];
-                    _playerHUDs[actualID].ShowTaunt(_tauntHUD.TauntRepo.taunts[tauntMsg.taunt]);
+                    int senderHudIdx = _playerHUDLookupTable[tauntMsg.sender];
+                    _playerHUDs[senderHudIdx].ShowTaunt(_tauntHUD.TauntRepo.taunts[tauntMsg.taunt]);
 
                     return true;
             }
@@ -598,11 +596,11 @@ namespace Game.UI
             Button tauntBtn = _tauntButton.GetComponent<Button>();
             // Cooldown in seconds. While it runs, the button's fill grows from 0 to 1, and the
             // button becomes usable again when it ends.
-            float _timer = 2;
+            float cooldown = 2;
 
-            for (float i = 0; i < _timer; i += Time.deltaTime)
+            for (float i = 0; i < cooldown; i += Time.deltaTime)
             {
-                tauntImg.fillAmount = i / _timer;
+                tauntImg.fillAmount = i / cooldown;
                 yield return null;
             }
 
@@ -632,12 +630,12 @@ namespace Game.UI
 
                         if (chatEvent.eventData is NetTaunt)
                         {
-                            NetTaunt _nt = chatEvent.eventData as NetTaunt;
+                            NetTaunt netTaunt = chatEvent.eventData as NetTaunt;
 
-                            if (!_gameController.IsLocalHuman(_nt.sender))
+                            if (!_gameController.IsLocalHuman(netTaunt.sender))
                             {
                               
-                                HandleMessage(new UseTaunt(_nt));
+                                HandleMessage(new UseTaunt(netTaunt));
 
                             }
                         }
@@ -649,14 +647,14 @@ namespace Game.UI
 
         public IEnumerator SetPlayerInactive(bool active, int idx)
         {
-            int actualHUD = _playerHUDLookupTable[idx];
-            yield return _playerHUDs[actualHUD].SetInactive(active);
+            int hudIdx = _playerHUDLookupTable[idx];
+            yield return _playerHUDs[hudIdx].SetInactive(active);
         }
 
         public void SetPlayerDisconnected(int idx)
         {
-            int actualHUD = _playerHUDLookupTable[idx];
-            _playerHUDs[actualHUD].BecomeAI();
+            int hudIdx = _playerHUDLookupTable[idx];
+            _playerHUDs[hudIdx].BecomeAI();
         }
 
         public void ToggleTauntHUD()
@@ -667,16 +665,16 @@ namespace Game.UI
             }
         }
 
-        public IEnumerator UpdateStars(Card oldCard)
+        public IEnumerator UpdateStars(Card seenCard)
         {
             KnownCardCountsLookup knownCardCounts = new KnownCardCountsLookup(_gameState, _gameController);
 
             for (int i = 0; i < _gameState.Players.Length; i++)
             {
-                _playerHUDs[i].UpdateStars(knownCardCounts,oldCard);
+                _playerHUDs[i].UpdateStars(knownCardCounts,seenCard);
             }
 
-            _playerHand.UpdateStars(knownCardCounts, oldCard);
+            _playerHand.UpdateStars(knownCardCounts, seenCard);
             yield return null;
         }
 
@@ -699,8 +697,8 @@ namespace Game.UI
 
                 for (int i = 0; i < _gameState.Players.Length; ++i)
                 {
-                    int currPlayerIdx = _playerHUDLookupTable[i];
-                    _playerHUDs[currPlayerIdx].SetHighlight(false);
+                    int hudIdx = _playerHUDLookupTable[i];
+                    _playerHUDs[hudIdx].SetHighlight(false);
                 }
             }
             else
@@ -745,7 +743,7 @@ namespace Game.UI
             {
                 // The token does an idle flip every 10 to 20 seconds. The integer overload of
                 // Random.Range excludes 20, so the wait is 10 to 19 whole seconds.
-                yield return new WaitForSeconds((float)UnityEngine.Random.Range(10, 20));
+                yield return new WaitForSeconds(UnityEngine.Random.Range(10, 20));
 
                 // The 0.4s flip is made of two 90° half-turns. The X scale is mirrored after the
                 // first half-turn so the other face shows. After the second, the scale is mirrored
@@ -775,11 +773,11 @@ namespace Game.UI
 
         private IEnumerator MovePlayerToken(int playerIdx)
         {
-            int actualID = _playerHUDLookupTable[playerIdx];
+            int hudIdx = _playerHUDLookupTable[playerIdx];
 
             _sfx.PlayEffect(LLSFXRepo.EventSoundEffect.CoinSlide);
 
-            Vector3 target = _playerHUDs[actualID].activePlayerTokenAnchor.position;
+            Vector3 target = _playerHUDs[hudIdx].activePlayerTokenAnchor.position;
             yield return _activePlayerToken.DOMove(
                 target,
                 shouldSkipToEndOfRound ? 0.2f : 0.6f)
@@ -849,11 +847,11 @@ namespace Game.UI
 
             if (discardInfoConfig == null)
             {
-                string testing_string2 = _localisation.GetText("move_description_discard").Replace("{n}", _gameState.Config.Players[playerIdx].playerName); ;
+                string moveDescription = _localisation.GetText("move_description_discard").Replace("{n}", _gameState.Config.Players[playerIdx].playerName); ;
                 discardInfoConfig = new MoveInfoConfig(
                     true,
                     true,
-                    testing_string2,
+                    moveDescription,
                     new MoveInfoEntryConfig[]
                     {
                     new MoveInfoEffectEntryConfig(
@@ -868,9 +866,9 @@ namespace Game.UI
             }
 
 
-            int actualID = _playerHUDLookupTable[playerIdx];
+            int hudIdx = _playerHUDLookupTable[playerIdx];
 
-            yield return _playerHUDs[actualID].AddDiscarded(
+            yield return _playerHUDs[hudIdx].AddDiscarded(
                 oldCard, 
                 discardInfoConfig, 
                 animate, 
@@ -902,8 +900,8 @@ namespace Game.UI
             }
 
 
-            int actualID = _playerHUDLookupTable[sourcePlayerIdx];
-            PlayerHUD playerHUD = _playerHUDs[actualID];
+            int hudIdx = _playerHUDLookupTable[sourcePlayerIdx];
+            PlayerHUD playerHUD = _playerHUDs[hudIdx];
             Card card = _gameState.Index.Get(action.CardId);
 
             MoveInfoConfig moveLayout = card.Data.Behaviour.GetMoveLayout(_localisation, sourcePlayerIdx, action, _gameState, _gameController);
@@ -1048,20 +1046,20 @@ namespace Game.UI
         public IEnumerator GiveBankCard(int playerIdx, Card newCard)
         {
             //clone the backing card, which is the swap target
-            RectTransform bankTemplate = _bank.GetHiddenCardRectTransform();
+            RectTransform hiddenBankCard = _bank.GetHiddenCardRectTransform();
             
             //instantiate a new swap card, and position it where the backing card is
             SwapCard bankSwap = _diContainer.InstantiatePrefabForComponent<SwapCard>(
                 _swapCardTemplate, _swapCardTemplate.transform.parent);
             bankSwap.gameObject.SetActive(true);
-            bankSwap.transform.position = bankTemplate.position;
+            bankSwap.transform.position = hiddenBankCard.position;
             // Scales the clone to the bank card's size by dividing the two rect sizes. For
             // example, a 100×140 bank card and a 200×280 template give a scale of (0.5, 0.5). Z is
             // fixed at 1.
-            Vector3 cardTargetScale = (Vector3)(bankTemplate.rect.size / (bankSwap.transform as RectTransform).rect.size);
+            Vector3 cardTargetScale = hiddenBankCard.rect.size / (bankSwap.transform as RectTransform).rect.size;
             cardTargetScale = new Vector3(cardTargetScale.x, cardTargetScale.y, 1f);
             bankSwap.transform.localScale = cardTargetScale;
-            bankSwap.transform.localRotation = bankTemplate.localRotation;
+            bankSwap.transform.localRotation = hiddenBankCard.localRotation;
 
             //hide the bank backing card
             _bank.GetHiddenCardRectTransform().gameObject.GetComponent<CanvasGroup>().alpha = 0;
@@ -1122,8 +1120,8 @@ namespace Game.UI
             }
 
             // Countdowns repeat until the turn is marked complete. On expiry, the local player is
-            // notified, the game is ended with "time_up", and the player is disconnected. Whatever
-            // time remains is added to NetPlayerClock.
+            // notified, the game is ended with "time_up", and the player is disconnected. The time
+            // the turn took is added to NetPlayerClock.
             while (!bTurnComplete)
             {
                 yield return _turnCountdown.DoNetCountdown(_gameState.Config.NetTurnTimeLimit);
@@ -1138,7 +1136,7 @@ namespace Game.UI
                 }
             }
 
-            NetPlayerClock += _turnCountdown.GetRemainingTime();
+            NetPlayerClock += _turnCountdown.GetElapsedTime();
             _turnCountdown.AbortNetCountdown();
         }
 
@@ -1177,13 +1175,13 @@ namespace Game.UI
             NotifyUser(message, priority, null, CallbackTrigger.auto);
         }
 
-        public void NotifyUser(string message, NotificationPriority prioity, Action onNotificationComplete, CallbackTrigger trigger) {
+        public void NotifyUser(string message, NotificationPriority priority, Action onNotificationComplete, CallbackTrigger trigger) {
 
             _gameLog.DebugLogEvent(message);
 
             // clearAllOthers drops every pending notice, including their callbacks, before this
             // one is queued.
-            if (prioity == NotificationPriority.clearAllOthers)
+            if (priority == NotificationPriority.clearAllOthers)
             {
                 NetworkNotifications.Clear();
             }

@@ -26,7 +26,7 @@ namespace Game.UI.Gameplay
 		[SerializeField] private GameController _gameController;
 		#endregion
 		
-		private readonly Queue<IGameAction> LastSentTwoActions = new Queue<IGameAction>();
+		private readonly Queue<IGameAction> LastSentActions = new Queue<IGameAction>();
 		private float TimeWentOffline;
 		private bool _resending;
 		
@@ -141,10 +141,10 @@ namespace Game.UI.Gameplay
 		{
 			if (_resending) return;
 			
-			LastSentTwoActions.Enqueue((IGameAction)message);
-			while (LastSentTwoActions.Count > 4)
+			LastSentActions.Enqueue((IGameAction)message);
+			while (LastSentActions.Count > 4)
 			{
-				LastSentTwoActions.Dequeue();
+				LastSentActions.Dequeue();
 			}
 		}
 
@@ -159,9 +159,9 @@ namespace Game.UI.Gameplay
 			// The flag stops OnSent from re-queuing the actions being resent, which would
 			// otherwise never empty the queue.
 			_resending = true;
-			while (LastSentTwoActions.Count > 0)
+			while (LastSentActions.Count > 0)
 			{
-				_online.Room.Send("game_action", LastSentTwoActions.Dequeue());
+				_online.Room.Send("game_action", LastSentActions.Dequeue());
 			}
 			_resending = false;
 		}

@@ -61,10 +61,10 @@ namespace Game.UI.Gameplay
         }
 
         /// <summary>
-        /// Marks just the newest copy, with a fade, when oldCard is of this indicator's type. A
+        /// Marks just the newest copy, with a fade, when seenCard is of this indicator's type. A
         /// count of 0 here would index -1.
         /// </summary>
-        public void UpdateStars(KnownCardCountsLookup knownCards, Card oldCard)
+        public void UpdateStars(KnownCardCountsLookup knownCards, Card seenCard)
         {
             if (_cardData == null)
             {
@@ -74,7 +74,7 @@ namespace Game.UI.Gameplay
             if (PlayerPrefs.GetInt("hide_seen_stars", 0) == 1 || LoveLetterGlobalSettings.UseRiggedTestDeck)
                 return;
             CardData.eType cardType = _cardData.Type;
-            if (cardType == oldCard.Data.Type)
+            if (cardType == seenCard.Data.Type)
             {
                 int discardedCount = knownCards.OfType(cardType);
                 _stars[discardedCount - 1].SetDiscarded(true, true);
