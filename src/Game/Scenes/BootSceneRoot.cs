@@ -400,8 +400,8 @@ Try restarting the game.
             // A pending invite takes priority over soak and the title screen.
             if (_gameInvite.InviteAvailable)
             {
-                var ginfo = _gameInvite.ClaimInvite();
-                _curtains.ChangeSceneT<global::Shared.DordaTec.Scenes.NMGameConnectRoot, global::Shared.DordaTec.Scenes.NMGameConnectRoot.Params>(new global::Shared.DordaTec.Scenes.NMGameConnectRoot.Params(ginfo));
+                var gameId = _gameInvite.ClaimInvite();
+                _curtains.ChangeSceneT<global::Shared.DordaTec.Scenes.NMGameConnectRoot, global::Shared.DordaTec.Scenes.NMGameConnectRoot.Params>(new global::Shared.DordaTec.Scenes.NMGameConnectRoot.Params(gameId));
             }
             else if (LoveLetterGlobalSettings.Soak) // soak testing!
             {

@@ -137,9 +137,9 @@ namespace Game.Scenes
         private void LoadConfig()
         {
             _players.Clear();
-            foreach (var t in _playerEntries)
+            foreach (var entry in _playerEntries)
             {
-                t.Disable();
+                entry.Disable();
             }
 
             AddPlayer();

@@ -110,9 +110,9 @@ namespace Game.Scenes
 
         public IEnumerator ProcessGameEvent(IGameEvent gameEvent)
         {
-            if (gameEvent is ToggleEventLogEvent logTogle)
+            if (gameEvent is ToggleEventLogEvent logToggle)
             {
-                _gameController.PauseGameFlow = logTogle.IsOpen;
+                _gameController.PauseGameFlow = logToggle.IsOpen;
             }
 
             yield break;
@@ -256,8 +256,7 @@ namespace Game.Scenes
                     // Converts the step's stored start time into elapsed time, so the published
                     // step carries how long it ran before quitting. For example, a current time of
                     // 95 and a start of 80 stores 15.
-                    float TIME = _gameTimerService.CurrentGameTime - currentTutorialStep._stepTime;
-                    currentTutorialStep._stepTime = TIME;
+                    currentTutorialStep._stepTime = _gameTimerService.CurrentGameTime - currentTutorialStep._stepTime;
                     currentTutorialStep._stepStatus = StepStatus.QUIT;
                     _pubSub.Publish(LoveLetterChannels.LLC_Tutorial, currentTutorialStep);
                 }
@@ -455,7 +454,7 @@ namespace Game.Scenes
             {
                 // The listener is never stored; only the constructor runs. Tutorial games get no
                 // achievement listener.
-                var achievementEventListener = new LLAchievementEventListener(_achievementService, gameState, _gameController);
+                new LLAchievementEventListener(_achievementService, gameState, _gameController);
             }
 
             //Start the game

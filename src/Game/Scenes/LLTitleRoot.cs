@@ -199,8 +199,7 @@ namespace Game.Scenes
 
     IEnumerator ExitGameRoutine()
     {
-      var status = _exitGame.RunDialog();
-      yield return status;
+      yield return _exitGame.RunDialog();
     }
 
     public virtual void ExitGame()
@@ -243,8 +242,7 @@ namespace Game.Scenes
           yield break;
       }
 
-      var gParams = new LLGameRoot.GameParams(config);
-      LoadGameScene(gParams);
+      LoadGameScene(new LLGameRoot.GameParams(config));
     }
 
     protected void LoadGameScene(LLGameRoot.GameParams gameParams)
@@ -408,11 +406,8 @@ namespace Game.Scenes
 
     IEnumerator PlayIntroSequence()
     {
-      // save based on their own values
-      var originalScale = _bgOriginalScale;
-      var originalScaleCrowd = _bgCrowdOriginalScale;
-      _backgroundRect.transform.DOScale(originalScale, 1.8f).SetEase(Ease.InOutSine);
-      _backgroundCrowd.transform.DOScale(originalScaleCrowd, 1.8f).SetEase(Ease.InOutSine);
+      _backgroundRect.transform.DOScale(_bgOriginalScale, 1.8f).SetEase(Ease.InOutSine);
+      _backgroundCrowd.transform.DOScale(_bgCrowdOriginalScale, 1.8f).SetEase(Ease.InOutSine);
 
       var originalPos = _princessRect.GetComponent<RectTransform>().anchoredPosition;
       var originalScalePrincess = _princessRect.transform.localScale;

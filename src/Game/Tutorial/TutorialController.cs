@@ -23,7 +23,7 @@ namespace Game.Tutorial
         protected GameState _gameState;
         protected PubSubService _pubSub;
         protected TutorialStep _tutorialStep;
-        protected GameTimerService _gameSession;
+        protected GameTimerService _gameTimer;
 
         protected float _currentStepTime;
 
@@ -62,7 +62,7 @@ namespace Game.Tutorial
             }
         }
         public TutorialController(TutorialUI tutorialUI, GameController gameController,
-            GameState gameState, GameTimerService gameSession, PubSubService pubSub)
+            GameState gameState, GameTimerService gameTimer, PubSubService pubSub)
         {
             _tutorialUI = tutorialUI;
             _gameController = gameController;
@@ -70,7 +70,7 @@ namespace Game.Tutorial
             _tutorialStep = new TutorialStep();
             _currentStepTime = 0;
             _pubSub = pubSub;
-            _gameSession = gameSession;
+            _gameTimer = gameTimer;
         }
 
 
@@ -98,8 +98,8 @@ namespace Game.Tutorial
         /// </summary>
         public void TutorialCheckpoint(int stepNumber, string stepId)
         {
-            var step_time = _gameSession.CurrentGameTime - _currentStepTime;
-            _currentStepTime = _gameSession.CurrentGameTime;
+            var step_time = _gameTimer.CurrentGameTime - _currentStepTime;
+            _currentStepTime = _gameTimer.CurrentGameTime;
 
             // A separate copy is published so that the SetupTutorialStep call below can reuse
             // _tutorialStep without changing what subscribers received.
@@ -123,8 +123,8 @@ namespace Game.Tutorial
         /// </summary>
         public void CompleteTutorial()
         {
-            var step_time = _gameSession.CurrentGameTime - _currentStepTime;
-            _currentStepTime = _gameSession.CurrentGameTime;
+            var step_time = _gameTimer.CurrentGameTime - _currentStepTime;
+            _currentStepTime = _gameTimer.CurrentGameTime;
             _tutorialStep._stepTime = step_time;
             _tutorialStep._stepStatus = StepStatus.COMPLETED;
             _tutorialStep._tutorialComplete = true;
@@ -647,8 +647,7 @@ namespace Game.Tutorial
             {
                 // Only an open event will end the wait. Closing events that arrive first are
                 // consumed and dropped.
-                bool requestOpen = true;
-                return toggleEventLog.IsOpen == requestOpen;
+                return toggleEventLog.IsOpen;
             });
         }
 
@@ -829,7 +828,7 @@ namespace Game.Tutorial
         /// </summary>
         protected T GetTriggeredAction<T>() where T : TutorialAction
         {
-            var action = _triggeredActions.Find(aAction => aAction is T);
+            var action = _triggeredActions.Find(triggeredAction => triggeredAction is T);
             _triggeredActions.Remove(action);
             if (!action.IsNull())
                 logger.Info(action.ToString());

@@ -22,7 +22,7 @@ namespace Game.Tutorial
 		/// The UI is also passed to the base class; keeping the typed reference here gives access
 		/// to the desktop-only highlight and dialog-positioning calls.
 		/// </summary>
-		public TutorialDesktopController(TutorialDesktopUI tutorialUI, GameController gameController, GameState gameState, GameTimerService gameSession, PubSubService pubSub) : base(tutorialUI, gameController, gameState, gameSession, pubSub)
+		public TutorialDesktopController(TutorialDesktopUI tutorialUI, GameController gameController, GameState gameState, GameTimerService gameTimer, PubSubService pubSub) : base(tutorialUI, gameController, gameState, gameTimer, pubSub)
 		{
 			_tutorialDesktopUI = tutorialUI;
 		}

@@ -12,7 +12,7 @@ namespace Game.Tutorial
     {
         public TutorialDesktopUI(
                           LLGameDesktopRoot gameRoot,
-                          LLLocalisationService LLLocalisationService,
+                          LLLocalisationService localisationService,
                           SceneDirector director,
                           PlayerHUD playerHUD,
                           PlayerHUD aiHUD,
@@ -22,10 +22,10 @@ namespace Game.Tutorial
                           LLGuardSelectDialogRoot guardSelect,
                           RectTransform deck,
                           RectTransform bank,
-                          RectTransform logButton) : base(gameRoot, LLLocalisationService, director, playerHUD, aiHUD, playerHand, cardInfoRoot, moveViewRoot, guardSelect, deck, bank, logButton)
+                          RectTransform logButton) : base(gameRoot, localisationService, director, playerHUD, aiHUD, playerHand, cardInfoRoot, moveViewRoot, guardSelect, deck, bank, logButton)
         {
             _gameRoot = gameRoot;
-            _localisationService = LLLocalisationService;
+            _localisationService = localisationService;
             _director = director;
             _playerHUD = playerHUD;
             _aiHUD = aiHUD;

@@ -26,7 +26,7 @@ namespace Game.Tutorial
         /// </summary>
         public override string ToString()
         {
-            string s = string.Format(
+            return string.Format(
                 "ID: {0}/" +
                 " Sequence Number: {1}/" +
                 " Status: {2}/" +
@@ -37,7 +37,6 @@ namespace Game.Tutorial
                 _stepStatus,
                 _stepTime,
                 _tutorialComplete);
-            return s;
         }
     }
 }

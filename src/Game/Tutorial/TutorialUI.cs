@@ -28,10 +28,10 @@ namespace Game.Tutorial
 
 		protected readonly string _tutorialMsgPrefixPC = "tut_msg_pc";
 		protected readonly string _defaultMsgPrefix = "tut_msg";
-		public TutorialUI(Game.Scenes.LLGameRoot gameRoot, Game.Localisation.LLLocalisationService LLLocalisationService, SceneDirector director, PlayerHUD playerHUD, PlayerHUD aiHUD, Game.UI.PlayerHand playerHand, LLCardInfoDialogRoot cardInfoRoot, LLMoveViewDialogRoot moveViewRoot, LLGuardSelectDialogRoot guardSelect, RectTransform deck, RectTransform bank, RectTransform logButton)
+		public TutorialUI(Game.Scenes.LLGameRoot gameRoot, Game.Localisation.LLLocalisationService localisationService, SceneDirector director, PlayerHUD playerHUD, PlayerHUD aiHUD, Game.UI.PlayerHand playerHand, LLCardInfoDialogRoot cardInfoRoot, LLMoveViewDialogRoot moveViewRoot, LLGuardSelectDialogRoot guardSelect, RectTransform deck, RectTransform bank, RectTransform logButton)
 		{
 			_gameRoot = gameRoot;
-			_localisationService = LLLocalisationService;
+			_localisationService = localisationService;
 			_director = director;
 			_playerHUD = playerHUD;
 			_aiHUD = aiHUD;
