@@ -20,7 +20,7 @@ namespace Shared.DordaTec.PUN
     {
         [Inject] UserService _userService;
 
-        private PUNEventReceiver eventReceiever;
+        private PUNEventReceiver eventReceiver;
 
         private AiUnity.NLog.Core.NLogger _logger;
         private NLogger logger
@@ -46,8 +46,8 @@ namespace Shared.DordaTec.PUN
             var go = new GameObject("PUNNetReceiever");
             UnityEngine.Object.DontDestroyOnLoad(go);
 
-            eventReceiever = go.AddComponent<PUNEventReceiver>();
-            eventReceiever.Handler = this;
+            eventReceiver = go.AddComponent<PUNEventReceiver>();
+            eventReceiver.Handler = this;
 
             PhotonNetwork.PhotonServerSettings.AppID = LoveLetterGlobalSettings.PhotonAppId;
             PhotonNetwork.PhotonServerSettings.RunInBackground = true;
@@ -140,7 +140,7 @@ namespace Shared.DordaTec.PUN
         public void JoinPublicRoom()
         {
             // A false return means the request could not be sent; it is reported as code 420.
-            if (!PhotonNetwork.JoinRandomRoom(null, (byte)4))
+            if (!PhotonNetwork.JoinRandomRoom(null, 4))
             {
                 OnPhotonJoinRoomFailed(new object[] { 420, "No connection" });
             }
@@ -303,7 +303,7 @@ namespace Shared.DordaTec.PUN
         public void EventCallback(byte eventCode, object content, int senderId)
         {
             // Only process Player Command Events
-            if (eventCode == 100)
+            if (eventCode == PUNRoom.MessageEventCode)
             {
                 // In this case the content is a string json string
                 var jsonMessage = content as string;

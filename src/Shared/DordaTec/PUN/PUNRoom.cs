@@ -22,7 +22,7 @@ namespace Shared.DordaTec.PUN
         /// Photon event code shared by every send here. Receivers see game moves, chat and the
         /// timer under this one code and tell them apart by the "event" field.
         /// </summary>
-        private const byte MessageEventCode = 100;
+        internal const byte MessageEventCode = 100;
 
         private NLogger _logger;
         private readonly global::Room _room;
@@ -210,12 +210,12 @@ namespace Shared.DordaTec.PUN
                 id = p.NickName,
                 number = p.ID
             }).ToArray();
-            foreach (NetRoomPlayerDao e in userDaos)
+            foreach (NetRoomPlayerDao userDao in userDaos)
             {
-                RoomUsers.Add(e.id);
+                RoomUsers.Add(userDao.id);
                 // PlayerJoined ignores an id and number pair it already holds, so calling this
                 // again does not duplicate players.
-                _data.PlayerJoined(new Player(e));
+                _data.PlayerJoined(new Player(userDao));
 
                 foreach (IRoomDelegate roomDelegate in _delegates)
                 {
