@@ -100,8 +100,8 @@ namespace Shared.DordaTec
 
         private void HandleException(object sender, UnhandledExceptionEventArgs eArgs)
         {
-            Exception ePlusException = (Exception)eArgs.ExceptionObject;
-            OnLog(ePlusException.Message, ePlusException.StackTrace, LogType.Exception);
+            Exception exception = (Exception)eArgs.ExceptionObject;
+            OnLog(exception.Message, exception.StackTrace, LogType.Exception);
         }
 
         public void Connect(string userId, string onlineVersion)
@@ -225,13 +225,13 @@ namespace Shared.DordaTec
             }
         }
 
-        private void NotifyJoinRoomFailed(JoinGameEvent.eResult errorCode)
+        private void NotifyJoinRoomFailed(JoinGameEvent.eResult result)
         {
             foreach (var del in _delegates)
             {
                 // The websocket backend has no numeric error code, so -1 is always passed and the
                 // enum name is the message.
-                del.RoomJoinError(-1, errorCode.ToString());
+                del.RoomJoinError(-1, result.ToString());
             }
         }
 
@@ -297,7 +297,7 @@ namespace Shared.DordaTec
         {
             var result = new NetRoutines.CreatePrivateRoom.Result();
             // Six-digit key: Range's upper bound is exclusive, so 100000 to 999999.
-            yield return NetRoutines.CreatePrivateRoom.RunTest(result, _masterChannel, UnityEngine.Random.Range(100000, 1000000).ToString());
+            yield return NetRoutines.CreatePrivateRoom.RunWithKey(result, _masterChannel, UnityEngine.Random.Range(100000, 1000000).ToString());
 
             if (result.Status != Reply.Status.ok)
             {
@@ -317,7 +317,7 @@ namespace Shared.DordaTec
         {
             var result = new NetRoutines.CreatePrivateRoom.Result();
             // The soak iteration string is passed where the private flow passes a random key.
-            yield return NetRoutines.CreatePrivateRoom.RunTest(result, _masterChannel, soakIteration);
+            yield return NetRoutines.CreatePrivateRoom.RunWithKey(result, _masterChannel, soakIteration);
 
             if (result.Status != Reply.Status.ok)
             {
@@ -418,8 +418,8 @@ namespace Shared.DordaTec
             // Drains every queued message each frame, including ones queued during handling.
             while (_messageQueue.Count > 0)
             {
-                var messages = _messageQueue.Dequeue();
-                HandleMessage(messages);
+                var message = _messageQueue.Dequeue();
+                HandleMessage(message);
             }
         }
 

@@ -48,7 +48,7 @@ namespace Shared.DordaTec.NetRoutines
 		/// <summary>
 		/// Same as Run but sends a caller-chosen room_key.
 		/// </summary>
-		public static IEnumerator RunTest(Result result, Channel _channel, string room_key)
+		public static IEnumerator RunWithKey(Result result, Channel _channel, string room_key)
 		{
 			Push push = _channel.Push("create_private_room", new System.Collections.Generic.Dictionary<string, object>{{"room_key", room_key}});
 
