@@ -18,9 +18,9 @@ namespace Shared.DordaTec
 
 		static public string CreateJSON(string @event)
 		{
-			var payload = new JObject();
-			payload.Add(nameof(@event), @event);
-			return payload.ToString();
+			var message = new JObject();
+			message.Add(nameof(@event), @event);
+			return message.ToString();
 		}
 	}
 }

@@ -26,8 +26,8 @@ namespace Shared.DordaTec
         {
             // The default round count depends on the current player count, so calling this before
             // everyone joins gives a different value.
-            var defaultTurns = GameConfig.GetDefaultTokensToWin(Data.PlayerCount, GameConfig.eGameType.Network);
-            StartGame(defaultTurns);
+            var defaultRounds = GameConfig.GetDefaultTokensToWin(Data.PlayerCount, GameConfig.eGameType.Network);
+            StartGame(defaultRounds);
         }
 
         public void StartGame(int rounds)
@@ -169,24 +169,24 @@ namespace Shared.DordaTec
 
         void HandleUserJoin(NetMessage msg)
         {
-            var newPlayer = msg.Payload.ToObject<NetUserJoinApiDao>();
-            var newData = new Player(newPlayer);
-            Data.PlayerJoined(newData);
+            var userJoin = msg.Payload.ToObject<NetUserJoinApiDao>();
+            var newPlayer = new Player(userJoin);
+            Data.PlayerJoined(newPlayer);
 
             foreach (IRoomDelegate roomDelegate in _delegates)
             {
-                roomDelegate.OnPlayerJoined(newData);
+                roomDelegate.OnPlayerJoined(newPlayer);
             }
         }
 
         void HandleUserLeft(NetMessage msg)
         {
-            var playerId = msg.Payload.ToObject<NetUserLeftApiDao>();
-            Data.PlayerLeft(playerId.player_id);
+            var userLeft = msg.Payload.ToObject<NetUserLeftApiDao>();
+            Data.PlayerLeft(userLeft.player_id);
 
             foreach (IRoomDelegate roomDelegate in _delegates)
             {
-                roomDelegate.OnPlayerLeft(playerId.player_id);
+                roomDelegate.OnPlayerLeft(userLeft.player_id);
             }
         }
 
@@ -261,13 +261,13 @@ namespace Shared.DordaTec
                 TypeNameHandling = TypeNameHandling.Auto
             };
 
-            var e = new GameEvent
+            var gameEvent = new GameEvent
             {
                 eventData = data,
                 senderId = _localUserId
             };
 
-            JObject gameJsonObject = JObject.FromObject(e, serializer);
+            JObject gameJsonObject = JObject.FromObject(gameEvent, serializer);
 
             logger.Info("Pushing event: " + gameJsonObject);
             _roomChannel.PushJson(eventName, gameJsonObject);
