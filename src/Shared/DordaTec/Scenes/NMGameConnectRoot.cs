@@ -207,7 +207,7 @@ namespace Shared.DordaTec.Scenes
         [Inject]
         private LLSFXService _sfx;
 
-        private LLInviteFriendsRoot _invitefriends;
+        private LLInviteFriendsRoot _inviteFriends;
 
         private Vector3 _viewSettingsButtonScale;
         private Vector3 _hideSettingsButtonScale;
@@ -270,11 +270,11 @@ namespace Shared.DordaTec.Scenes
             yield return base.GoRoutine();
             // The invite friends scene loads alongside this one and must be ready before
             // OnFriendsPressed can use it.
-            var invitefriends = _director.AddNewScene<LLInviteFriendsRoot>();
-            yield return invitefriends;
+            var loadInviteFriends = _director.AddNewScene<LLInviteFriendsRoot>();
+            yield return loadInviteFriends;
 
-            this._invitefriends = invitefriends.Root;
-            yield return _invitefriends.Ready;
+            this._inviteFriends = loadInviteFriends.Root;
+            yield return _inviteFriends.Ready;
         }
 
         protected virtual void ChangeScene()
@@ -330,7 +330,7 @@ namespace Shared.DordaTec.Scenes
                 OnSharePressed();
                 return;
             }
-            _invitefriends.Show(_room.Data.InviteKey);
+            _inviteFriends.Show(_room.Data.InviteKey);
             _sfx.PlayEffect(LLSFXRepo.EventSoundEffect.MenuClick);
         }
 
