@@ -180,8 +180,8 @@ namespace Shared.Nordadex
 				}
                 else
                 {
-					GetBuddyEndpoint e = new GetBuddyEndpoint(_oauthGate, _networkParameters, -1, -1);
-					e.Execute((result, webError) =>
+					GetBuddyEndpoint endpoint = new GetBuddyEndpoint(_oauthGate, _networkParameters, -1, -1);
+					endpoint.Execute((result, webError) =>
 					{
 						// Only errors carrying a status of 0 or more log the user out; a status
 						// below zero is treated as success.

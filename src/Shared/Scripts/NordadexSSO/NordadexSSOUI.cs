@@ -603,7 +603,7 @@ namespace Shared.Scripts.NordadexSSO
 			else
 			{
 				// STEP 2: Enter email
-				bool foundByEmail;
+				bool emailAccepted;
 
 				do
 				{
@@ -612,9 +612,9 @@ namespace Shared.Scripts.NordadexSSO
 
 					// Only validation failures loop back here. A valid email with no account
 					// leaves userID at 0 and goes to sign-up.
-					foundByEmail = taskErrorMsg == null;
+					emailAccepted = taskErrorMsg == null;
 				}
-				while (!foundByEmail);
+				while (!emailAccepted);
 
 				if (_currentContext.userID != 0)
 				{

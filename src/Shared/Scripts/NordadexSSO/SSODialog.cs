@@ -40,8 +40,7 @@ namespace Shared.Scripts.NordadexSSO
 
 			// Requires a DialogScaler on the same object; layout runs after activation so the
 			// sizes are valid.
-			var dialogScaler = GetComponent<DialogScaler>();
-			dialogScaler.DoLayout();
+			GetComponent<DialogScaler>().DoLayout();
 
 			yield return DialogRoutine();
 
