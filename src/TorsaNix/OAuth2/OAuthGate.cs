@@ -180,9 +180,9 @@ namespace TorsaNix.OAuth2
 
 				var waiting = _waitingForApp.ToArray();
 				_waitingForApp.Clear();
-				foreach (var w in waiting)
+				foreach (var waiter in waiting)
 				{
-					Call(w, error == null ? _appToken : null, error);
+					Call(waiter, error == null ? _appToken : null, error);
 				}
 			});
 		}
@@ -285,9 +285,9 @@ namespace TorsaNix.OAuth2
 		{
 			var waiting = _waitingForUser.ToArray();
 			_waitingForUser.Clear();
-			foreach (var w in waiting)
+			foreach (var waiter in waiting)
 			{
-				Call(w, _userToken, null);
+				Call(waiter, _userToken, null);
 			}
 		}
 
@@ -295,9 +295,9 @@ namespace TorsaNix.OAuth2
 		{
 			var waiting = _waitingForUser.ToArray();
 			_waitingForUser.Clear();
-			foreach (var w in waiting)
+			foreach (var waiter in waiting)
 			{
-				Call(w, null, error);
+				Call(waiter, null, error);
 			}
 		}
 

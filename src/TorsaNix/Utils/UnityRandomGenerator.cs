@@ -15,8 +15,7 @@ namespace TorsaNix.Utils
             // Reseeding on every call means the same seed always returns the same value and resets
             // Unity's shared random state.
             UnityEngine.Random.InitState((int)Seed);
-            uint randResult = (uint)UnityEngine.Random.Range(Int32.MinValue, Int32.MaxValue);
-            return randResult;
+            return (uint)UnityEngine.Random.Range(Int32.MinValue, Int32.MaxValue);
         }
     }
 }
