@@ -30,7 +30,6 @@ namespace Shared.Scripts.UI
 		/// </summary>
 		public static bool IsCurrentAspectRatioTaller(Canvas canvas, CanvasScaler canvasScaler)
 		{
-			float scaleFactor = canvas.scaleFactor;
 			Vector2 referenceResolution = canvasScaler.referenceResolution;
 
 			float referenceRatio = referenceResolution.y / referenceResolution.x;
@@ -162,14 +161,14 @@ namespace Shared.Scripts.UI
 		        // Targets are absolute z angles 90, 180, 270, 360, or their negatives, so the
 		        // starting z rotation is not kept as an offset.
 		        currentRot = dir ? currentRot - 90 : currentRot + 90;
-		        var posTween = transform.DORotate(new Vector3(0, 0, currentRot), duration / steps);
+		        var stepTween = transform.DORotate(new Vector3(0, 0, currentRot), duration / steps);
 
 		        if (x == 0)
 		        {
-			        posTween.SetDelay(delay);
+			        stepTween.SetDelay(delay);
 		        }
 		        
-		        seq.Append(posTween);
+		        seq.Append(stepTween);
 	        }
 
 	        seq.SetLoops(loops).Play();
@@ -401,11 +400,11 @@ namespace Shared.Scripts.UI
 				float curveValue = animCurve.Evaluate(xNormalized) * curveScale;
 				float curveValue2 = animCurve.Evaluate(offsetNormalized) * curveScale;
 				
-				Vector3 up = new Vector3(1, 0, 0);
-				Vector3 up2 = new Vector3((offsetNormalized * (boundsMaxX - boundsMinX)) + boundsMinX, curveValue2) -
+				Vector3 horizontal = Vector3.right;
+				Vector3 tangent = new Vector3((offsetNormalized * (boundsMaxX - boundsMinX)) + boundsMinX, curveValue2) -
 				              new Vector3(offsetToMidBaseline.x, curveValue);
-				float curveAngle =  Mathf.Acos(Vector3.Dot(up, up2.normalized)) * Mathf.Rad2Deg;
-				var cross = Vector3.Cross(up, up2);
+				float curveAngle =  Mathf.Acos(Vector3.Dot(horizontal, tangent.normalized)) * Mathf.Rad2Deg;
+				var cross = Vector3.Cross(horizontal, tangent);
 				// Acos only yields 0 to 180 degrees, so the cross product sign turns a downward
 				// slope into 360 minus the angle.
 				float curveAngleForMatrix = cross.z > 0 ? curveAngle : 360 - curveAngle;
@@ -516,8 +515,8 @@ namespace Shared.Scripts.UI
 		{
 			// Both anchors move to the same point while the position tweens; all three run
 			// together but only the position tween is returned.
-			var twen1 = transform.DOAnchorMin(anchor, animTime).SetEase(ease);
-			var twen2 = transform.DOAnchorMax(anchor, animTime).SetEase(ease);
+			transform.DOAnchorMin(anchor, animTime).SetEase(ease);
+			transform.DOAnchorMax(anchor, animTime).SetEase(ease);
 			return transform.DOAnchorPos(endPosition, animTime).SetEase(ease);
 		}
 	}
