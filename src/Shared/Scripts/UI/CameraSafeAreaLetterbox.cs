@@ -6,11 +6,11 @@ namespace Shared.Scripts.UI
     {
         public void Awake()
         {
-            var screenHeight = Screen.safeArea.height;
+            var safeAreaHeight = Screen.safeArea.height;
             var deviceHeight = Screen.height;
             // This is the fraction of screen height outside the safe area. For example, a safe
             // height of 2300 out of 2436 gives about 0.056.
-            var normalizedHeightLoss = 1f - (screenHeight / deviceHeight);
+            var normalizedHeightLoss = 1f - (safeAreaHeight / deviceHeight);
 
             if (normalizedHeightLoss <= 0f)
             {

@@ -52,7 +52,7 @@ namespace Shared.Scripts.UI
             _sfxSlider.value = _sfx.CurrentVolume;
             
             _resolutionDropdown.ClearOptions ();
-            _resolutionDropdown.AddOptions (GetScreenResolutions ());
+            _resolutionDropdown.AddOptions (GetMonitorOptions ());
             _fullScreenModeDropdown.ClearOptions();
             _fullScreenModeDropdown.AddOptions (GetFullScreenModeOptions ());
 
@@ -107,15 +107,14 @@ namespace Shared.Scripts.UI
             SelectFullScreenModeOption();
         }
 
-        List<Dropdown.OptionData> GetScreenResolutions()
+        List<Dropdown.OptionData> GetMonitorOptions()
         {
             List<Dropdown.OptionData> options = new List<Dropdown.OptionData>();
             for (int i = 0; i < _resolutionManager.GetAllDisplays().Length; i++)
             {
                 // Labels read "Monitor 0", "Monitor 1" and so on in display order, matching the
                 // indices given to SelectedMonitor.
-                var average_resolution = new Dropdown.OptionData("Monitor " + i);
-                options.Add(average_resolution);
+                options.Add(new Dropdown.OptionData("Monitor " + i));
             }
 
             return options;

@@ -47,18 +47,18 @@ namespace Shared.Scripts.UI
             // stops are 0, 0.5 and 1.
             float totalCount = GetActualChildCount(_snapContainer) - 1;
             float snapVal = 1 / totalCount;
-            int snapWidth = 0;
+            int snapIndex = 0;
             
             // The current position is rounded to the nearest stop before stepping, so a
             // part-scrolled view lands on a stop. Vertical normalized position is 1 at the top, so
             // moving forward there subtracts.
             if(_snapDirection == SnapDirection.Horizontal)
-                snapWidth = Mathf.RoundToInt(GetNormPos() / snapVal) + 1;
+                snapIndex = Mathf.RoundToInt(GetNormPos() / snapVal) + 1;
             else
-                snapWidth = Mathf.RoundToInt(GetNormPos() / snapVal) - 1;
+                snapIndex = Mathf.RoundToInt(GetNormPos() / snapVal) - 1;
             
             // The clamp makes the first and last pages the end stops.
-            var snapTargetValue = Mathf.Clamp01(snapWidth * snapVal);
+            var snapTargetValue = Mathf.Clamp01(snapIndex * snapVal);
             
             if(_snapDirection == SnapDirection.Horizontal)
             {
@@ -89,15 +89,15 @@ namespace Shared.Scripts.UI
         {
             float totalCount = GetActualChildCount(_snapContainer) - 1;
             float snapVal = 1 / totalCount;
-            int snapWidth = 0;
+            int snapIndex = 0;
             
             // Mirror of ViewGameSettings that steps back one page.
             if(_snapDirection == SnapDirection.Horizontal)
-                snapWidth = Mathf.RoundToInt(GetNormPos() / snapVal) - 1;
+                snapIndex = Mathf.RoundToInt(GetNormPos() / snapVal) - 1;
             else
-                snapWidth = Mathf.RoundToInt(GetNormPos() / snapVal) + 1;
+                snapIndex = Mathf.RoundToInt(GetNormPos() / snapVal) + 1;
             
-            var snapTargetValue = Mathf.Clamp01(snapWidth * snapVal);
+            var snapTargetValue = Mathf.Clamp01(snapIndex * snapVal);
             
             if(_snapDirection == SnapDirection.Horizontal)
             {
@@ -120,10 +120,8 @@ namespace Shared.Scripts.UI
         // || Convenience Methods
         private float GetNormPos()
         {
-            float normPos = _snapDirection == SnapDirection.Horizontal ? 
+            return _snapDirection == SnapDirection.Horizontal ? 
                 _scrollRect.horizontalNormalizedPosition : _scrollRect.verticalNormalizedPosition;
-                
-            return normPos;
         }
         
         /// <summary>

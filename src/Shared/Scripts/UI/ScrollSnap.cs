@@ -128,9 +128,9 @@ namespace Shared.Scripts.UI {
             _doSnap = true;           
             _dragging = false;
             
-            var dragPos = _startDragPos - (Vector2)(_snapContainer as RectTransform).GetWorldPosFromEvent(eventData);
+            var dragDelta = _startDragPos - (Vector2)(_snapContainer as RectTransform).GetWorldPosFromEvent(eventData);
             // Along the snap direction; positive means dragged left (or down), toward a higher position.
-            var dragAlong = _snapDirection == SnapDirection.Horizontal ? dragPos.x : dragPos.y;
+            var dragAlong = _snapDirection == SnapDirection.Horizontal ? dragDelta.x : dragDelta.y;
             var dragDist = Mathf.Abs(dragAlong);
             // A drag at least this far in world units counts as a flick, moving at least one page.
             if (dragDist >= _flickThresholdDistance) {

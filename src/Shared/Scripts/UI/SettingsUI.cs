@@ -67,18 +67,18 @@ namespace Shared.Scripts.UI {
         }
 
         private void ChangeLanguage() {
-            var id = LocalisationService<LLLanguageData.LLFontStyle>.GetSupportedLanguages();
-            NMSystemLanguage language = id[_selectedLanguageIndex];
+            var supportedLanguages = LocalisationService<LLLanguageData.LLFontStyle>.GetSupportedLanguages();
+            NMSystemLanguage language = supportedLanguages[_selectedLanguageIndex];
             _localisation.SetLanguage(language);
             UpdateLanguageDisplayInternal();
         }
 
         private void UpdateLanguageDisplayInternal() {
-            var id = LocalisationService<LLLanguageData.LLFontStyle>.GetSupportedLanguages();
-            NMSystemLanguage languageIndex = id[_selectedLanguageIndex];
+            var supportedLanguages = LocalisationService<LLLanguageData.LLFontStyle>.GetSupportedLanguages();
+            NMSystemLanguage language = supportedLanguages[_selectedLanguageIndex];
 
             // Label key is "language_" plus the language value as a string.
-            string languageText = _localisation.GetText("language_" + languageIndex);
+            string languageText = _localisation.GetText("language_" + language);
             
             UpdateLanguageDisplay(languageText);
         }
