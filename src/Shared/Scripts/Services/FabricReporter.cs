@@ -22,7 +22,7 @@ namespace Shared.Scripts.Services
         [Inject]
         private UserService _userService;
 
-        private BugsnagRESTReporter.ReportFactory reporter;
+        private BugsnagRESTReporter.ReportFactory _reportFactory;
         /// <summary>
         /// The REST path is used only in standalone builds outside the editor; everywhere else the
         /// native SDK set up in Initialize is used.
@@ -49,10 +49,9 @@ namespace Shared.Scripts.Services
         {
             if (UseREST)
             {
-                // Requires Initialize to have run first, since reporter is only assigned there on
+                // Requires Initialize to have run first, since _reportFactory is only assigned there on
                 // the REST path.
-                var report = reporter.Create(name, reason, stackTrace);
-                _reports.Enqueue(report);
+                _reports.Enqueue(_reportFactory.Create(name, reason, stackTrace));
             }
         }
 
@@ -66,7 +65,7 @@ namespace Shared.Scripts.Services
 
                 // User and app details are captured once at startup, so a later change of username
                 // is not reflected in reports.
-                reporter = new BugsnagRESTReporter.ReportFactory("YOUR_BUGSNAG_API_KEY",
+                _reportFactory = new BugsnagRESTReporter.ReportFactory("YOUR_BUGSNAG_API_KEY",
                     new BugsnagRESTReporter.User
                     {
                         email = "Not Collected",

@@ -150,9 +150,9 @@ namespace Shared.Scripts.Services
             else if (_hasActiveObjects)
             {
                 // Copies the keys to an array because entries are removed while looping.
-                var expiredKeys = _activeTweens.Keys.ToArray();
+                var tweens = _activeTweens.Keys.ToArray();
 
-                foreach (var key in expiredKeys)
+                foreach (var key in tweens)
                 {
                     if (!key.IsActive())
                     {

@@ -24,12 +24,12 @@ namespace Shared.Scripts.Services
         /// </summary>
         public uint SessionIdHash => DJBHash(SessionId);
 
-        private int signinCount = 0;
+        private int signoutCount = 0;
         /// <summary>
         /// Appends the sign-out count, so each sign-in within a session gets a distinct ID, for
         /// example "&lt;guid&gt;0" then "&lt;guid&gt;1".
         /// </summary>
-        public string SigninSessionId => SessionId + signinCount;
+        public string SigninSessionId => SessionId + signoutCount;
         
         private float _suspendTime;
 
@@ -53,7 +53,7 @@ namespace Shared.Scripts.Services
 
         public void OnSignOut()
         {
-            signinCount += 1;
+            signoutCount += 1;
         }
         public void OnSuspend()
         {
