@@ -29,11 +29,11 @@ namespace Shared.Scripts.Achievements
 		{
 			if ( _achievementQueue.Count > 0 && _isShown == false )
 			{
-				StartCoroutine( ShowDialog( _achievementQueue.Dequeue() ) );
+				StartCoroutine( ShowNotification( _achievementQueue.Dequeue() ) );
 			}
 		}
 
-		private IEnumerator ShowDialog( string achievementID )
+		private IEnumerator ShowNotification( string achievementID )
 		{
 			_isShown = true;
 			_dismissNotification = false;

@@ -97,16 +97,16 @@ namespace Shared.Scripts.Audio
             // its exclusive effects' clips. Matches are by name, not by reference.
             if (hasExclusiveEffects || isSelfExclusive)
             {
-                List<AudioClip> exclusiveEffects = null;
+                List<AudioClip> exclusiveClips = null;
                 if (hasExclusiveEffects)
                 {
-                    exclusiveEffects = new List<AudioClip>();
+                    exclusiveClips = new List<AudioClip>();
                     foreach (var singleExclusiveEnum in rawSfx.exclusiveEffects)
                     {
                         var exclusiveEffect = _repo.GetRawEffect(singleExclusiveEnum);
                         if (exclusiveEffect == null)
                             continue;
-                        exclusiveEffects.AddRange(exclusiveEffect.clips);
+                        exclusiveClips.AddRange(exclusiveEffect.clips);
                     }
                 }
 
@@ -124,7 +124,7 @@ namespace Shared.Scripts.Audio
 
                     // When a clip matches both the self list and the exclusive list, exclusiveMode
                     // replaces selfExclusiveMode.
-                    if (hasExclusiveEffects && exclusiveEffects.Count(exclusiveClip => exclusiveClip.name == audioSource.clip.name) > 0)
+                    if (hasExclusiveEffects && exclusiveClips.Count(exclusiveClip => exclusiveClip.name == audioSource.clip.name) > 0)
                     {
                         exclusiveMode = rawSfx.exclusiveMode;
                     }
