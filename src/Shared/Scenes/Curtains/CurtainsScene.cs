@@ -67,7 +67,7 @@ namespace Shared.Scenes.Curtains
 			private IEnumerator LoadRoutine()
 			{
 				yield return SceneManager.LoadSceneAsync( Name, LoadSceneMode.Additive );
-				var curtainsScene = SceneManager.GetSceneByName("Curtains");
+				var curtainsScene = SceneManager.GetSceneByName(Name);
 				while (curtainsScene.rootCount == 0)
 				{
 					yield return null;
