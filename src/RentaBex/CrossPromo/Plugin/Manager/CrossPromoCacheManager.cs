@@ -121,7 +121,7 @@ namespace RentaBex.CrossPromo.Plugin.Manager
         /// <summary>
         /// The more-games list, filtered by tag; all products when tag is null.
         /// </summary>
-        public static void LoadMoreGame(GameProductTag? tag, Action<ShowcaseProduct[]> ok, Action fail, OnlineState state)
+        public static void LoadMoreGames(GameProductTag? tag, Action<ShowcaseProduct[]> ok, Action fail, OnlineState state)
         {
             string query = "placement=moregames";
             if (tag != null) {

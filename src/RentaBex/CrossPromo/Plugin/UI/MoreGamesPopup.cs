@@ -62,7 +62,7 @@ namespace RentaBex.CrossPromo.Plugin.UI
                 scaler.DeviceOrientationChangedEvent += Refresh;
             }
             // Snapshot of the service settings taken at enable time and passed to every
-            // LoadMoreGame call.
+            // LoadMoreGames call.
             _cacheState = new Manager.CrossPromoCacheManager.OnlineState() {
                 Channel = _nordadexService.Channel,
                 Language = _nordadexService.Language,
@@ -91,7 +91,7 @@ namespace RentaBex.CrossPromo.Plugin.UI
             if (gameObject.activeInHierarchy) {
                 uiMoreGamesPopup.spinner.SetActive(true);
 
-                Manager.CrossPromoCacheManager.LoadMoreGame(
+                Manager.CrossPromoCacheManager.LoadMoreGames(
                     _currentFilter,
                     (products) => {
                         uiMoreGamesPopup.spinner.SetActive(false);
@@ -150,13 +150,13 @@ namespace RentaBex.CrossPromo.Plugin.UI
             int width = nbColumns;
             // Occupancy grid in cells; a product whose tile does not fit in these 100 rows, or is
             // wider than nbColumns, is skipped.
-            int height = 100; // enought big for a scroll
-            bool[,] cases = new bool[width, height];
+            int height = 100; // big enough for a scroll
+            bool[,] occupied = new bool[width, height];
 
             foreach (var product in products) {
                 bool found = false;
-                int g_x = 0;
-                int g_y = 0;
+                int gridX = 0;
+                int gridY = 0;
 
                 // First fit: scan rows top to bottom and columns left to right, and take the first
                 // cell where the whole Width x Height block is in range and unoccupied.
@@ -165,15 +165,15 @@ namespace RentaBex.CrossPromo.Plugin.UI
                         bool free = true;
                         for (int w = 0; w < product.Tile.Width && free == true; ++w) {
                             for (int h = 0; h < product.Tile.Height && free == true; ++h) {
-                                if (pos_x + w > width - 1 || pos_y + h > height - 1 || cases[pos_x + w, pos_y + h] == true) {
+                                if (pos_x + w > width - 1 || pos_y + h > height - 1 || occupied[pos_x + w, pos_y + h] == true) {
                                     free = false;
                                 }
                             }
                         }
                         if (free == true) {
                             found = true;
-                            g_x = pos_x;
-                            g_y = pos_y;
+                            gridX = pos_x;
+                            gridY = pos_y;
                         }
                     }
                 }
@@ -181,7 +181,7 @@ namespace RentaBex.CrossPromo.Plugin.UI
                     for (int w = 0; w < product.Tile.Width; ++w) {
                         for (int h = 0; h < product.Tile.Height; ++h) {
                             // Mark the block as taken so later products flow around it.
-                            cases[g_x + w, g_y + h] = true;
+                            occupied[gridX + w, gridY + h] = true;
                         }
                     }
                     var ui_tile = _tilesUI.Find(t => t.gameObject.activeSelf == false);
@@ -192,11 +192,11 @@ namespace RentaBex.CrossPromo.Plugin.UI
                         _tilesUI.Add(ui_tile);
                     }
 
-                    var rt = ui_tile.Init(_analytics, product, g_x, g_y, TileWidth, TileHeight, SpacingX, SpacingY);
+                    var area = ui_tile.Init(_analytics, product, gridX, gridY, TileWidth, TileHeight, SpacingX, SpacingY);
 
                     // Content height follows the bottom of the lowest tile plus a 10 px margin,
                     // which sets the scroll range.
-                    uiMoreGamesPopup.Content.sizeDelta = new Vector2(0, Math.Max(rt.y + rt.height + 10, uiMoreGamesPopup.Content.sizeDelta.y));
+                    uiMoreGamesPopup.Content.sizeDelta = new Vector2(0, Math.Max(area.y + area.height + 10, uiMoreGamesPopup.Content.sizeDelta.y));
                 }
             }
         }

@@ -17,7 +17,7 @@ namespace RentaBex.CrossPromo.Plugin.Utils {
 		public event Action DeviceOrientationChangedEvent;
 
 		private float _screenSize;
-		private bool _isAllreadyResized;
+		private bool _isAlreadyResized;
 		private CrossPromoView _crossPromoView;
 		private CanvasScaler _canvasScaler;
 		private Vector2 _initialSize;
@@ -34,8 +34,8 @@ namespace RentaBex.CrossPromo.Plugin.Utils {
 			// compounds.
 			_initialSize = MoreGamesPopup.uiMoreGamesPopup.RectTransform.sizeDelta;
 
-			if (!_isAllreadyResized) {
-				_isAllreadyResized = true;
+			if (!_isAlreadyResized) {
+				_isAlreadyResized = true;
 				// With no DPI reported, _screenSize stays 0 and IsTablet is always false. For
 				// example, 1080x1920 at 440 dpi gives 2.45 x 4.36 inches, about 5.0 inches
 				// diagonal.

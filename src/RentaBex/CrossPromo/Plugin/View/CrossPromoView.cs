@@ -49,7 +49,7 @@ namespace RentaBex.CrossPromo.Plugin.View {
         /// </summary>
         private CrossPromoPopup _previousPopup;
 
-        private float _animSpeed = 0.25f;
+        private float _animDuration = 0.25f;
         private Easer _ease = Ease.CubeInOut;
 
         public void RefreshSkin() {
@@ -60,8 +60,8 @@ namespace RentaBex.CrossPromo.Plugin.View {
 			if (ui.BannerImage.IsVisible())
 				ui.BannerImage.Hide();
 			else {
-				CrossPromoCacheManager.LoadBanner((bannerImage) => {
-					ui.BannerImage.Init(bannerImage, this);
+				CrossPromoCacheManager.LoadBanner((product) => {
+					ui.BannerImage.Init(product, this);
 				},
 				() => ui.BannerImage.Hide());
 			}
@@ -101,7 +101,7 @@ namespace RentaBex.CrossPromo.Plugin.View {
 			// The container blocks input from the first frame of the fade to 0.75 alpha over 0.25
 			// s.
 			ui.BackgroundContainer.raycastTarget = true;
-			StartCoroutine (Easing.EaseFromTo (0.00f, 0.75f, _animSpeed, _ease,(value) => {
+			StartCoroutine (Easing.EaseFromTo (0.00f, 0.75f, _animDuration, _ease,(value) => {
 				ui.BackgroundContainer.color = new Color (0, 0, 0, value);
 			}));
 		}
@@ -109,7 +109,7 @@ namespace RentaBex.CrossPromo.Plugin.View {
 		public void HideMessagePopup() {
 			ui.MessagePopup.Close (String.Empty);
 
-			StartCoroutine (Easing.EaseFromTo (0.75f, 0.00f, _animSpeed, _ease,(value) => {
+			StartCoroutine (Easing.EaseFromTo (0.75f, 0.00f, _animDuration, _ease,(value) => {
 				ui.BackgroundContainer.color = new Color (0, 0, 0, value);
 				ui.BackgroundContainer.raycastTarget = false;
 			}));
