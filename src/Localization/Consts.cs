@@ -62,7 +62,7 @@ namespace Localization
 
 		public const string settings_support = "settings_support";
 		public const string settings_title = "settings_title";
-		public const string settings_languages = "settings_language";
+		public const string settings_language = "settings_language";
 		public const string settings_achievements = "settings_achievements";
 
 		public const string paused_title = "paused_title";
@@ -227,7 +227,7 @@ namespace Localization
 			ui_common_quit,
 			settings_title,
 			settings_support,
-			settings_languages,
+			settings_language,
 			settings_achievements,
 			"settings_windowed",
 			"settings_focus_loss_pause",
