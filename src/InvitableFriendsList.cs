@@ -43,13 +43,13 @@ public class InvitableFriendsList : MonoBehaviour {
     }
 
     IEnumerator RefreshRoutine() {
-        var leaderboard = _friendsService.Friends;
+        var friends = _friendsService.Friends;
         var i = 0;
-        foreach (var player in leaderboard) {
+        foreach (var friend in friends) {
             var cell = _listContainer.GetPooledListEntry<InvitableFriendCell>(i, _diContainer);
 
             // Cells load one after another; each waits for its avatar before the next starts.
-            yield return cell.Init(player);
+            yield return cell.Init(friend);
             cell.AddToggleCallback(_root.OnUserCellSelection);
             i++;
         }

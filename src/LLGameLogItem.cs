@@ -15,7 +15,7 @@ public class LLGameLogItem : MonoBehaviour
     /// <summary>
     /// The localisation service is taken but the text is fixed English.
     /// </summary>
-    public void InitStartGameLog( LLLocalisationService LLLocalisationService )
+    public void InitStartGameLog( LLLocalisationService localisation )
     {
         _logItemText.text = "Starting a new round";
     }
@@ -25,7 +25,7 @@ public class LLGameLogItem : MonoBehaviour
     /// (Priest)". The action is cast without a check, so anything but a UseCardAction fails on the
     /// first member access.
     /// </summary>
-    public void InitGameEventLog( LLLocalisationService LLLocalisationService, GameController gameController, GameState gameState, IGameAction action )
+    public void InitGameEventLog( LLLocalisationService localisation, GameController gameController, GameState gameState, IGameAction action )
     {
         // Cached statically for GetPlayerName, so the last config seen is used by every log item.
         _config = gameState.Config;
@@ -40,9 +40,9 @@ public class LLGameLogItem : MonoBehaviour
         string sourcePlayerName = GetPlayerName( sourcePlayer, gameController );
         string targetPlayerName = GetPlayerName( targetPlayer, gameController ); 
         
-        string eyeTag = gameController.IsLocalHuman( sourcePlayer ) ? "your " : "their ";
+        string possessive = gameController.IsLocalHuman( sourcePlayer ) ? "your " : "their ";
 
-        log += sourcePlayerName + " used " + eyeTag + card.Data.Type;
+        log += sourcePlayerName + " used " + possessive + card.Data.Type;
 
         if( sourcePlayer != targetPlayer )
         {
@@ -59,7 +59,7 @@ public class LLGameLogItem : MonoBehaviour
         _logItemText.text = log;
     }
 
-    public void InitEndGameLog( LLLocalisationService LLLocalisationService, GameController gameController, int playerIdx )
+    public void InitEndGameLog( LLLocalisationService localisation, GameController gameController, int playerIdx )
     {
         string playerName = GetPlayerName( playerIdx, gameController );
 

@@ -114,10 +114,10 @@ public class LLRulesDialogRoot : SceneRoot
     public void Flip()
     {
         float fullDur = 0.3f;
-        var front = _backContent.GetComponentsInChildren<Game.Localisation.LLFontStyler>(true);
-        foreach (var t in front)
+        var backStylers = _backContent.GetComponentsInChildren<Game.Localisation.LLFontStyler>(true);
+        foreach (var styler in backStylers)
         {
-            t.UpdateStyle();
+            styler.UpdateStyle();
         }
 
         _sfx.PlayEffect(LLSFXRepo.EventSoundEffect.CardFlip, 0);

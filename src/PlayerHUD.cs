@@ -165,20 +165,20 @@ public class PlayerHUD : MonoBehaviour, ILanguageChangedListener
         var cardDrawObj = _diContainer.InstantiatePrefabForComponent<CanvasGroup>(_cardDrawTemplate, _cardDrawTemplate.transform.parent);
         cardDrawObj.gameObject.SetActive(true);
         RectTransform cardTransform = cardDrawObj.transform as RectTransform;
-        RectTransform _playerCardsHUDTransform = playerCardsHUD.GetFirstEmptyCard();
-        _playerCardsHUDTransform.gameObject.SetActive(false);
+        RectTransform emptyCardSlot = playerCardsHUD.GetFirstEmptyCard();
+        emptyCardSlot.gameObject.SetActive(false);
         // Per-axis ratio that lets the flying card land at the slot's size. For example, a 50x70
         // slot with a 100x140 template gives 0.5, 0.5.
-        Vector2 cardTargetScale = _playerCardsHUDTransform.rect.size / (cardTransform).rect.size;
+        Vector2 cardTargetScale = emptyCardSlot.rect.size / (cardTransform).rect.size;
 
-        yield return deckDisplay.AnimateCardDraw(cardDrawObj, deckCardIdx, _playerCardsHUDTransform.position,
-            _playerCardsHUDTransform.eulerAngles, cardTargetScale, skipAnim ? 0.1f : 0.6f);
+        yield return deckDisplay.AnimateCardDraw(cardDrawObj, deckCardIdx, emptyCardSlot.position,
+            emptyCardSlot.eulerAngles, cardTargetScale, skipAnim ? 0.1f : 0.6f);
         
         cardDrawObj.DOFade(0f, 0.3f).OnComplete(() =>
         {
             Destroy(cardDrawObj.gameObject);
         });
-        _playerCardsHUDTransform.gameObject.SetActive(true);
+        emptyCardSlot.gameObject.SetActive(true);
     }
 
     public virtual void SetHighlight(bool highlighted)
