@@ -24,9 +24,8 @@ public class LLTutorialDialogDesktopRoot : LLTutorialDialogRoot
         _dialogFade.alpha = 0;
         _dialog.GetComponent<Assets.Shared.Scripts.UI.DialogScaler>().DoLayout();
         LayoutRebuilder.ForceRebuildLayoutImmediate(_dialog);
-        // This stores the whole size vector even though the field is named for width; the desktop
-        // Show scales the scroll and never reads this value.
-        _scrollPanelWidth = _scrollPanel.sizeDelta;
+        // The desktop Show scales the scroll and never reads this value.
+        _scrollPanelSize = _scrollPanel.sizeDelta;
         _scrollPanel.DOScale(Vector3.zero, 0.0f);
     }
 

@@ -29,7 +29,7 @@ public class LLTutorialDialogRoot : SceneRoot
     [SerializeField, Required] protected GameObject _clickPanel = null!;
     [SerializeField, Required] protected Button _tapToContinue = null!;
 
-    protected Vector3 _scrollPanelWidth;
+    protected Vector3 _scrollPanelSize;
     [Inject] private LLSFXService _sfx = null!;
 
     private float _minDialogHeight = 100.0f;
@@ -48,8 +48,8 @@ public class LLTutorialDialogRoot : SceneRoot
         _dialogFade.alpha = 0;
         _dialog.GetComponent<DialogScaler>().DoLayout();
         LayoutRebuilder.ForceRebuildLayoutImmediate(_dialog);
-        _scrollPanelWidth = _scrollPanel.sizeDelta;
-        // Collapsing the width only after _scrollPanelWidth is recorded lets Show tween back to
+        _scrollPanelSize = _scrollPanel.sizeDelta;
+        // Collapsing the width only after _scrollPanelSize is recorded lets Show tween back to
         // the laid-out size.
         _scrollPanel.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, 0);
     }
@@ -141,7 +141,7 @@ public class LLTutorialDialogRoot : SceneRoot
         _dialogFade.DOFade(1, 0.3f).SetEase(Ease.OutSine);
         _textFade.DOFade(1, 0.5f);
         _scrollPanel.transform.DOKill();
-        _scrollPanel.DOSizeDelta(_scrollPanelWidth, 0.5f).SetEase(Ease.InOutSine);
+        _scrollPanel.DOSizeDelta(_scrollPanelSize, 0.5f).SetEase(Ease.InOutSine);
 
         _sfx.PlayEffect(LLSFXRepo.EventSoundEffect.ScrollOpen);
     }

@@ -127,8 +127,7 @@ namespace LoveLetter.Scenes
         {
             _root.SetActive(true);
 
-            var ds = GetComponent<DialogScaler>();
-            ds.DoLayout();
+            GetComponent<DialogScaler>().DoLayout();
 
             float ANIM_TIME = 0.45f;
             _bgFade.alpha = 0;
@@ -138,8 +137,8 @@ namespace LoveLetter.Scenes
 
             // Starts the panel at 90% of the played card's size relative to the panel, so it
             // appears to grow out of that card. Hide reverses this.
-            var originalSize = (_playedCardTransform.rect.size / _panel.rect.size) * 0.9f;
-            _panel.localScale = originalSize;
+            var cardScale = (_playedCardTransform.rect.size / _panel.rect.size) * 0.9f;
+            _panel.localScale = cardScale;
             _panel.DOScale(1, ANIM_TIME).EnableFastMode().SetEase(Ease.OutSine);
             _panel.position = _playedCardTransform.position;
             _panel.DOLocalMove(Vector3.zero, ANIM_TIME)
@@ -160,8 +159,8 @@ namespace LoveLetter.Scenes
             // The root is deactivated only after the fade finishes, so the fade-out stays visible.
             _panelFade.DOFade(0, ANIM_TIME).EnableFastMode().OnComplete(()=>{_root.SetActive(false);});
 
-            var originalSize = (_playedCardTransform.rect.size / _panel.rect.size) * 0.9f;
-            _panel.DOScale(originalSize, ANIM_TIME).EnableFastMode();
+            var cardScale = (_playedCardTransform.rect.size / _panel.rect.size) * 0.9f;
+            _panel.DOScale(cardScale, ANIM_TIME).EnableFastMode();
             _panel.DOMove(_playedCardTransform.position, ANIM_TIME)
                 .SetFrameRatePriority(_fpsService, FrameRatePriority.High).EnableFastMode();
         }

@@ -33,15 +33,15 @@ namespace LoveLetter.Scenes {
         [SerializeField]
         private Image _cardNumber;
 
-        private bool cancelled;
+        private bool _dismissed;
 
         public void OK() {
-            cancelled = true;
+            _dismissed = true;
         }
 
         private void Show() {
             _backButtonManager.Push(BackPressed);
-            cancelled = false;
+            _dismissed = false;
             _root.SetActive(true);
         }
 
@@ -73,7 +73,7 @@ namespace LoveLetter.Scenes {
             Show();
 
             // Waits until OK or back sets the flag.
-            while (!cancelled) {
+            while (!_dismissed) {
                 yield return null;
             }
 

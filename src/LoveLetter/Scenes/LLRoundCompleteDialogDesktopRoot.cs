@@ -67,22 +67,22 @@ namespace LoveLetter.Scenes
 
 			// Decorations swing for 1.4 times the banner time, so with 0.7 seconds each one
 			// rotates for 0.98 seconds plus its delay.
-			float decorationAmimTime = inAnimTime * 1.4f;
+			float decorationAnimTime = inAnimTime * 1.4f;
 
 			// Each left and right pair mirrors its start angle so both sides swing in toward zero
 			// together.
-			AnimateDecoration(_decorationTR, 75f, 0f, decorationAmimTime, 0.2f);
-			AnimateDecoration(_decorationTL, -75f, 0f, decorationAmimTime, 0.2f);
+			AnimateDecoration(_decorationTR, 75f, 0f, decorationAnimTime, 0.2f);
+			AnimateDecoration(_decorationTL, -75f, 0f, decorationAnimTime, 0.2f);
 
-			AnimateDecoration(_decorationTR2, 80f, -52f, decorationAmimTime, 0.1f);
-			AnimateDecoration(_decorationTL2, -80f, 52f, decorationAmimTime, 0.1f);
+			AnimateDecoration(_decorationTR2, 80f, -52f, decorationAnimTime, 0.1f);
+			AnimateDecoration(_decorationTL2, -80f, 52f, decorationAnimTime, 0.1f);
 
-			AnimateDecoration(_decorationBR, 43f, 0f, decorationAmimTime, 0.2f);
-			AnimateDecoration(_decorationBL, -43f, 0f, decorationAmimTime, 0.2f);
+			AnimateDecoration(_decorationBR, 43f, 0f, decorationAnimTime, 0.2f);
+			AnimateDecoration(_decorationBL, -43f, 0f, decorationAnimTime, 0.2f);
 
 
-			AnimateDecoration(_decorationTMR, 30f, 0f, decorationAmimTime, 0.3f);
-			AnimateDecoration(_decorationTML, -30f, 0f, decorationAmimTime, 0.3f);
+			AnimateDecoration(_decorationTMR, 30f, 0f, decorationAnimTime, 0.3f);
+			AnimateDecoration(_decorationTML, -30f, 0f, decorationAnimTime, 0.3f);
 			
 			// The banner stays up for 0.7 + 1.3 = 2.0 seconds from the start before the hide
 			// animation begins.

@@ -74,20 +74,20 @@ namespace LoveLetter.Scenes {
 			_bannerContainer.DOScale(1, inAnimTime).SetEase(Ease.OutSine);
 
 			// 0.7 x 1.4 = 0.98s, so the decorations finish swinging after the banner.
-			float decorationAmimTime = inAnimTime * 1.4f;
+			float decorationAnimTime = inAnimTime * 1.4f;
 			// Each pair mirrors its angles so left and right sides swing symmetrically; delays
 			// stagger the pairs.
-			AnimateDecoration(_decorationTR, 75f, 0f, decorationAmimTime, .2f);
-			AnimateDecoration(_decorationTL, -75f, 0f, decorationAmimTime, .2f);
+			AnimateDecoration(_decorationTR, 75f, 0f, decorationAnimTime, .2f);
+			AnimateDecoration(_decorationTL, -75f, 0f, decorationAnimTime, .2f);
 
-			AnimateDecoration(_decorationTR2, 80f, -52f, decorationAmimTime, .1f);
-			AnimateDecoration(_decorationTL2, -80f, 52f, decorationAmimTime, .1f);
+			AnimateDecoration(_decorationTR2, 80f, -52f, decorationAnimTime, .1f);
+			AnimateDecoration(_decorationTL2, -80f, 52f, decorationAnimTime, .1f);
 
-			AnimateDecoration(_decorationBR, 43f, 0f, decorationAmimTime, .2f);
-			AnimateDecoration(_decorationBL, -43f, 0f, decorationAmimTime, .2f);
+			AnimateDecoration(_decorationBR, 43f, 0f, decorationAnimTime, .2f);
+			AnimateDecoration(_decorationBL, -43f, 0f, decorationAnimTime, .2f);
 
-			AnimateDecoration(_decorationTMR, 30f, 0f, decorationAmimTime, .3f);
-			AnimateDecoration(_decorationTML, -30f, 0f, decorationAmimTime, .3f);
+			AnimateDecoration(_decorationTMR, 30f, 0f, decorationAnimTime, .3f);
+			AnimateDecoration(_decorationTML, -30f, 0f, decorationAnimTime, .3f);
 
 			// 0.7 + 1.3 = 2s: the intro plus a hold before the banner moves away.
 			yield return new WaitForSeconds(inAnimTime + 1.3f);
