@@ -197,7 +197,7 @@ namespace Game.Tutorial
 
 		public void ToggleMoveInfoSegmentHighlight(int index, bool highlighted)
 		{
-			if (highlighted) { _moveInfoView.HighLightMoveInfoSegment(index); }
+			if (highlighted) { _moveInfoView.HighlightMoveInfoSegment(index); }
 			else { _moveInfoView.StopHighlightMoveInfoSegment(index); }
 		}
 

@@ -428,7 +428,7 @@ namespace LoveLetter.Scenes {
             _infoPanel.StopHighlightMoveInfoContainer();
         }
 
-        public void HighLightMoveInfoSegment(int index) {
+        public void HighlightMoveInfoSegment(int index) {
             _infoPanel.HighlightMoveInfoSegment(index);
         }
 
