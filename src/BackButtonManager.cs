@@ -55,8 +55,7 @@ public class BackButtonManager : ITickable
     {
         if (_actions.Count > 0)
         {
-            var a = _actions.Peek();
-            if(a.Equals(action))
+            if(_actions.Peek().Equals(action))
             {
                 _director.OnDialogHid(action.Target, success);
                 _actions.Pop();

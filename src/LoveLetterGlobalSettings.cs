@@ -10,7 +10,7 @@ public class LoveLetterGlobalSettings
     public static float MinSplashTime = 6.5f;
 
     /// <summary>
-    /// Always 0 as written.
+    /// Always 0.
     /// </summary>
     public static uint SteamAppID
     {
@@ -27,11 +27,11 @@ public class LoveLetterGlobalSettings
     {
         get
         {
-            var p = CalmeFenGlobalSettings.platformInfo.GetPlatform();
-            return (p == RuntimePlatform.WindowsEditor ||
-                p == RuntimePlatform.WindowsPlayer ||
-                p == RuntimePlatform.OSXPlayer ||
-                p == RuntimePlatform.OSXEditor);
+            var platform = CalmeFenGlobalSettings.platformInfo.GetPlatform();
+            return (platform == RuntimePlatform.WindowsEditor ||
+                platform == RuntimePlatform.WindowsPlayer ||
+                platform == RuntimePlatform.OSXPlayer ||
+                platform == RuntimePlatform.OSXEditor);
         }
     }
 
@@ -174,8 +174,7 @@ public class LoveLetterGlobalSettings
     {
         get
         {
-            int v = PlayerPrefs.GetInt("enable_fast_mode");
-            return v == 1;
+            return PlayerPrefs.GetInt("enable_fast_mode") == 1;
         }
     }
 
