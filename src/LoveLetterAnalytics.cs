@@ -126,13 +126,13 @@ class LoveLetterAnalytics : IInitializable
         Type messageType = message.Message.GetType();
         if (_bounceDict.ContainsKey(messageType))
         {
-            BounceData BD = _bounceDict[message.Message.GetType()];
-            if (BD.TimeLastSent != null)
+            BounceData bounce = _bounceDict[message.Message.GetType()];
+            if (bounce.TimeLastSent != null)
             {
                 // Uses realtimeSinceStartup, so the throttle is unaffected by time scale,
                 // including fast mode's 2x.
-                float? diff = Time.realtimeSinceStartup - BD.TimeLastSent;
-                if (diff != null && diff < BD.MinimumBetween)
+                float? diff = Time.realtimeSinceStartup - bounce.TimeLastSent;
+                if (diff != null && diff < bounce.MinimumBetween)
                 {
                     return; // too soon to send this message type
                 }
@@ -140,16 +140,16 @@ class LoveLetterAnalytics : IInitializable
 
             // The timestamp is stored before the boot check further down, so a rejected non-"boot"
             // BootMessage still starts the 5-second window.
-            BD.TimeLastSent = Time.realtimeSinceStartup;
+            bounce.TimeLastSent = Time.realtimeSinceStartup;
             // BounceData is a struct, so the modified copy must be written back into the
             // dictionary, or the throttle would never record a send.
-            _bounceDict[messageType] = BD;
+            _bounceDict[messageType] = bounce;
         }
 
-        AnalyticsItem CalmeFenAnalytics = message.Message as AnalyticsItem;
-        if (CalmeFenAnalytics != null)
+        AnalyticsItem analyticsItem = message.Message as AnalyticsItem;
+        if (analyticsItem != null)
         {
-            RepackageNordadexAnalyticsItem(CalmeFenAnalytics);
+            RepackageNordadexAnalyticsItem(analyticsItem);
             return;
         }
 
@@ -362,8 +362,7 @@ class LoveLetterAnalytics : IInitializable
 
         // Local time with microsecond precision and no time-zone offset; the offset is sent
         // separately as timezone_client.
-        string local_time = DateTime.Now.ToString(DATE_FORMAT);
-        props.Add("client_local_time", local_time);
+        props.Add("client_local_time", DateTime.Now.ToString(DATE_FORMAT));
 
         // Mobile platforms are checked first. EnableSteam is true in Windows and macOS editors as
         // well, so editor sessions report "Steam".
