@@ -62,12 +62,12 @@ public class BugsnagRESTReporter {
 				if (lineNo == string.Empty) {
 					lineNo = "0";
 				}
-				var stack = new StackTraceElement {
+				var frame = new StackTraceElement {
 					file = file,
 					lineNumber = System.Convert.ToInt32 (lineNo),
 					method = method
 				};
-				stackTraceElements.Add (stack);
+				stackTraceElements.Add (frame);
 			}
 
 			return stackTraceElements;

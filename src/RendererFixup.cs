@@ -20,10 +20,10 @@ public class RendererFixup : MonoBehaviour
 		tex = animAtlas;
 		// Copy keeps the shared material unchanged; the copy an earlier call made is destroyed.
 		if (_copy != null) Destroy(_copy);
-		Material material = _copy = new Material(this.material);
-		material.mainTexture =tex;
+		Material copy = _copy = new Material(material);
+		copy.mainTexture =tex;
 		canvas.materialCount = 1;
-		canvas.SetMaterial(material, 0);
+		canvas.SetMaterial(copy, 0);
 		canvas.SetTexture(tex);
 	}
 

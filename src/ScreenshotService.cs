@@ -113,19 +113,19 @@ public class ScreenshotService : AsyncService, ITickable
 
     private static string GetFilePath(string rootPath, Vector2 screenRes, NMSystemLanguage language)
     {
-        string resString = string.Format("{0}/{1}/{2}x{3}", rootPath, language, screenRes.x, screenRes.y);
+        string folderPath = string.Format("{0}/{1}/{2}x{3}", rootPath, language, screenRes.x, screenRes.y);
         int version_number = 0;
         
         // The version number is the count of files already in the folder, so three existing files
         // give a name ending "- 4.png".
-        if (!Directory.Exists(resString))
-            Directory.CreateDirectory(resString);
+        if (!Directory.Exists(folderPath))
+            Directory.CreateDirectory(folderPath);
         else
-            version_number = Directory.GetFiles(resString, "*", SearchOption.TopDirectoryOnly).Length;
+            version_number = Directory.GetFiles(folderPath, "*", SearchOption.TopDirectoryOnly).Length;
         
         string fileName = string.Format("{0}_{1}_{2}x{3} - {4}.png",
             Application.productName, language, screenRes.x, screenRes.y, version_number + 1);
 
-        return resString + "/" + fileName;
+        return folderPath + "/" + fileName;
     }
 }
