@@ -166,7 +166,7 @@ namespace LoveLetter.Scenes
 			}
 			
 			
-			// Play fonfare SFX:
+			// Play fanfare SFX:
 			_sfx.PlayEffect(LLSFXRepo.EventSoundEffect.GetAccolade);
 			
 			// Input waits until 80% of the in animation has passed, 0.32 seconds.
