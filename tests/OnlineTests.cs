@@ -242,13 +242,15 @@ public class OnlineTests : IClassFixture<OnlineFixture>
         return null;
     }
 
+    /// <summary>The turn the other seat last moved in, kept across calls: its move stays in the state's hand until the game plays it.</summary>
+    int lastTurn = -1;
+
     /// <summary>
     /// Plays the match from both seats until the condition holds: the local seat through the hand,
     /// the other seat's moves sent by the relay client when its turn comes.
     /// </summary>
     void PlayUntil(GameHarness game, RelayClient other, Func<bool> done, float wallSeconds, List<UseCardAction> sent = null)
     {
-        int lastTurn = -1;
         Run(() =>
         {
             if (done()) return true;
